@@ -1,0 +1,40 @@
+/// <summary>
+/// Values are positional and sent across the network, so host and clients must share the same
+/// order; add new clips only at the end.
+/// </summary>
+public enum AudioNetworkedClips
+{
+    TireInteraction,
+    SawInteraction,
+    HorrorHeartbeat,
+    Aminaku,
+    AminakuFootstep,
+    OldButGoldDoor,
+    BottleBreaking,
+    BottleBreakingFlesh,
+    SnowballHit,
+    WebHit,
+    PlayerDeath,
+    PlayerPush,
+    PlayerKick,
+    PlayerInsanityAboutToDie,
+    PlayerTeleportToBackroomsOthers,
+    PlayerTeleportToBackroomsClient,
+    EscapeTheBackrooms,
+    ManSlenderFirstContact,
+    BowlingThrow,
+    BowlingRollLoop,
+    BowlingBallRegen,
+    MonsterVenting,
+    SpiderMimicExplotano,
+    AWP,
+    FleshExplode,
+    BombExplode,
+    CarHit,
+    Congratulations,
+    Money,
+    BoomerangHit,
+    BoomerangShoot,
+    BoomerangLoop,
+    SnowRollLoop,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Settable so an inhabitant can be moved between floors.
+/// </summary>
+public interface IFloorInhabitant
+{
+    int FloorIndex { get; set; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes the FakeParent this object follows.
+/// </summary>
+public interface IHasFakeParent
+{
+    FakeParent FakeParent { get; }
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Ragdoll is zero and is the default body type.
+/// </summary>
+public enum PhysicsBodyType
+{
+    Ragdoll,
+    Skittle,
+    Basketball,
+    Hoop,
+    Fence,
+    Boomerang
+}

@@ -1,0 +1,39 @@
+using AYellowpaper;
+using UnityEngine;
+
+public class PuzzleConnectorAny : MonoBehaviour, IActivatable
+{
+    [SerializeField]
+    private InterfaceReference<IActivator, MonoBehaviour>[] activators;
+
+    [SerializeField]
+    private InterfaceReference<IActivatable, MonoBehaviour>[] activatables;
+
+    private void Awake()
+    {
+        foreach (var a in activators)
+            a.Value.OnActivate += Activate;
+    }
+
+    private void OnDestroy()
+    {
+        foreach (var a in activators)
+        {
+            TryUtils.Try(() => a.Value.OnActivate -= Activate);
+        }
+    }
+
+    public void Activate()
+    {
+        foreach (var a in activators)
+        {
+            if (a.Value.IsActivated)
+            {
+                foreach (var b in activatables)
+                    b.Value.Activate();
+
+                return;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Synced random pick among the serialized clips.
+/// </summary>
+public class RandomAudioClip : RandomSynced<AudioClip> {
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Synced random pick among the serialized strings.
+/// </summary>
+public class RandomCombination : RandomSynced<string> {
+    
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ShowHintOnActivation : MonoBehaviour, IActivatable
+{
+    [SerializeField] private UIHints hintToShow;
+
+    public void Activate()
+    {
+        StaticInstance<InGameUI>.Instance.ShowHint(hintToShow);
+    }
+}
