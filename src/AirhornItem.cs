@@ -64,7 +64,7 @@ public class AirhornItem : HandItem
     {
         TelvivanSoundManager.SM.PlayAirhornSound(
             ply.itemSource, 
-            ply.HasSafeFlagAny(SafeFlags.InConcertZone | SafeFlags.NoInstrumental) ? 0.1f : 0.45f,
+            ((ITelvivanCharacter)ply).HasSafeFlagAny(SafeFlags.InConcertZone | SafeFlags.NoInstrumental) ? 0.1f : 0.45f,
             pitch
         );        
     }

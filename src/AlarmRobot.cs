@@ -149,7 +149,7 @@ public class AlarmRobot : NetworkBehaviour, IActivator
         // Only a targettable local player within 7 units hears the panic sound.
         if (EntityUtils.IsTargettablePlayer(PlayerController.PlayerClient.Value))
         {
-            if (PlayerController.PlayerClient.Value.InReachOf(transform.position, 7))
+            if (((ITelvivanCharacter)PlayerController.PlayerClient.Value).InReachOf(transform.position, 7))
             {
                 InitUI.PlayUISFX(uiPanicClip, 0.5f);
             }

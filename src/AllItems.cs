@@ -39,4 +39,6 @@ public enum AllItems : byte
     ThrowableCupcake,
     FlareGun,
     FlareShell,
+    IcedCoffee,
+    Tutorial,
 }

@@ -161,7 +161,7 @@ public class AmbienceManager : StaticInstance<AmbienceManager>
         ActivateLayer(layerName, true);
     }
 
-    public void ActivateLayer(string layerName, bool think)
+    public void ActivateLayer(string layerName, bool think = true)
     {
         var layer = GetLayerByName(layerName);
         if (layer == null)

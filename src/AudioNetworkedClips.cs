@@ -37,4 +37,10 @@ public enum AudioNetworkedClips
     BoomerangShoot,
     BoomerangLoop,
     SnowRollLoop,
+    BoxHit,
+    SanityRagdollSpawn,
+    SanityDisappear,
+    EscapeAversionPurchaseSuccessful,
+    MudurCantMove,
+    BasketballBounce,
 }

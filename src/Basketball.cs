@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Mirror;
 using System.Linq;
-using Shared;
 
 /// <summary>
 /// Coordinates one court: server decides who holds the ball and when it is thrown, and every client

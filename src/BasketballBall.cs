@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Mirror;
-using Shared;
 
 /// <summary>
 /// Runs physics when free and is driven kinematically while held; the server corrects clients only
@@ -273,7 +272,7 @@ public class BasketballBall : NetworkBehaviour, IBoxable, IExplodable, IBoomeran
         boxedCooldown.SetCooldown(2f);
         
         basketball.ThrowRpc(cameraPos, 4f * power * cameraForward);
-        NetworkServer.SendToReady(new Audio3DMessage(cameraPos, SoundPoolingManager.SoundID.BasketballBounce, 1, UnityEngine.Random.Range(0.7f, 0.9f), 24f));
+        NetworkServer.SendToReady(new Audio3DMessage(cameraPos, AudioNetworkedClips.BasketballBounce, 1, UnityEngine.Random.Range(0.7f, 0.9f), 24f));
     }
 
     public bool OnBoomeranged(Boomerang boomerang, Vector3 checkPosition, Transform rotatorTransform)

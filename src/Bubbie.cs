@@ -133,7 +133,7 @@ public class Bubbie : NetworkBehaviour
             // Midpoint between the player's ground height and the fling height, where the catch is
             // timed.
             halfYHeight = (groundHeight + yHeight) / 2f;
-            float gravity = player.Gravity;
+            float gravity = ((ITelvivanCharacter)player).Gravity;
 
             float force = MathUtils.GetYVelocityRequiredToReachHeight(groundHeight, yHeight, gravity, out float timeToReachAirHeight, out _);
             // Time to fall from the peak to that midpoint. Example: ground 0, peak 20, catch at

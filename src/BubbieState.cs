@@ -7,5 +7,6 @@ public enum BubbieState
     Sucking,
     Stunned,
     Diving,
-    SendEveryoneFlyingAndEatMidair
+    SendEveryoneFlyingAndEatMidair,
+    Unset
 }

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using AmazingAssets.AdvancedDissolve;
 
 public class Bubble : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AmazingAssets.AdvancedDissolve;
 
 public class BubbleDispenser : MonoBehaviour
 {

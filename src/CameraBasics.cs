@@ -52,7 +52,7 @@ public static class CameraBasics
     /// </summary>
     private static readonly Dictionary<CameraShaker, float> shakers = new Dictionary<CameraShaker, float>();
 
-    public static void AddShaker(CameraShaker shaker, float multiplier)
+    public static void AddShaker(CameraShaker shaker, float multiplier = 1f)
     {
         shakers.Add(shaker, multiplier);
     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using VehicleFramework;
 using static PirateSkinwalker;
 
 public class CaptainPirateSkinwalker : PirateSkinwalker

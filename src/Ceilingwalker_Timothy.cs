@@ -3,11 +3,11 @@ using Mirror;
 using UnityEngine;
 using UnityEngine.AI;
 
-public readonly struct CeilingwalkerSyncData
+public struct CeilingwalkerSyncData
 {
-    public readonly Vector3 pos;
-    public readonly float yaw;
-    public readonly float normalizedSpeed;
+    public Vector3 pos;
+    public float yaw;
+    public float normalizedSpeed;
 
     public CeilingwalkerSyncData(Vector3 pos, float yaw, float normalizedSpeed)
     {

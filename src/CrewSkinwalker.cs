@@ -22,7 +22,7 @@ public class CrewSkinwalker : PirateSkinwalker
       if (Time.time < orderApplyTime)
          return;
 
-      if (captainsOrder == CaptainsOrder.None)
+      if (captainsOrder == CaptainsOrder.SuitYourself)
          captainsOrder = (CaptainsOrder) Random.Range(1, System.Enum.GetNames(typeof(CaptainsOrder)).Length);
 
       switch (captainsOrder)

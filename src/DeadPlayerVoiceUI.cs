@@ -19,7 +19,7 @@ public class DeadPlayerVoiceUI : MonoBehaviour
     public void Initialize(PlayerController player)
     {
         usernameText.text = player.PlayerData.username;
-        avatarRawImage.texture = App.GetAvatarMayBeUnknown(player.PlayerData.steamId);
+        avatarRawImage.texture = App.GetAvatarMayBeUnknown((CSteamID)player.PlayerData.steamId);
         observingPlayer = player;
 
         // This subscription must be undone in OnDestroy, or the event keeps a reference to a

@@ -233,7 +233,7 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
                         MoveType = MOVE_TYPE_WALK_SCARED;
                         MoveRoutine = MoveTo(vent.pos, finalMoveSpeed);
                         yield return StartCoroutine(MoveRoutine);
-                        NetworkServer.SendToReady(new Audio3DMessage(transform.position, Audio3DClipType.VentEnter, 0.5f, 1f, 24f));
+                        NetworkServer.SendToReady(new Audio3DMessage(transform.position, AudioNetworkedClips.MonsterVenting, 0.5f, 1f, 24f));
                     }
 
                     // Runs even when no vent was found, so the monster is always destroyed after
@@ -677,11 +677,11 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
         lookWeightTarget = targetWeight;
     }
 
-    public readonly struct DexterSyncData {
-        public readonly Vector3 origin;
-        public readonly float yRot;
-        public readonly float intimidated;
-        public readonly DexterState state;
+    public struct DexterSyncData {
+        public Vector3 origin;
+        public float yRot;
+        public float intimidated;
+        public DexterState state;
 
         public DexterSyncData(Vector3 origin, float yRot, float intimidated, DexterState state) {
             this.origin = origin;
@@ -775,6 +775,7 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
         SlowlyMovingToPlayer,
         Attacking,
         RunningAway,
+        WaitingToLoseSight,
     }
 #endregion Enums
 }

@@ -43,7 +43,7 @@ public class DexterVision : MonoBehaviour
                 {
                     case Dexter.DexterState.SlowlyMovingToPlayer:
                     case Dexter.DexterState.WaitingToLoseSight:
-                    case Dexter.DexterState.JumpscaringPlayer:
+                    case Dexter.DexterState.Attacking:
                         // In these states the presence warning is forced to zero.
                         SetPresence(0);
                         break;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Ero;
 using Mirror;
 using UnityEngine;
 using UnityEngine.Events;
@@ -107,7 +106,7 @@ public class DroppedItem : ItemOnGround, IBoomerangable
 			ply.Inventory.AddItem(hotbarIndex, data.itemData.itemIndex, data.itemData.data);
 		}
 
-		var message = new EnemyHearableSoundData(NoiseSource.PLAYER, transform.position);
+		var message = new EnemyHearableSoundData(NoiseSource.PLAYER, transform.position, Vector3.up, WorldServer.FREQ_ITEM_PICKUP);
 		WorldServer.IMadeSoundOnServer(message);
 
 		OnItemPickedRpc(ply);

@@ -1,4 +1,3 @@
-using Ero;
 using Mirror;
 using UnityEngine;
 

@@ -212,7 +212,7 @@ public static class EntityUtils
         range *= range;
         foreach (var ply in TargettablePlayers(rule))
         {
-            if (ply.InReachOfSqr(in point, range))
+            if (((ITelvivanCharacter)ply).InReachOfSqr(in point, range))
             {
                 firstPlayer = ply;
                 return true;
@@ -235,7 +235,7 @@ public static class EntityUtils
         range *= range;
         foreach (var ply in TargettablePlayersExcept(exception, rule))
         {
-            if (ply.InReachOfSqr(in point, range))
+            if (((ITelvivanCharacter)ply).InReachOfSqr(in point, range))
             {
                 return true;
             }
@@ -280,9 +280,9 @@ public static class EntityUtils
     public static bool IsTargettableRuleSanityInteractionsDefault(PlayerController target)
     => !target.IsNotTargettable && !target.StoppedByBlackScreen;
     public static bool IsTargettableRuleEnemyDefault(PlayerController target)
-    => !target.IsNotTargettable && !target.StoppedByBlackScreen && !target.HasSafeFlagAny(SafeFlags.NoEnemyTargetting);
+    => !target.IsNotTargettable && !target.StoppedByBlackScreen && !((ITelvivanCharacter)target).HasSafeFlagAny(SafeFlags.NoEnemyTargetting);
 
-    public static bool IsTargettablePlayer(PlayerController target, Func<PlayerController, bool> rule = null)
+    public static bool IsTargettablePlayer(this PlayerController target, Func<PlayerController, bool> rule = null)
     {
         if (target == null) return false;
         if (rule == null) rule = IsTargettableRuleDefault;
@@ -293,7 +293,7 @@ public static class EntityUtils
     => TargettablePlayers(PlayerController.AllPlayers, rule);
 
     public static IEnumerable<PlayerController> TargettablePlayers(
-        IEnumerable<PlayerController> players,
+        this IEnumerable<PlayerController> players,
         Func<PlayerController, bool> rule = null
     )
     {

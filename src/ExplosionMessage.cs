@@ -5,10 +5,10 @@ using Mirror;
 /// Mirror message for an explosion: only a position and type are sent, and each receiver plays the
 /// effect itself.
 /// </summary>
-public readonly struct ExplosionMessage : NetworkMessage
+public struct ExplosionMessage : NetworkMessage
 {
-    public readonly Vector3 position;
-    public readonly ExplosionType explosionType;
+    public Vector3 position;
+    public ExplosionType explosionType;
 
     public ExplosionMessage(Vector3 pos, ExplosionType type)
     {

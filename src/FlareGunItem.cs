@@ -39,11 +39,11 @@ public class FlareGunItem : HandItem
                 var ray = ply.GetRay();
                 // The flare spawns 0.1 units along the ray, just in front of the camera.
                 StaticInstanceNetworked<SpawnManagerNetworked>.Instance.RequestSpawnProjectileCmd(ProjectileType.FLARE, ray.origin + (ray.direction * 0.1f),
-                                                                                                  ray.direction, 50);
+                                                                                                  ray.direction, 50, -1);
             }
             else
             {
-                if (!ply.Inventory.Contains(AllItems.FlareGunShell))
+                if (!ply.Inventory.Contains(AllItems.FlareShell))
                 {
                     InGameUI.Instance.ShowInfoText("sa");
                     return false;
@@ -83,7 +83,7 @@ public class FlareGunItem : HandItem
 
     private void UseShellShared()
     {
-        if (!ply.Inventory.Contains(AllItems.FlareGunShell, out int index))
+        if (!ply.Inventory.Contains(AllItems.FlareShell, out int index))
         {
             return;
         }

@@ -55,7 +55,7 @@ public class FlyingZoomie : NetworkBehaviour, IZoomie, IDamagable
         this.target = target;
         lastPos = pos;
 
-        MilaRen.ZoomieManager.RegisterFlyingZoomie(this);
+        YozgatThink.ZoomieManager.RegisterFlyingZoomie(this);
 
         StartCoroutine(SwitchPositions(pos));
 
@@ -70,7 +70,7 @@ public class FlyingZoomie : NetworkBehaviour, IZoomie, IDamagable
 
     private void OnDestroy()
     {
-        TryUtils.Try(() => MilaRen.ZoomieManager.UnregisterFlyingZoomie(this));
+        TryUtils.Try(() => YozgatThink.ZoomieManager.UnregisterFlyingZoomie(this));
     }
 
     #region Lifecycle

@@ -8,12 +8,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using TheGame.Utils;
-using TheGame.Weaving;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Networking;
-using Video;
 using Random = UnityEngine.Random;
 
 public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneliness
@@ -39,7 +36,7 @@ public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneline
         public readonly AllItems item;
         public readonly byte data;
 
-        public SkinwalkerItemChooseBias(float bias, float chaosMultiplier, AllItems item, byte data)
+        public SkinwalkerItemChooseBias(float bias, float chaosMultiplier, AllItems item, byte data = 0)
         {
             this.bias = bias;
             this.chaosMultiplier = chaosMultiplier;
@@ -314,7 +311,7 @@ public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneline
                 else
                 {
                     PlayerController player;
-                    if (!input.noEmotes && EntityUtils.IsAnyPlayerIsLookingAt(this.anims.viewTransform.position, out player, viewAngle: 45))
+                    if (!input.noEmotes && EntityUtils.IsAnyPlayerIsLookingAt(this.anims.viewTransform.position, out player, width: 45))
                     {
                         input.toolSwitchIndex = UnityEngine.Random.Range(0, PlayerAnimator.HASH_ANIM_EMOTES.Length);
                         input.emote = true;
@@ -721,7 +718,7 @@ public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneline
             return;
         }
 
-        if (trustFactor < TRAITOR_RUTHLESS_THRESHOLD && EntityUtils.IsAnyPlayerIsLookingAt(walkerHeadBone.position, out _, viewAngle: 45))
+        if (trustFactor < TRAITOR_RUTHLESS_THRESHOLD && EntityUtils.IsAnyPlayerIsLookingAt(walkerHeadBone.position, out _, width: 45))
         {
             killAttemptTimer = -1;
             return;
@@ -769,7 +766,7 @@ public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneline
     private void KillTargetResultRpc(bool didKill)
     {
         if (didKill)
-            SpawnManager.SpawnHead(in walkerHeadSpawnpoint.position, in walkerHeadSpawnpoint.forward);
+            SpawnManager.SpawnHead(walkerHeadSpawnpoint.position, walkerHeadSpawnpoint.forward);
 
         // The walker stays visible for the after-kill time, whether or not the kill landed.
         TryUtils.InvokeIn(this, this.afterKillTime, () =>
@@ -829,7 +826,7 @@ public class FriendlySkinwalker : SkinwalkerBase, ISanityAdder, IPreventLoneline
             var seenPlayer = this.TargetPlayer;
             // At or above the ruthless threshold, neither cover nor onlookers can stop the attack.
             if (trustFactor < TRAITOR_RUTHLESS_THRESHOLD)
-                if (Physics.Linecast(walkerHeadBone.position, TargetPlayer.DefaultHeadHeight, LayerManager.GroundLayer) || EntityUtils.IsAnyPlayerIsLookingAt(walkerHeadBone.position, out seenPlayer, viewAngle: 45))
+                if (Physics.Linecast(walkerHeadBone.position, TargetPlayer.DefaultHeadHeight, LayerManager.GroundLayer) || EntityUtils.IsAnyPlayerIsLookingAt(walkerHeadBone.position, out seenPlayer, width: 45))
                 {
                     AbortKill(seenPlayer);
                     yield break;

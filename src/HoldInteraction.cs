@@ -107,7 +107,7 @@ public abstract class HoldInteraction : NetworkBehaviour, IInteractable, IPlayer
     [Command(requiresAuthority = false)]
     private void IAmInteractingCmd(NetworkConnectionToClient conn = null)
     {
-        if (!PlayerController.GetPlayerFromConnection(conn, out PlayerController ply, mayBeNull:true)) return;
+        if (!PlayerController.GetPlayerFromConnection(conn, out PlayerController ply, makeSureTargettable:true)) return;
         // With OneInteractorAtTheSameTime set, a second player is ignored while anyone holds it.
         int oldCount = playersInteracting.Count;if(OneInteractorAtTheSameTime && oldCount>=1)return;
         // A HashSet, so a repeated command from the same player leaves the count unchanged and
@@ -128,7 +128,7 @@ public abstract class HoldInteraction : NetworkBehaviour, IInteractable, IPlayer
     [Command(requiresAuthority = false)]
     private void IStoppedInteractingCmd(NetworkConnectionToClient conn = null)
     {
-        if (!PlayerController.GetPlayerFromConnection(conn, out PlayerController ply, mayBeNull:false)) return;
+        if (!PlayerController.GetPlayerFromConnection(conn, out PlayerController ply, makeSureTargettable:false)) return;
         RemovePlayer(ply);
     }
 

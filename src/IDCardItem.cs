@@ -1,4 +1,3 @@
-using HeathenEngineering.SteamworksIntegration;
 using Steamworks;
 using TMPro;
 using UnityEngine;

@@ -29,7 +29,7 @@ public interface ITelvivanCharacter : IDamagable, IExplodable, ITrambolinable, I
 	void RemoveVoiceFilter(VoiceFilter filter);
 	void StartRitual(PlayerController chosenOne);
 	void StopRitual();
-	void GetPushedByForceOnServer(Vector3 force, float? yVelocity, float? accelTime);
+	void GetPushedByForceOnServer(Vector3 force, float? yVelocity = null, float? accelTime = null);
 	void GetPushedByCharacterOnServer(ITelvivanCharacter pusher, Vector3 force);
 
 	float Gravity => Physics.gravity.y * MoveConfig.gravityMultiplier;

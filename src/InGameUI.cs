@@ -585,7 +585,7 @@ public class InGameUI : StaticInstance<InGameUI>
     }
 
     /*-------------------------------------------------*/
-    public void ShowInteraction(LocalizedString? str)
+    public void ShowInteraction(LocalizedString? str = null)
     {
         if (!hasReceivedInteractionHint)
         {
@@ -789,14 +789,14 @@ public class InGameUI : StaticInstance<InGameUI>
         }
     }
 
-    public void WaitingForOtherPlayersState(bool state)
+    public void WaitingForOtherPlayersState(bool activated)
     {
         if (waitingForOtherPlayersRoutine != null)
             StopCoroutine(waitingForOtherPlayersRoutine);
 
         // Any pending hide is cancelled first so showing again right after hiding does not get
         // disabled by the old routine.
-        if (!state)
+        if (!activated)
         {
             var anim = waitingForOtherPlayersInGameObject.GetComponent<Animator>();
             anim.CrossFadeInFixedTime(HASH_ANIM_OUT, 0f, 0);

@@ -193,7 +193,7 @@ public class InteractHoldOnce : HoldInteraction, IActivator
 	public override void OnStartedLooking(PlayerController player)
 	{
 		base.OnStartedLooking(player);
-		StaticInstance<InGameUI>.Instance.FillInteractionState(activated: true);
+		StaticInstance<InGameUI>.Instance.FillInteractionState(state: true);
 		if (overrideInteraction != null)
 		{
 			overrideInteraction.OnStartedLooking(player);
@@ -220,6 +220,6 @@ public class InteractHoldOnce : HoldInteraction, IActivator
 		{
 		}
 		fillRoutineClient = null;
-		StaticInstance<InGameUI>.Instance.FillInteractionState(activated: false);
+		StaticInstance<InGameUI>.Instance.FillInteractionState(state: false);
 	}
 }

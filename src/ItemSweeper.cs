@@ -34,7 +34,7 @@ public class ItemSweeper : MonoBehaviour, IActivatable
         }
         if (didAnything)
         {
-            SoundManager.PlayClientside3DAudio(new Audio3DMessage(safePoint.position, Clip3D.ESCAPE_AVERSION_PURCHASE_SUCCESSFUL, 1f, 1f, 76f));
+            SoundManager.PlayClientside3DAudio(new Audio3DMessage(safePoint.position, AudioNetworkedClips.EscapeAversionPurchaseSuccessful, 1f, 1f, 76f));
         }
         // The sweeper works once and then removes itself, whether or not it found anything.
         Destroy(gameObject);

@@ -79,7 +79,7 @@ public static class LocalizationSystem
                 CurrentLocalization = value;
                 if (Application.isPlaying)
                 {
-                    DebugLogger.LogColored("Dil " + languageName + " yapiliyor!", Color.red);
+                    DebugUtils.LogColored("Dil " + languageName + " yapiliyor!", Color.red);
                 }
                 return true;
             }

@@ -29,7 +29,7 @@ public struct LocalizedString
     {
         if (index >= formattedTexts.Length)
         {
-            DebugLogger.LogColoredWarning($"{index}.index bulunamadi!");
+            DebugUtils.LogColoredWarning($"{index}.index bulunamadi!");
             return;
         }
 

@@ -88,7 +88,7 @@ public class ManSlender : MonoBehaviour, IManSlender
             {
                 StopCoroutine(deathRoutine);
                 ply.Syncer.AddParanoiaPleaseCmd(6f);
-                var msg = new Audio3DMessage((ply.Position + transform.position) * 0.5f, (byte) SoundType.ManSlenderIGuessILookedAtYou);
+                var msg = new Audio3DMessage((ply.Position + transform.position) * 0.5f, (byte) AudioNetworkedClips.ManSlenderFirstContact);
                 SoundManager.PlayClientside3DAudio(msg);
             }
             

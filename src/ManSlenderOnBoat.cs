@@ -92,7 +92,7 @@ public class ManSlenderOnBoat : MonoBehaviour, IManSlender
             {
                 StopCoroutine(deathRoutine);
                 ply.Syncer.AddParanoiaPleaseCmd(6f);
-                var msg = new Audio3DMessage(ply.Position, (byte) SoundType.ManSlenderIGuessILookedAtYou);
+                var msg = new Audio3DMessage(ply.Position, (byte) AudioNetworkedClips.ManSlenderFirstContact);
                 SoundManager.PlayClientside3DAudio(msg);
             }
             

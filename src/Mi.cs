@@ -78,7 +78,7 @@ public class Mi : NetworkBehaviour, IBoxable, IDamagable, IInteractable, IExplod
             return;
         }
         
-        var deltaPos = targetPlayer.HeadHeight() - rb.position;
+        var deltaPos = targetPlayer.DefaultHeadHeight - rb.position;
         // Beyond 3 units horizontally it accelerates toward the target's head, but only while its
         // speed is under 7 (7 squared is 49).
         if (deltaPos.WithoutYAxisSqrMgntd() > 3 * 3)
@@ -140,7 +140,7 @@ public class Mi : NetworkBehaviour, IBoxable, IDamagable, IInteractable, IExplod
         if (playAwpSound)
         {
             NetworkServer.SendToReady(
-                new Audio3DMessage(cameraPos, (byte) SoundType.AwpMiFlinched, 1f, UnityEngine.Random.Range(0.7f, 0.9f)));
+                new Audio3DMessage(cameraPos, (byte) AudioNetworkedClips.AWP, 1f, UnityEngine.Random.Range(0.7f, 0.9f)));
         }
         
         // The creature despawns 3 s after the flinch, giving the fly-off time to play.
@@ -206,7 +206,7 @@ public class Mi : NetworkBehaviour, IBoxable, IDamagable, IInteractable, IExplod
             // instead.
             case DamageType.Boxing:
                 return false;
-            case DamageType.Normal:
+            case DamageType.General:
             default:
                 var dir = context.normal;
                 // For explosions it is pushed away from the blast centre rather than along the hit

@@ -191,7 +191,7 @@ public class MultiplayerNetworkManager : NetworkManager
 
     public static bool ReturningToMainMenu { get; private set; } = false;
 
-    public static void ReturnToMainMenu(AllPopups? popup)
+    public static void ReturnToMainMenu(AllPopups? popup = null)
     {
         // Guards against re-entry, since a disconnect and a kick can both request the return;
         // cleared only in the load-completion callback.

@@ -236,7 +236,7 @@ public class NaberMudurCharger : NetworkBehaviour, IBoxable, ITrambolinable {
 
                 // The stuck sound plays once, on the first slow frame.
                 if (notEnoughMovement == 1)
-                    NetworkServer.SendToReady(new Audio3DMessage(transform.position, (int)AudioReferencesReference.ReferenceIndex.MUDUR_CANT_MOVE));
+                    NetworkServer.SendToReady(new Audio3DMessage(transform.position, (int)AudioNetworkedClips.MudurCantMove));
             }
 
             yield return null;

@@ -10,5 +10,8 @@ public enum NoiseSource
     PLAYER,
     PLAYERVOICE,
     ENVIRONMENT,
-    DRILL
+    DRILL,
+    PROJECTILE,
+    BloodEating,
+    Poisoned
 }

@@ -304,9 +304,9 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
 		var maxStalkCost = stalkingPlayersFor.Count > 0 ? stalkingPlayersFor.Max(x => x.Value) : 0;
 
 		var isAnyPlayerVisible = false;
-		foreach (var player in EntityUtils.GetPlayersThatCanBeSeen(headTransform.position, headTransform.forward, seeWidth, seeRange, IRANGE: 5, useCache: false, EntityUtils.IsTargettableRuleEnemyDefault))
+		foreach (var player in EntityUtils.GetPlayersThatCanBeSeen(headTransform.position, headTransform.forward, seeWidth, seeRange, proximityAwareness: 5, dontCareAboutPitch: false, EntityUtils.IsTargettableRuleEnemyDefault))
 		{
-			if (player.IsSafe) continue;
+			if (((ITelvivanCharacter)player).IsSafe) continue;
 			isAnyPlayerVisible = true;
 
 			if (!stalkingPlayersFor.ContainsKey(player)) stalkingPlayersFor.Add(player, 0);
@@ -384,7 +384,7 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
                 // target. A step sound also resets the lost-sight timer.
                 if (haventFoundTargetFor > 0) //it hasn't actually seen the player with its eyes
                 {
-                    if (data.source == ExplotanableSoundSource.STEP)
+                    if (data.source == NoiseSource.PLAYER && data.frequency == WorldServer.FREQ_FOOTSTEP)
                     {
                         haventFoundTargetFor = 0f; //it hears the step!!!
                     }
@@ -535,7 +535,7 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
 
         // A target close by and more than 1.1 m above the Osmis is knocked down instead of
         // grabbed.
-        if (target.InReachOf(transform.position, grabAttackDistance * 3) && target.Position.y > transform.position.y + 1.1f)
+        if (((ITelvivanCharacter)target).InReachOf(transform.position, grabAttackDistance * 3) && target.Position.y > transform.position.y + 1.1f)
         {
             PlayCoroutine(OsmisRoutine.BringDown, BringDown());
             return;
@@ -543,13 +543,13 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
 
         // A grab needs the target within 0.7× the grab distance, and the Osmis itself must be
         // close to its path, so it does not grab through a wall.
-        if (target.InReachOf(transform.position, grabAttackDistance * .7f) && EntityUtils.GetDistanceToPointOnPath(transform.position, pathCached, followPathIndex, pathLength) < grabAttackDistance)
+        if (((ITelvivanCharacter)target).InReachOf(transform.position, grabAttackDistance * .7f) && EntityUtils.GetDistanceToPointOnPath(transform.position, pathCached, followPathIndex, pathLength) < grabAttackDistance)
         {
             PlayCoroutine(OsmisRoutine.Attack, Grab());
             return;
         }
 
-        if (EntityUtils.HasLineOfSightToPosition(headTransform.position, headTransform.forward, target.DefaultHeadHeight, seeWidth, seeRange, IRANGE: 15, useCache: false))
+        if (EntityUtils.HasLineOfSightToPosition(headTransform.position, headTransform.forward, target.DefaultHeadHeight, seeWidth, seeRange, proximityAwareness: 15, dontCareAboutPitch: false))
         {
             haventFoundTargetFor = 0f;
             MoveTo(target.Position);
@@ -1043,7 +1043,7 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
 
 	private bool CantChaseBecauseSafe(float deltaTime)
     {
-		if (target == null || !target.IsSafe) return false;
+		if (target == null || !((ITelvivanCharacter)target).IsSafe) return false;
 		couldntCalculatePathFor += deltaTime;
 		// A target that stays safe for more than 6 s ends the chase.
 		if (couldntCalculatePathFor > 6f)
@@ -1418,13 +1418,13 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
         public bool IsMovingBackwards => state == OsmisState.Dragging;
     }
 
-    public readonly struct OsmisSyncData
+    public struct OsmisSyncData
     {
-        public readonly Vector3 origin;
-        public readonly float yRot;
-        public readonly OsmisState state;
-		public readonly SurfaceType surface;
-        public readonly PlayerController target;
+        public Vector3 origin;
+        public float yRot;
+        public OsmisState state;
+		public SurfaceType surface;
+        public PlayerController target;
 
         public OsmisSyncData(Vector3 origin, float yRot, OsmisState state, SurfaceType surface, PlayerController target)
         {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Osmis;
+using static Osmis;
 
 public class OsmisAnimationEvents : MonoBehaviour
 {

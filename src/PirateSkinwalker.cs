@@ -167,7 +167,7 @@ public abstract class PirateSkinwalker : SkinwalkerBase
 		{
 			return false;
 		}
-		else if (!MyBoat.GetClosestEdge(otherBoatEdge, out Vector3 myBoatEdge))
+		if (!MyBoat.GetClosestEdge(otherBoatEdge, out Vector3 myBoatEdge))
 		{
 			return false;
 		}

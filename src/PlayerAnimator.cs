@@ -622,7 +622,7 @@ public class PlayerAnimator : MonoBehaviour
     /// <summary>
     /// Crossfades every animator on the same layer, with the transition given in seconds.
     /// </summary>
-    public void PlayAnimation(int hash, float transition, int layer)
+    public void PlayAnimation(int hash, float transition, int layer = 0)
     {
         for (global::System.Int32 i = 0; i < anims.Length; i++)
         {

@@ -15,64 +15,6 @@ using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
 
-public interface IMoveSpeedAdjustable
-{
-    public float MoveSpeed { get; }
-}
-
-public interface IMoveWithGround
-{
-    event Action<IMoveWithGround> ForceEndMovingWithGround;
-    bool ConsideredExplodable { get; }
-    void UpdateCurrentMovingGroundPosition(MoveWithGround ground, Vector3 groundPosition, Quaternion groundRotation);
-}
-
-public interface IBoomerangable
-{
-    bool OnBoomeranged(Boomerang boomerang, Vector3 checkPosition, Transform rotatorTransform);
-
-    Transform Transform { get; }
-}
-
-public interface ITrambolinable
-{
-}
-
-public interface IExplodable
-{
-    bool ExplotanoOnServer(Vector3 position, float force);
-}
-
-public interface ISanityAdder
-{
-    float SanityReachThreshold { get; }
-    Vector3 Forward { get; }
-    Vector3 FeetPosition { get; }
-    bool ShouldAddSanity(PlayerController player, out float add);
-}
-
-public interface IDamagable
-{
-    bool TakeDamageOnServer(in DamageContext context);
-
-
-}
-
-public interface IInteractable
-{
-    bool CanInteract(PlayerController player);
-
-    void OnStartedLooking(PlayerController player);
-    void OnStoppedLooking();
-    bool LookUpdate(in PlayerInput input, in bool interact, in bool interactDown, in RaycastHit hit);
-    void Interact(PlayerController interactingPlayerWhichIsUs);
-}
-
-public interface IBoxable
-{
-    void OnBoxedOnServer(Vector3 cameraPos, Vector3 cameraForward, float power);
-}
-
 public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInteractable, ISanityAdder, ITelvivanCharacter, IExplodable,
     ITrambolinable, IBoomerangable, IMoveSpeedAdjustable, IMoveWithGround
 {
@@ -293,7 +235,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
     public float MoveSpeedMultiplier { get; set; } = 1f;
 
     //
-    public void SetInteriorOnServer(Interior interior, bool? inside)
+    public void SetInteriorOnServer(Interior interior, bool? inside = null)
     {
         SetInteriorFunction(interior, inside);
         SetInteriorRpc(interior, inside);
@@ -2638,7 +2580,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
     {
         foreach (var safeTrigger in SafeTriggers)
         {
-            safeTrigger.RemoveCharacter(this);
+            safeTrigger.RemoveCharacter(this, false);
         }
 
         SafeTriggers.Clear();
@@ -2909,7 +2851,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
         });
     }
 
-    public void CameraPunch(float x, float y)
+    public void CameraPunch(float x, float y = 0f)
     {
         if (!isLocalPlayer || !SaveSocket.CurrentSave.settings.cameraEffects) return;
 
@@ -3030,7 +2972,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
     }
     #endregion
 
-    public void GetPushedByForceOnServer(Vector3 force, float? yVelocity, float? accelTime)
+    public void GetPushedByForceOnServer(Vector3 force, float? yVelocity = null, float? accelTime = null)
     {
         GetPushedByForceTargetRpc(force, yVelocity, accelTime);
     }
@@ -3041,7 +2983,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
         GetPushedByForceOnClient(force, yVelocity, accelTime);
     }
 
-    public void GetPushedByForceOnClient(Vector3 force, float? yVelocity, float? accelTime, bool dontJump = false)
+    public void GetPushedByForceOnClient(Vector3 force, float? yVelocity = null, float? accelTime = null, bool dontJump = false)
     {
         if (!CantSetConstraintNull) SetConstraint(null);
         data.forcedAcceleration = 0f;

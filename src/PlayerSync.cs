@@ -3,7 +3,6 @@ using Mirror;
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine.SceneManagement;
-using Helpers;
 using System.Collections;
 using Dissonance;
 using static UnityEngine.ParticleSystem;
@@ -190,7 +189,7 @@ public class PlayerSync : NetworkBehaviour
 
     private void Inventory_OnSlotChanged(InventorySlot obj)
     {
-        var hasCrown = ply.Inventory.Contains(AllItems.CROWN);
+        var hasCrown = ply.Inventory.Contains(AllItems.AminakuCrown);
         if (hasCrown != lastHadCrown)
         {
             SetCrownStateRpc(hasCrown);
@@ -219,7 +218,7 @@ public class PlayerSync : NetworkBehaviour
     public void SyncPlayerClientToServer(in PlayerInput input, PlayerMoveData data)
     {
         lastSyncData = currentSyncData;
-        currentSyncData = new(input, data, ply.Interaction);
+        currentSyncData = new(input, data, ply.Interaction.CurrentSlot?.AsItemData());
 
         HandleParanoia(currentSyncData);
 
@@ -846,7 +845,7 @@ public class PlayerSync : NetworkBehaviour
     [ClientRpc]
     private void YouWillDieDueToSanityRpc()
     {
-        SoundManager.PlayClientside3DAudio(new(transform.position, SoundType.SANITY_DEATH, 1, 1, 24));
+        SoundManager.PlayClientside3DAudio(new(transform.position, AudioNetworkedClips.PlayerInsanityAboutToDie, 1, 1, 24));
     }
 
     [TargetRpc]

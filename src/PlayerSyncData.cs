@@ -4,28 +4,28 @@ using UnityEngine;
 /// Snapshot of one player's input and movement state for syncing; the extra constructors copy every
 /// field and only swap positions.
 /// </summary>
-public readonly struct PlayerSyncData
+public struct PlayerSyncData
 {
-    public readonly float xInput;
-    public readonly float zInput;
-    public readonly bool useItemInput;
+    public float xInput;
+    public float zInput;
+    public bool useItemInput;
 
-    public readonly SurfaceType surface;
-    public readonly Vector3 pos;
-    public readonly Vector3 groundPos;
-    public readonly MoveWithGround currentGround;
-    public readonly Vector3 lastSafePos;
-    public readonly float pitch;
-    public readonly float yaw;
-    public readonly float normalizedSpeed;
-    public readonly bool isGrounded;
-    public readonly bool isConstrained;
-    public readonly Vector3 velocityXZ;
-    public readonly float velocityY;
-    public readonly bool isRunning;
-    public readonly bool isCrouching;
-    public readonly bool isSmall;
-    public readonly ItemData? itemInHand;
+    public SurfaceType surface;
+    public Vector3 pos;
+    public Vector3 groundPos;
+    public MoveWithGround currentGround;
+    public Vector3 lastSafePos;
+    public float pitch;
+    public float yaw;
+    public float normalizedSpeed;
+    public bool isGrounded;
+    public bool isConstrained;
+    public Vector3 velocityXZ;
+    public float velocityY;
+    public bool isRunning;
+    public bool isCrouching;
+    public bool isSmall;
+    public ItemData? itemInHand;
 
     public PlayerSyncData(in PlayerInput input, PlayerMoveData data, in ItemData? itemData)
     {

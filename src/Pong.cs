@@ -182,6 +182,99 @@ public class Pong : ArcadeBase
         }
         return verticalDistance;
     }
+
+    /// <summary>
+    /// Server step for one tick: paddles move by their player's vertical input (bots by GetBotInput),
+    /// then the ball moves in `iterations` sub-steps so it cannot pass through a paddle. Returns true
+    /// on a bounce or a goal, which OnSerialize sends with syncDetails.
+    /// </summary>
+    protected override bool TickServer(PlayerInput[] inputs, float deltaTime)
+    {
+        syncDetails = PongSyncDetails.None;
+        // Against bots, seat 0 steers the paddle chosen by controllingPlayer1.
+        bool player1IsBot = playType == PlayType.AllBots || playType == PlayType.BotsVsPlayers && !controllingPlayer1;
+        bool player2IsBot = playType == PlayType.AllBots || playType == PlayType.BotsVsPlayers && controllingPlayer1;
+        float player1Input = player1IsBot ? GetBotInput(true) : inputs[0].z;
+        float player2Input = player2IsBot ? GetBotInput(false) : inputs[playType == PlayType.AllPlayers ? 1 : 0].z;
+        MovePlayer(ref serverPositions[0], player1Input, deltaTime);
+        MovePlayer(ref serverPositions[1], player2Input, deltaTime);
+
+        for (int i = 0; i < iterations; i++)
+        {
+            serverPositions[2] += ballMoveSpeed * deltaTime / iterations * ballMoveDirection;
+            if (Mathf.Abs(serverPositions[2].y) > screenMinMaxY && Math.Sign(serverPositions[2].y) == Math.Sign(ballMoveDirection.y))
+            {
+                ballMoveDirection.y = -ballMoveDirection.y;
+                syncDetails |= PongSyncDetails.Collision;
+            }
+
+            // Only the paddle the ball moves toward can return it, and only from its front.
+            bool towardPlayer1 = ballMoveDirection.x < 0f;
+            if (CheckCollision(serverPositions[towardPlayer1 ? 0 : 1], out Vector2 newDirection) && newDirection.x * ballMoveDirection.x < 0f)
+            {
+                newDirection.y = Mathf.Clamp(newDirection.y, -ballClampY, ballClampY);
+                ballMoveDirection = newDirection.normalized * ballMoveDirection.magnitude;
+                if (towardPlayer1)
+                {
+                    AddScore(ref player1Score, (ulong)(10 * ++player1SaveStreak));
+                }
+                else
+                {
+                    AddScore(ref player2Score, (ulong)(10 * ++player2SaveStreak));
+                }
+                syncDetails |= PongSyncDetails.Collision;
+            }
+
+            if (Mathf.Abs(serverPositions[2].x) > playerWinMinMax)
+            {
+                bool player1Win = serverPositions[2].x > 0f;
+                if (player1Win)
+                {
+                    player1Points++;
+                    AddScore(ref player1Score, (ulong)(100 * ++player1GoalStreak));
+                }
+                else
+                {
+                    player2Points++;
+                    AddScore(ref player2Score, (ulong)(100 * ++player2GoalStreak));
+                }
+                syncDetails |= PongSyncDetails.Goal;
+                if (Math.Max(player1Points, player2Points) < winAt)
+                {
+                    ResetBall(player1Win);
+                }
+                else
+                {
+                    // Against bots seat 0 holds the human's paddle, so its score comes first.
+                    ulong[] scores = playType != PlayType.AllPlayers && !controllingPlayer1 ? new[] { player2Score, player1Score } : new[] { player1Score, player2Score };
+                    GameOverRpc(interactingPlayersRef, scores, playType == PlayType.BotsVsPlayers ? (player1Win == controllingPlayer1 ? 2 : 3) : (player1Win ? 0 : 1));
+                    return true;
+                }
+                break;
+            }
+        }
+
+        UpdatePlayerPositionsRpc(serverPositions[0], serverPositions[1], serverPositions[2]);
+        if (syncDetails == PongSyncDetails.None)
+        {
+            return false;
+        }
+
+        // The host gets no OnDeserialize, so it plays this tick's sounds and shows the texts here.
+        if ((syncDetails & PongSyncDetails.Goal) == PongSyncDetails.Goal)
+        {
+            arcadeSource.PlayOneShot(goalClip);
+        }
+        if ((syncDetails & PongSyncDetails.Collision) == PongSyncDetails.Collision)
+        {
+            PlayCollisionSound();
+        }
+        player1PointsText.text = player1Points.ToString();
+        player2PointsText.text = player2Points.ToString();
+        player1ScoreText.text = player1Score.ToString();
+        player2ScoreText.text = player2Score.ToString();
+        return true;
+    }
     #endregion
     #region Local Logic
     #region Interpolation

@@ -105,7 +105,7 @@ public class ProjectileInAir : NetworkBehaviour, ITrambolinable
         hasContacted = true;
 
         WorldServer.IHitProjectileOnServer(new ProjectileHitData(contact.point, contact.normal, projectileType));
-        WorldServer.IMadeSoundOnServer(new EnemyHearableSoundData(NoiseSource.PROJECTILE, transform.position, contact.normal));
+        WorldServer.IMadeSoundOnServer(new EnemyHearableSoundData(NoiseSource.PROJECTILE, transform.position, contact.normal, WorldServer.FREQ_PROJECTILEHIT));
         OnContactRpc(contact.point, contact.normal);
 
         var damagable = collision.collider.GetComponentInParent<IDamagable>();

@@ -8,5 +8,6 @@ public enum ProjectileType
     CANNONBALL,
     CHEESE,
     CUPCAKE,
-    FLARE
+    FLARE,
+    SEVOR
 }

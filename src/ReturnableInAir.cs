@@ -17,8 +17,8 @@ public class ReturnableInAir : ProjectileInAir {
 	
 	// Called on server so that the cheese can bounce back
 	public override void OnStartServer() {
-		// The dropped item is an item of this projectile's type, cheese or hand scythe.
-		GetComponent<DroppedItem>().InitializeOnServer(new ItemData(projectileType == ProjectileType.CHEESE ? (byte)EnumUnity.ItemType.CHEESE : (byte)EnumUnity.ItemType.HAND_SCYTHE, 0));
+		// The dropped item is an item of this projectile's type, cheese or cupcake.
+		GetComponent<DroppedItem>().InitializeOnServer(new ItemData(projectileType == ProjectileType.CHEESE ? (byte)AllItems.ThrowableCheese : (byte)AllItems.ThrowableCupcake, 0), int.MaxValue);
 		base.OnStartServer();
 	}
 

@@ -1,6 +1,5 @@
 using Mirror;
 using UnityEngine;
-using static MathUtils;
 
 public class Sail : NetworkBehaviour, IBoatMoveSpeedModifier
 {
@@ -11,7 +10,7 @@ public class Sail : NetworkBehaviour, IBoatMoveSpeedModifier
     /// <summary>
     /// Flat facing of the sail on the horizontal plane.
     /// </summary>
-    public Vector3 Direction => WithoutYAxis(transform.forward).normalized;
+    public Vector3 Direction => transform.forward.WithoutYAxis().normalized;
 
     /// <summary>
     /// The dot product is clamped by Lerp, so a sail facing across or against the wind gives

@@ -238,7 +238,7 @@ public class SanityInteractions : MonoBehaviour, IGameEnd
         }
 
         currentRagdoll = Instantiate(ragdoll, spawnPos, UnityEngine.Random.rotation);
-        SoundManager.PlayClientside3DAudio(new Audio3DMessage(currentRagdoll.transform.position, VxOut.SpawnClip, 1, 1, 24));
+        SoundManager.PlayClientside3DAudio(new Audio3DMessage(currentRagdoll.transform.position, AudioNetworkedClips.SanityRagdollSpawn, 1, 1, 24));
 
         ragdollTimer = 0;
         // Dividing by frequency shortens waits as the curve rises; e.g. a 10 s roll at frequency 2
@@ -490,11 +490,11 @@ public class SanityInteractions : MonoBehaviour, IGameEnd
                 && Vector3.Angle(ray.direction, dif.normalized) < 45//ensure cant play in areas we just dont know for example behind us or something kind of useless
                 )
             {
-                SoundManager.PlayClientside3DAudio(new Audio3DMessage(playerPos, VxOut.DisappearClip, 1, 1, 24));
+                SoundManager.PlayClientside3DAudio(new Audio3DMessage(playerPos, AudioNetworkedClips.SanityDisappear, 1, 1, 24));
                 p.SetSanityDisappearance(true);
                 // A ragdoll is left where the player vanished, with the spawn sound; it is not
                 // tracked in currentRagdoll.
-                SoundManager.PlayClientside3DAudio(new Audio3DMessage(Instantiate(ragdoll, p.Position, Quaternion.Euler(0,Random.Range(0f,360),0)).transform.position, VxOut.SpawnClip, 1, 1, 24));
+                SoundManager.PlayClientside3DAudio(new Audio3DMessage(Instantiate(ragdoll, p.Position, Quaternion.Euler(0,Random.Range(0f,360),0)).transform.position, AudioNetworkedClips.SanityRagdollSpawn, 1, 1, 24));
             }
         }
     }

@@ -1,5 +1,4 @@
 using System.Collections;
-using Core;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using Mirror;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using UnityEngine.AI;
-using static KeyManager;
 using Debug = UnityEngine.Debug;
 
 public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable, ITelvivanCharacter, IDamagable,
@@ -255,7 +254,7 @@ public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable
         path = new NavMeshPath();
 
         swimData = new SwimData();
-        ActionTracker = new PlayerActionTracker(this, trackableActionLifetime: 10f);
+        ActionTracker = new PlayerActionTracker(this, timeWindow: 10f);
 
         spawnPoint = transform.position;
 
@@ -654,7 +653,7 @@ public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable
         return false;
     }
 
-    public void EndLifetime(Vector3? forceTargetPosition)
+    public void EndLifetime(Vector3? forceTargetPosition = null)
     {
         if (onMyWayToKillMyself)
             return;
@@ -1277,7 +1276,7 @@ public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable
     }
     #endregion
     
-    public void SetTargetPosition(Vector3? targetPosition, bool isTargetPosGroundPosition = false)
+    public void SetTargetPosition(Vector3? targetPosition = null, bool isTargetPosGroundPosition = false)
     {
         // A world position given while on a moving ground is stored relative to that ground, so
         // the target moves with it.

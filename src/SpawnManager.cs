@@ -127,7 +127,7 @@ public class SpawnManager : StaticInstance<SpawnManager>
         return instance;
     }
 
-    public static WebInAir SpawnWeb(in Vector3 pos, in Vector3 forward, float force)
+    public static WebInAir SpawnWeb(in Vector3 pos, in Vector3 forward, float force = 1f)
     {
         var instance = Instantiate(Pool.thrownWebPrefab, pos, Quaternion.LookRotation(forward));
 

@@ -22,4 +22,10 @@ public static class TransformUtils
 			if (child.gameObject.activeSelf)
 				yield return child;
 	}
+
+	/// <summary>A direct child picked with UnityEngine.Random; the Transform must have children.</summary>
+	public static Transform GetRandomChild(this Transform tr)
+	{
+		return tr.GetChild(Random.Range(0, tr.childCount));
+	}
 }

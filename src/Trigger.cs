@@ -205,5 +205,5 @@ public class Trigger : NetworkBehaviour, IActivator
         }
     }
 
-    private static bool rule(PlayerController a) => !a.IsNotTargettableFlags(del: PlayerController.IgnoreNotTargettable.IsBeingDragged);
+    private static bool rule(PlayerController a) => !a.IsNotTargettableFlags(ignoreFlags: PlayerController.IgnoreNotTargettable.IsBeingDragged);
 }

@@ -53,7 +53,7 @@ public class VendingMachine : NetworkBehaviour
         if (!enabled) { return; }
         
         var currentOffering = offerings[index];
-        bool result = StaticInstanceNetworked<WorldServer>.Instance.TryTransaction(amount: currentOffering.cost);
+        bool result = StaticInstanceNetworked<WorldServer>.Instance.TryTransaction(cost: currentOffering.cost);
         if (result)
         {
             this.InvokeIn(successDelay, () =>
@@ -61,10 +61,10 @@ public class VendingMachine : NetworkBehaviour
                 Vector3 brokenPosition = ventTransform.position;
                 Quaternion brokenRotation = UnityEngine.Random.rotation;
                 SpawnManager.SpawnDroppedItemWithData(
-                    position: in brokenPosition,
-                    rotation: in brokenRotation,
-                    data: new ItemData(id: (byte)currentOffering.item, data: VENDING_MACHINE_ITEM_DATA),
-                    despawnTime: int.MaxValue, extraSpawningInformation: ventTransform.forward);
+                    pos: in brokenPosition,
+                    rot: in brokenRotation,
+                    itemData: new ItemData(itemIndex: (byte)currentOffering.item, data: VENDING_MACHINE_ITEM_DATA),
+                    uniqueIndex: int.MaxValue, extraData: ventTransform.forward);
             });
         }
         

@@ -11,10 +11,10 @@ public class VentManager : StaticInstance<VentManager>
     /// <summary>
     /// Snapshot of a vent transform's position and rotation at creation time.
     /// </summary>
-    public readonly struct VentPosition
+    public struct VentPosition
     {
-        public readonly Vector3 pos;
-        public readonly Quaternion rot;
+        public Vector3 pos;
+        public Quaternion rot;
 
         public VentPosition(Transform tr)
         {

@@ -420,7 +420,7 @@ public class YozgatConcert : NetworkBehaviour, IActivatable
         
         var pos = heartSpawnTransform.position;
         var rot = heartSpawnTransform.rotation;
-        SpawnManager.SpawnDroppedItem(in pos, in rot, new ItemData((byte)AllItems.Heart, ItemDataMeta.DefaultProperties), int.MaxValue);
+        SpawnManager.SpawnDroppedItem(in pos, in rot, new ItemData((byte)AllItems.MudurHeart, ItemDataMeta.DefaultProperties), int.MaxValue);
     }
     
     private IEnumerator SelectClosestZoomieAsTarget()

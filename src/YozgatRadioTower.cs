@@ -1,12 +1,11 @@
 using System.Collections;
 using DG.Tweening;
 using Mirror;
-using ReusableTween;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;
 using UnityEngine.Splines;
-using YozgatThink;
+using static YozgatThink;
 
 public class YozgatRadioTower : MonoBehaviour, IActivatable, IActivator
 {

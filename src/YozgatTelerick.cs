@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.Splines;
 using UnityEngine.Video;
-using YozgatThink;
+using static YozgatThink;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -319,7 +319,7 @@ public class YozgatTelerick : Drill, IPreventLoneliness
             //will we let him play with his toys? calm down dude! only if he is really a deano
             foreach (var player in PlayerController.AllPlayers)
             {
-                if (player.Inventory.Contains(AllItems.DeanoToy))
+                if (player.Inventory.Contains(AllItems.MudurHeart))
                 {
                     return true;
                 }
@@ -585,7 +585,7 @@ public class YozgatTelerick : Drill, IPreventLoneliness
                 string end = "firstmeet";
                 foreach (var player in PlayerController.AllPlayers)
                 {
-                    if (player.Inventory.Contains(AllItems.DeanoToy))
+                    if (player.Inventory.Contains(AllItems.MudurHeart))
                     {
                         end = "firstmeet_speedrun";
                         story.skipElevatorTrick = true;
@@ -613,7 +613,7 @@ public class YozgatTelerick : Drill, IPreventLoneliness
             //will we let him play with his toys? calm down dude! only if he is really a deano
             foreach (var player in PlayerController.AllPlayers)
             {
-                if (player.Inventory.Contains(AllItems.DeanoToy))
+                if (player.Inventory.Contains(AllItems.MudurHeart))
                 {
                     NetworkServer.SendToReady(new ObjectiveMessage
                     {

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Audio;

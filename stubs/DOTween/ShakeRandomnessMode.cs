@@ -1,0 +1,9 @@
+// Stand-in for DG.Tweening.ShakeRandomnessMode: how a shake picks its directions.
+namespace DG.Tweening
+{
+    public enum ShakeRandomnessMode
+    {
+        Full,
+        Harmonic,
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for UnityEngine.Splines.Spline: an open curve through its knots (evaluated in SplineUtility).
+using System.Collections.Generic;
+
+namespace UnityEngine.Splines
+{
+    public class Spline
+    {
+        internal readonly List<BezierKnot> knots = new List<BezierKnot>();
+
+        public Spline()
+        {
+        }
+
+        public Spline(IEnumerable<BezierKnot> knots)
+        {
+            this.knots.AddRange(knots);
+        }
+
+        public int Count => knots.Count;
+
+        public void Add(BezierKnot item)
+        {
+            knots.Add(item);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.Debug: log lines to the console; debug drawing does nothing (there is no view).
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+
+        public static void LogWarning(object message) => Console.WriteLine("[Warning] " + message);
+
+        public static void LogError(object message) => Console.Error.WriteLine("[Error] " + message);
+
+        public static void LogError(object message, Object context) => LogError(message);
+
+        public static void LogException(Exception exception) => Console.Error.WriteLine("[Exception] " + exception);
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
+        {
+        }
+    }
+}

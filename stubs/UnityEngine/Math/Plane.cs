@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.Plane: a plane by unit normal and distance from the origin.
+namespace UnityEngine
+{
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+
+        public Plane(Vector3 inNormal, float d)
+        {
+            normal = inNormal.normalized;
+            distance = d;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.AudioRolloffMode: how a source fades with distance.
+namespace UnityEngine
+{
+    public enum AudioRolloffMode
+    {
+        Logarithmic = 0,
+        Linear = 1,
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Gizmos: editor debug drawing; there is no scene view, so drawing does nothing.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawRay(Vector3 from, Vector3 direction)
+        {
+        }
+    }
+}

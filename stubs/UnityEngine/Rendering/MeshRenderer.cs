@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.MeshRenderer: the renderer of a mesh.
+namespace UnityEngine
+{
+    public class MeshRenderer : Renderer
+    {
+    }
+}

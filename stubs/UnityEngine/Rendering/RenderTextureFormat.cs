@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.RenderTextureFormat: pixel formats of render textures (Unity's values).
+namespace UnityEngine
+{
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        R16 = 28,
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.Texture: the base of textures, with size and sampling settings.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+}

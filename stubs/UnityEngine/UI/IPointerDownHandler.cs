@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.EventSystems.IPointerDownHandler: receives pointer down events.
+namespace UnityEngine.EventSystems
+{
+    public interface IPointerDownHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.EventSystems.PointerEventData: what a pointer event tells its handlers.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2,
+        }
+
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+
+        public InputButton button { get; set; }
+    }
+}
