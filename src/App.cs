@@ -209,7 +209,8 @@ public static class App
                         yield return null;
                     }
 
-                    OnPercentageChanged?.Invoke((float)(i + 1) / maxProgress);
+                    progress = i + 1;
+                    OnPercentageChanged?.Invoke(progress / maxProgress);
                 }
             }
 

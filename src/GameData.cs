@@ -70,10 +70,18 @@ public static class GameData
         return item;
     }
 
-    public static void AddCharacter(ITelvivanCharacter character) => characters.Add(character);
+    /// <summary>
+    /// A character is an explodable too, so explosions and mines find it in AllExplotanables.
+    /// </summary>
+    public static void AddCharacter(ITelvivanCharacter character)
+    {
+        characters.Add(character);
+        explotanables.Add(character);
+    }
 
     public static void RemoveCharacter(ITelvivanCharacter character)
     {
+        explotanables.Remove(character);
         if (characters.Remove(character))
         {
             OnCharacterRemoved?.Invoke(character);

@@ -48,6 +48,8 @@ public class InteractWithCorrectItem : NetworkBehaviour, IActivator, IInteractab
     private void TryOpenCmd(int hotbarIndex, NetworkConnectionToClient conn = null)
     {
         if (IsActivated) return;
+        // A command called in place on the host gets no sender filled in; the sender is the host's own client.
+        conn ??= NetworkServer.localConnection;
 
         var item = conn.identity.GetComponent<PlayerController>().Inventory.GetSlot(hotbarIndex);
 

@@ -2442,6 +2442,8 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
     #region ZORTING OBJECTS
     public static bool GetPlayerFromConnection(NetworkConnectionToClient conn, out PlayerController ply, bool makeSureTargettable = true)
     {
+        // A command called in place on the host gets no sender filled in; the sender is the host's own client.
+        conn ??= NetworkServer.localConnection;
         if (conn != null)
         {
             try

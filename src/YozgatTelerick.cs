@@ -244,6 +244,13 @@ public class YozgatTelerick : Drill, IPreventLoneliness
 
     private void HandleVisiblePlayers()
     {
+        //swap them
+        var tmp = previousVisiblePlayers;
+        // Swapping reuses both sets instead of allocating new ones each tick. Swapped first, so
+        // the older set is the one refilled and visiblePlayers holds this tick's players afterwards.
+        previousVisiblePlayers = visiblePlayers;
+        visiblePlayers = tmp;
+
         visiblePlayers.Clear();
         // Looks in a full 360 degree circle around the face, so the direction the face points does
         // not matter.
@@ -279,13 +286,6 @@ public class YozgatTelerick : Drill, IPreventLoneliness
             }
         }
 
-
-        //swap them
-        var tmp = previousVisiblePlayers;
-        // Swapping reuses both sets instead of allocating new ones each tick. The set cleared at
-        // the start of the next tick is the older one.
-        previousVisiblePlayers = visiblePlayers;
-        visiblePlayers = tmp;
 
         everybodyIsHere = !EntityUtils.TargettablePlayers(x => !x.IsNotTargettable)
             .Except(visiblePlayers).Any();

@@ -39,6 +39,17 @@ namespace Mirror
         {
         }
 
+        /// <summary>Mirror's UpdateScene: once the scene load it follows is done, the loading state ends.</summary>
+        public virtual void LateUpdate()
+        {
+            if (loadingSceneAsync != null && loadingSceneAsync.isDone)
+            {
+                NetworkServer.isLoadingScene = false;
+                NetworkClient.isLoadingScene = false;
+                loadingSceneAsync = null;
+            }
+        }
+
         public virtual void OnDestroy()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;

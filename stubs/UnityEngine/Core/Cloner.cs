@@ -206,11 +206,24 @@ namespace UnityEngine
             foreach (FieldInfo f in SerializedFields(obj.GetType()))
             {
                 Type t = f.FieldType;
-                if (f.DeclaringType.Assembly == engineAssembly || typeof(Object).IsAssignableFrom(t) || t.IsValueType || f.GetValue(obj) != null)
+                if (f.DeclaringType.Assembly == engineAssembly || typeof(Object).IsAssignableFrom(t) || (!t.IsValueType && f.GetValue(obj) != null))
                 {
                     continue;
                 }
-                if (t == typeof(string))
+                if (t.IsValueType)
+                {
+                    // A game struct's own strings and arrays are filled in place.
+                    if (t.Assembly != engineAssembly && !t.IsPrimitive && !t.IsEnum && depth < MaxDepth)
+                    {
+                        object value = f.GetValue(obj);
+                        if (value != null)
+                        {
+                            InitDefaults(value, depth + 1);
+                            f.SetValue(obj, value);
+                        }
+                    }
+                }
+                else if (t == typeof(string))
                 {
                     f.SetValue(obj, "");
                 }

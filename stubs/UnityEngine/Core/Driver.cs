@@ -31,6 +31,8 @@ namespace UnityEngine
             Input.Reset();
             Application.Reset();
             FrameTime = 1f / 60f;
+            Random.InitState(0);
+            Physics.gravity = new Vector3(0f, -9.81f, 0f);
             Mirror.StandIn.Reset();
             Steamworks.StandIn.Reset();
             DG.Tweening.StandIn.Reset();

@@ -219,12 +219,21 @@ namespace UnityEngine
             Dispose(go);
         }
 
-        /// <summary>OnDestroy for everything in the hierarchy that was awake, then marks it destroyed.</summary>
+        /// <summary>OnDestroy for everything in the hierarchy that was awake, then marks it destroyed. As in Unity, an
+        /// object's components all get OnDestroy before any of them is gone, so they can still reach their siblings.</summary>
         static void Dispose(GameObject go)
         {
-            foreach (Component c in go.components.ToArray())
+            Component[] all = go.components.ToArray();
+            foreach (Component c in all)
             {
-                Dispose(c);
+                if (!c.destroyed && c.awakeCalled)
+                {
+                    Send(c, "OnDestroy");
+                }
+            }
+            foreach (Component c in all)
+            {
+                Dispose(c, false);
             }
             foreach (Transform child in go.transform.children.ToArray())
             {
@@ -233,13 +242,13 @@ namespace UnityEngine
             go.destroyed = true;
         }
 
-        static void Dispose(Component c)
+        static void Dispose(Component c, bool message = true)
         {
             if (c.destroyed)
             {
                 return;
             }
-            if (c.awakeCalled)
+            if (message && c.awakeCalled)
             {
                 Send(c, "OnDestroy");
             }

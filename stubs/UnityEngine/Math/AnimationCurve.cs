@@ -24,9 +24,10 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
+        /// <summary>A curve with no keys (as a serialized curve left unset) gives 0.</summary>
         public float Evaluate(float time)
         {
-            if (keys.Length == 0)
+            if (keys == null || keys.Length == 0)
             {
                 return 0f;
             }

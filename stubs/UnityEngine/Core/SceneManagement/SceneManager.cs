@@ -8,9 +8,9 @@ namespace UnityEngine.SceneManagement
     /// <summary>
     /// A scene's content is the objects its registered builder creates; they get Awake/OnEnable once the builder is
     /// done, as a loaded scene's objects do. An unregistered name loads an empty scene. As in Unity, a scene asked
-    /// for is valid at once but loaded later: LoadScene at the start of the next frame; LoadSceneAsync reaches
-    /// progress 0.9 on the next frame and completes on the one after; an unload completes on the next frame; async
-    /// operations run one after another. A scene's path is its name.
+    /// for is valid at once but loaded later: LoadScene at the start of the next frame, which then finishes every
+    /// pending operation too; LoadSceneAsync reaches progress 0.9 on the next frame and completes on the one after; an
+    /// unload completes on the next frame; async operations run one after another. A scene's path is its name.
     /// </summary>
     public static class SceneManager
     {
@@ -20,6 +20,7 @@ namespace UnityEngine.SceneManagement
             internal SceneData scene;
             internal LoadSceneMode mode;
             internal bool load;
+            internal int order = ++asked;
         }
 
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
@@ -27,6 +28,8 @@ namespace UnityEngine.SceneManagement
         static readonly List<SceneData> scenes = new List<SceneData>();
         static readonly Queue<Operation> operations = new Queue<Operation>();
         static readonly Queue<Operation> loads = new Queue<Operation>();
+        /// <summary>How many scene operations were asked for (their order).</summary>
+        static int asked;
         static SceneData active;
         static SceneData building;
         internal static SceneData DontDestroyScene;
@@ -172,9 +175,19 @@ namespace UnityEngine.SceneManagement
         /// <summary>Called by Engine at the start of each frame: moves the first pending operation on.</summary>
         internal static void AdvanceOperations()
         {
-            while (loads.Count > 0)
+            // As in Unity, a frame with a LoadScene to do finishes every scene operation asked for so far, in the order asked.
+            int last = asked;
+            bool forced = loads.Count > 0;
+            while (loads.Count > 0 || forced && operations.Count > 0 && operations.Peek().order <= last)
             {
-                CompleteLoad(loads.Dequeue());
+                if (loads.Count > 0 && (operations.Count == 0 || loads.Peek().order < operations.Peek().order))
+                {
+                    CompleteLoad(loads.Dequeue());
+                }
+                else
+                {
+                    Finish(operations.Dequeue());
+                }
             }
             if (operations.Count == 0)
             {
@@ -186,7 +199,11 @@ namespace UnityEngine.SceneManagement
                 next.op.progress = 0.9f;
                 return;
             }
-            operations.Dequeue();
+            Finish(operations.Dequeue());
+        }
+
+        static void Finish(Operation next)
+        {
             if (next.load)
             {
                 CompleteLoad(next);

@@ -1,0 +1,160 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class J28_PuzzleLogicTests
+    {
+        public J28_PuzzleLogicTests() => TestWorld.Fresh();
+
+        static T Pad<T>(string combo) where T : Keypad
+        {
+            var go = new GameObject("Keypad");
+            go.SetActive(false);
+            var pad = go.AddComponent<T>();
+            pad.Set("keypadCombo", combo).Set("panelMesh", go.AddComponent<MeshRenderer>())
+                .Set("keypadDisplayText", go.Child<TMP_Text>("Display")).Set("audioSource", go.AddComponent<AudioSource>());
+            go.SetActive(true);
+            return pad;
+        }
+
+        static string Display(Keypad pad) => ((TMP_Text)pad.Get("keypadDisplayText")).text;
+
+        static void Type(Keypad pad, string keys)
+        {
+            foreach (char c in keys)
+            {
+                pad.AddInput(c.ToString());
+            }
+            pad.AddInput("enter");
+        }
+
+        static (PuzzleDoor door, Animator anim) Door(bool opensOnce)
+        {
+            var go = T10.Net("Door");
+            go.SetActive(false);
+            var door = go.AddComponent<PuzzleDoor>();
+            var anim = go.AddComponent<Animator>();
+            door.Set("anim", anim).Set("opensOnce", opensOnce);
+            return (door, anim);
+        }
+
+        static void Connect<TConnector>(PuzzleDoor door, params Keypad[] pads) where TConnector : MonoBehaviour
+        {
+            var go = new GameObject("Connector");
+            go.SetActive(false);
+            go.AddComponent<TConnector>().Set("activators", pads.Select(T10.Ref<IActivator>).ToArray())
+                .Set("activatables", new[] { T10.Ref<IActivatable>(door) });
+            go.SetActive(true);
+        }
+
+        static bool Opened(Animator anim) => anim.GetCurrentAnimatorStateInfo(0).IsName("Open");
+
+        [Fact]
+        public void J28_Keypads_GrantAccess_ConnectorOpensTheDoor_OnlyWhenAllAreActive()
+        {
+            var (door, anim) = Door(false);
+            Keypad digits = Pad<Keypad>("1234");
+            Keypad colours = Pad<ColoredKeypad>("rgby");
+            Connect<PuzzleConnector>(door, digits, colours);
+            T10.StartServer();
+
+            Type(digits, "1234");
+            Assert.Equal("Granted", Display(digits));
+            Assert.True(digits.IsActivated);
+            Assert.False(Opened(anim));
+
+            colours.AddInput("r");
+            colours.AddInput("g");
+            Assert.Equal("<color=white>[<color=red>■</color><color=green>■</color>●●]</color>", Display(colours));
+            colours.AddInput("b");
+            colours.AddInput("y");
+            colours.AddInput("enter");
+            Assert.True(Opened(anim));
+        }
+
+        [Fact]
+        public void J28_Keypad_Denied_IgnoresInputWhileShown_ThenResets_GrantLocks()
+        {
+            Keypad pad = Pad<Keypad>("12");
+            int activations = 0;
+            pad.OnActivate += () => activations++;
+            Type(pad, "13");
+            Assert.Equal("Denied", Display(pad));
+            pad.AddInput("1");
+            Assert.Equal("Denied", Display(pad));
+            Driver.RunFor(1.1f);
+            Assert.Equal("", Display(pad));
+            Assert.Equal(0, activations);
+
+            Type(pad, "12");
+            Driver.RunFor(1.1f);
+            pad.AddInput("9");
+            Assert.Equal("Granted", Display(pad));
+            Assert.Equal(1, activations);
+        }
+
+        [Theory]
+        [InlineData(false, "Close")]
+        [InlineData(true, "Open")]
+        public void J28_PuzzleDoor_TogglesOrStaysOpen_WithAnyConnector(bool opensOnce, string second)
+        {
+            var (door, anim) = Door(opensOnce);
+            Keypad a = Pad<Keypad>("1"), b = Pad<Keypad>("2");
+            Connect<PuzzleConnectorAny>(door, a, b);
+            T10.StartServer();
+            Type(b, "2");
+            Assert.True(Opened(anim));
+            door.Activate();
+            Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName(second));
+        }
+
+        [Fact]
+        public void J28_ActivateByHit_AcceptsOnlyItsDamageTypes_IgnoresHitsWhileActive_ThenRearms()
+        {
+            var go = T10.Net("Target");
+            var target = go.AddComponent<ActivateByHit>();
+            target.Set("acceptedDamageTypes", new[] { DamageType.Boxing });
+            target.deactivateIn = new Optional<float>(1f);
+            int activations = 0;
+            target.OnActivate += () => activations++;
+            T10.StartServer();
+
+            Assert.False(target.ExplotanoOnServer(Vector3.zero, 1f));
+            target.OnBoxedOnServer(Vector3.zero, Vector3.forward, 1f);
+            target.OnBoxedOnServer(Vector3.zero, Vector3.forward, 1f);
+            Assert.True(target.IsActivated);
+            Assert.Equal(1, activations);
+            Driver.RunFor(1.1f);
+            Assert.False(target.IsActivated);
+        }
+
+        [Fact]
+        public void J28_Tourniquet_OpensOnCard_ReclosesTurningTheRotor()
+        {
+            var go = T10.Net("Turnstile");
+            go.SetActive(false);
+            var gate = go.AddComponent<Tourniquet>();
+            var card = go.Child<InteractWithCorrectItem>("Card");
+            var trigger = go.Child<ClientsideTrigger>("Pass");
+            var barrier = go.Child("Barrier");
+            var rotor = go.Child("Rotor").transform;
+            gate.Set("cardInsert", card).Set("barrier", barrier).Set("trigger", trigger).Set("rotator", rotor)
+                .Set("lcdScreen", go.AddComponent<MeshRenderer>()).Set("startActive", true)
+                .Set("rotationCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            T10.Sounds();
+            T10.StartServer();
+
+            gate.Activate();
+            Assert.False(barrier.activeSelf);
+            Assert.True(trigger.gameObject.activeSelf);
+            gate.Reclose();
+            Driver.RunFor(0.6f);
+            Assert.True(barrier.activeSelf);
+            Assert.False(trigger.gameObject.activeSelf);
+            Assert.Equal(-120f, rotor.eulerAngles.z - 360f, 1);
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using Mirror;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Tests
+{
+    public class J29_TriggersAndRandomTests
+    {
+        public J29_TriggersAndRandomTests() => TestWorld.Fresh();
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J29_Trigger_ActivatesOnEntry_DeactivatesWhenNobodyTargettableIsInside(bool everybody)
+        {
+            PlayerController me = T10.Host().Local;
+            var go = T10.Net("Trigger");
+            go.SetActive(false);
+            var trigger = go.AddComponent<Trigger>();
+            trigger.Set("activateWhenEverybodyAliveIsInside", everybody);
+            trigger.OnEnteredServer = new UnityEvent<PlayerController>();
+            trigger.OnExitedServer = new UnityEvent<PlayerController>();
+            go.SetActive(true);
+            NetworkServer.Spawn(go);
+            int activations = 0;
+            trigger.OnActivate += () => activations++;
+            var body = me.GetComponent<CharacterController>();
+
+            Driver.Send(go, "OnTriggerEnter", body);
+            Assert.True(trigger.IsActivated);
+            Driver.Send(go, "OnTriggerEnter", body);
+            Assert.Equal(1, activations);
+            Driver.Send(go, "OnTriggerExit", body);
+            Assert.False(trigger.IsActivated);
+        }
+
+        [Fact]
+        public void J29_RandomSynced_PicksFromASeed_AJoinerGetsTheSamePick_ActivateGivesTheNext()
+        {
+            RandomTransform Make(out System.Collections.Generic.List<int> picks)
+            {
+                var go = T10.Net("Random");
+                go.SetActive(false);
+                var random = go.AddComponent<RandomTransform>();
+                var list = new System.Collections.Generic.List<int>();
+                var items = new Transform[5];
+                for (int i = 0; i < items.Length; i++)
+                {
+                    items[i] = go.Child("Item" + i).transform;
+                }
+                var byIndex = new UnityEvent<int>();
+                byIndex.AddListener(list.Add);
+                random.Set("items", items).Set("selectedCombination", new UnityEvent<Transform>()).Set("selectedCombinationIndex", byIndex);
+                go.SetActive(true);
+                picks = list;
+                return random;
+            }
+            T10.StartServer();
+            RandomTransform server = Make(out var serverPicks);
+            NetworkServer.Spawn(server.gameObject);
+            server.Activate();
+            server.Activate();
+            Assert.Equal(3, serverPicks.Count);
+
+            // What a joiner's client gets in the object's initial state.
+            RandomTransform joiner = Make(out var joinerPicks);
+            joiner.Set("invokeInStart", false);
+            var writer = new NetworkWriter();
+            server.OnSerialize(writer, true);
+            joiner.OnDeserialize(new NetworkReader(writer.ToArray()), true);
+            Assert.Empty(joinerPicks);
+            joiner.Activate();
+            joiner.Activate();
+            Assert.Equal(serverPicks.GetRange(1, 2), joinerPicks);
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+namespace Tests
+{
+    public class J30_SeatsLadderRideTests
+    {
+        readonly PlayerController me;
+
+        public J30_SeatsLadderRideTests()
+        {
+            TestWorld.Fresh();
+            me = T10.Host().Local;
+        }
+
+        public static ForceLook Seat(Vector3 at)
+        {
+            var go = T10.Net("Seat");
+            go.SetActive(false);
+            var seat = go.AddComponent<ForceLook>();
+            seat.Set("constraintTransform", go.Child("View").transform).Set("OnOccupiedStateChange", new UnityEvent<bool>());
+            seat.OnStartedOccupied = new UnityEvent();
+            seat.OnStoppedOccupied = new UnityEvent();
+            seat.OnStartedOccupiedServer = new UnityEvent<ITelvivanCharacter>();
+            seat.OnStoppedOccupiedServer = new UnityEvent();
+            go.transform.position = at;
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+            return seat;
+        }
+
+        [Fact]
+        public void J30_Seat_GivesTheOccupierAConstraint_OnlyTheOccupierReleases()
+        {
+            ForceLook seat = Seat(me.Position + Vector3.forward);
+            ITelvivanCharacter occupier = null;
+            seat.OnStartedOccupiedServer.AddListener(c => occupier = c);
+            Assert.False(seat.CanInteract(me));
+            seat.transform.rotation = Quaternion.LookRotation(Vector3.back);
+            Assert.True(seat.CanInteract(me));
+
+            seat.Interact(me);
+            Assert.Same(me, occupier);
+            Assert.Equal(seat.ConstraintTransform, me.ConstraintClient.Value);
+            Assert.Same(seat, me.Interaction.ForceInteractable);
+            Assert.False(seat.CanInteract(me));
+            var other = new GameObject("Other");
+            other.SetActive(false);
+            Assert.False(seat.SetOccuppier(other.AddComponent<SkinwalkerBrainless>()));
+
+            Driver.RunFor(0.6f);
+            seat.Interact(me);
+            Assert.False(me.ConstraintClient.Enabled);
+            Assert.Null(seat.OccupierServer);
+        }
+
+        [Fact]
+        public void J30_Ladder_ForwardClimbsToTheTop_AndDismounts()
+        {
+            var go = new GameObject("Ladder");
+            var ladder = go.AddComponent<Ladder>();
+            Transform Point(string name, Vector3 at)
+            {
+                var t = go.Child(name).transform;
+                t.position = at;
+                return t;
+            }
+            ladder.Set("start", Point("Start", Vector3.zero)).Set("startFinal", Point("StartFinal", new Vector3(0f, 0f, -1f)))
+                .Set("end", Point("End", new Vector3(0f, 4f, 0f))).Set("endFinal", Point("EndFinal", new Vector3(0f, 4f, 1f)));
+            ladder.Interact(me);
+            Driver.SetAxis("VerticalMovement", 1f);
+            Driver.RunFor(1f);
+            Assert.InRange(me.Position.y, 2f, 4f);
+            Assert.True(Driver.RunUntil(() => Vector3.Distance(me.Position, new Vector3(0f, 4f, 1f)) < 0.01f, 90));
+        }
+
+        [Theory]
+        [InlineData(true, 50f, 70.711f)]
+        [InlineData(false, 12f, 8f)]
+        public void J30_Trampoline_LaunchesTheCharacterUp_AndSetsItsXZ(bool fixedXZ, float minY, float speedXZ)
+        {
+            var pad = new GameObject("Trampoline");
+            var trampoline = pad.AddComponent<Tramboline>();
+            trampoline.Set("min", minY).Set("trambolineClips", new AudioClipMultiple { clips = new AudioClip[0] });
+            if (!fixedXZ)
+            {
+                trampoline.Set("xzVelocity", Vector3.zero).Set("playerXZVelocityMultiplier", new Optional<float>(4f))
+                    .Set("playerXZVelocityMin", 1f).Set("playerXZVelocityMax", 8f);
+            }
+            var trigger = pad.Child<TrambolineTrigger>("Trigger");
+            trigger.OnEntered = new UnityEvent<ITrambolinable>();
+            trigger.OnEntered.AddListener(trampoline.OnTrambolinableEntered);
+            me.XZVelocity = new Vector3(3f, 0f, 0f);
+            me.YVelocity = -5f;
+
+            Driver.Send(trigger.gameObject, "OnTriggerEnter", me.GetComponent<CharacterController>());
+            Assert.Equal(minY, me.YVelocity);
+            Assert.Equal(speedXZ, me.XZVelocity.magnitude, 3);
+            Assert.False(me.data.isGrounded);
+        }
+    }
+}
