@@ -330,6 +330,15 @@ public class Basketball : NetworkBehaviour
     [ClientRpc]
     private void OnScoredRpc(bool team1, int scoreToAdd)
     {
+        int score = team1 ? team1Score += scoreToAdd : team2Score += scoreToAdd;
+        source.PlayOneShot(scoreToAdd == 1 ? basketOnePointClip : scoreToAdd == 2 ? basketTwoPointsClip : basketThreePointsClip);
+        // Scoreboard and winner particles 0 belong to team 1, 1 to team 2.
+        scoreboards[team1 ? 0 : 1].Visualize(score);
+        if (score >= winThreshold)
+        {
+            winnerParticles[team1 ? 0 : 1].SetActive(true);
+            ResetGame();
+        }
     }
 
     private int CalculatePointsToAdd(float distanceSqr)

@@ -105,7 +105,7 @@ public class BasketballThrowTrigger : MonoBehaviour, IInteractable
     /// </summary>
     private float CalculateRealPower(float power)
     {
-        return Mathf.Lerp(minPower, maxPower, Mathf.PingPong(power, .5f));
+        return Mathf.Lerp(minPower, maxPower, Mathf.PingPong(power, .5f) * 2);
     }
 
     #region Network Lateupdate Related Stuff

@@ -92,10 +92,10 @@ public class ChristmasGift : NetworkBehaviour
         // give RandomItem and the rest give Money.
         float randomGift = maxGiftBias * UnityEngine.Random.value;
         float currentBias = 0;
-        for (int i = min, len = GIFT_BIASES.Length; i < len; i++)
+        for (int i = 0, len = GIFT_BIASES.Length; i < len; i++)
         {
             currentBias += GIFT_BIASES[i];
-            if (randomGift <= currentBias)
+            if (i >= min && randomGift <= currentBias)
             {
                 return (GiftType) i;
             }

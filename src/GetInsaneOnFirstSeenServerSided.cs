@@ -59,10 +59,11 @@ public class GetInsaneOnFirstSeenServerSided : MonoBehaviour
 
     private void Awake()
     {
+        // Disabled before subscribing: a client that has already started enables it at once.
+        enabled = false;
+
         MultiplayerNetworkManager.OnClientStart.SubscribeToEvent(OnClientStart);
         MultiplayerNetworkManager.OnServerStop += OnServerStop;
-
-        enabled = false;
     }
 
     /// <summary>

@@ -290,7 +290,7 @@ public class SpawnManager : StaticInstance<SpawnManager>
 
     public static Mi SpawnMi(in Vector3 point)
     {
-        var instance = Instantiate(Pool.miPrefab);
+        var instance = Instantiate(Pool.miPrefab, point, Quaternion.identity);
         NetworkServer.Spawn(instance.gameObject);
         return instance;
     }

@@ -26,40 +26,33 @@ namespace Tests
             int returned = 0;
             Action onReturned = () => returned++;
             App.OnReturnedToMainMenu += onReturned;
-            try
+            Program.Boot();
+            Driver.RunFor(1f);
+
+            Assert.True(Loaded(App.SCENE_SPLASHSCREEN) && Loaded(App.SCENE_INIT) && !Loaded(App.SCENE_MAIN_MENU));
+            Assert.False(SteamManager.Initialized);
+            Assert.Equal(1, InitUI.PopupManager.GetPopupCount);
+            Assert.Equal("english", LocalizationSystem.CurrentLocalizationName);
+            foreach (string save in new[] { "settings", "finished", "enemiesseen" })
             {
-                Program.Boot();
-                Driver.RunFor(1f);
-
-                Assert.True(Loaded(App.SCENE_SPLASHSCREEN) && Loaded(App.SCENE_INIT) && !Loaded(App.SCENE_MAIN_MENU));
-                Assert.False(SteamManager.Initialized);
-                Assert.Equal(1, InitUI.PopupManager.GetPopupCount);
-                Assert.Equal("english", LocalizationSystem.CurrentLocalizationName);
-                foreach (string save in new[] { "settings", "finished", "enemiesseen" })
-                {
-                    Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, save + ".json")), save);
-                }
-                Assert.True(App.INIT_FROM_MAIN_MENU);
-                Assert.IsType<Scenes.SteamTransport>(Transport.active);
-                Assert.Same(GameData.DefaultAvatar, App.GetAvatarMayBeUnknown(new CSteamID(7)));
-                Assert.False(App.loadedAvatars.ContainsKey(7));
-
-                Driver.RunFor((float)Scenes.SplashLength);
-                Assert.False(Loaded(App.SCENE_SPLASHSCREEN));
-                Assert.Equal(App.SCENE_MAIN_MENU, SceneManager.GetActiveScene().name);
-                Assert.NotNull(MainMenuManager.Instance);
-                Assert.Equal(1, returned);
-                Assert.False(Driver.QuitRequested);
-
-                // The popup answers itself 15 s after it was raised.
-                Driver.RunFor(15f - 1f - (float)Scenes.SplashLength + 0.1f);
-                Assert.True(Driver.QuitRequested);
-                Assert.Equal(0, InitUI.PopupManager.GetPopupCount);
+                Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, save + ".json")), save);
             }
-            finally
-            {
-                App.OnReturnedToMainMenu -= onReturned;
-            }
+            Assert.True(App.INIT_FROM_MAIN_MENU);
+            Assert.IsType<Scenes.SteamTransport>(Transport.active);
+            Assert.Same(GameData.DefaultAvatar, App.GetAvatarMayBeUnknown(new CSteamID(7)));
+            Assert.False(App.loadedAvatars.ContainsKey(7));
+
+            Driver.RunFor((float)Scenes.SplashLength);
+            Assert.False(Loaded(App.SCENE_SPLASHSCREEN));
+            Assert.Equal(App.SCENE_MAIN_MENU, SceneManager.GetActiveScene().name);
+            Assert.NotNull(MainMenuManager.Instance);
+            Assert.Equal(1, returned);
+            Assert.False(Driver.QuitRequested);
+
+            // The popup answers itself 15 s after it was raised.
+            Driver.RunFor(15f - 1f - (float)Scenes.SplashLength + 0.1f);
+            Assert.True(Driver.QuitRequested);
+            Assert.Equal(0, InitUI.PopupManager.GetPopupCount);
         }
 
         [Fact]
@@ -107,16 +100,9 @@ namespace Tests
             int returned = 0;
             Action onReturned = () => returned++;
             App.OnReturnedToMainMenu += onReturned;
-            try
-            {
-                App.LoadSceneAndUnloadOther(runner, new[] { App.SCENE_MAIN_MENU, "Test", App.SCENE_PLAYERS }, new[] { "Test" }, true,
-                    (scene, _) => reported.Add(scene + (marker != null ? " kept" : " gone")), () => completedAt = Time.time, progress.Add, 1f);
-                Driver.RunFor(2f);
-            }
-            finally
-            {
-                App.OnReturnedToMainMenu -= onReturned;
-            }
+            App.LoadSceneAndUnloadOther(runner, new[] { App.SCENE_MAIN_MENU, "Test", App.SCENE_PLAYERS }, new[] { "Test" }, true,
+                (scene, _) => reported.Add(scene + (marker != null ? " kept" : " gone")), () => completedAt = Time.time, progress.Add, 1f);
+            Driver.RunFor(2f);
 
             Assert.Equal(new[] { "Test kept" }, reported);
             Assert.Equal(progress.OrderBy(p => p), progress);

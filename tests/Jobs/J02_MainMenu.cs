@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using Mirror;
 using Steamworks;
 using TMPro;
@@ -33,11 +31,9 @@ namespace Tests
             // What the game reads in play besides the boot: the rest of the in-game UI and the player prefab.
             var hud = StaticInstance<InGameUI>.Instance;
             hud.gameObject.SetActive(false);
-            var hotbar = (InventoryUI)TestWorld.Get(TestWorld.Fill(hud, 2), "inventory");
-            TestWorld.Set(hotbar, "slotIcons", TestWorld.Parts<Image>(hotbar.gameObject, 5));
-            TestWorld.Set(hotbar, "slotSelections", Array.ConvertAll(TestWorld.Parts<Transform>(hotbar.gameObject, 5), t => t.gameObject));
+            TestWorld.Hud(TestWorld.Fill(hud, 2));
             hud.gameObject.SetActive(true);
-            NetworkManager.singleton.playerPrefab = (GameObject)typeof(TestWorld).GetMethod("PlayerPrefab", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            NetworkManager.singleton.playerPrefab = TestWorld.PlayerPrefab();
             return MainMenuManager.Instance;
         }
 

@@ -93,7 +93,7 @@ namespace Tests
             PlayerController p = PlayerWorld.Play().Local;
             if (state == "paranoid")
             {
-                PlayerWorld.OnMap();
+                TestWorld.OnMap();
                 p.Syncer.AddParanoiaPleaseCmd(10f);
             }
             else if (state == "sticky")

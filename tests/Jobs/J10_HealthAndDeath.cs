@@ -19,7 +19,7 @@ namespace Tests
         {
             PlayerController p = PlayerWorld.Play().Local;
             Assert.False(p.TakeDamageOnServer(Hit(50)));
-            PlayerWorld.OnMap();
+            TestWorld.OnMap();
             int died = 0;
             Action<PlayerController> onDied = x => died++;
             PlayerController.OnPlayerDied += onDied;
@@ -50,7 +50,7 @@ namespace Tests
         public void J10_RespawnGivesTwoSecondsOfInvulnerability()
         {
             PlayerController p = PlayerWorld.Play().Local;
-            PlayerWorld.OnMap();
+            TestWorld.OnMap();
             p.Inventory.ClearInventory();
             p.RespawnOnServer();
             Assert.Equal(9, p.Inventory.GetSlot(4).itemIndex);
@@ -68,7 +68,7 @@ namespace Tests
         public void J10_FirstLethalHitMaySendToTheBackrooms(bool lucky)
         {
             PlayerController p = PlayerWorld.Play().Local;
-            PlayerWorld.OnMap();
+            TestWorld.OnMap();
             var backrooms = new GameObject("Backrooms").AddComponent<BackroomsManager>();
             backrooms.spawnPointsParent = new GameObject("Spawns").transform;
             for (int i = 0; i < 3; i++)

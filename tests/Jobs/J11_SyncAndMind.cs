@@ -15,7 +15,7 @@ namespace Tests
         static void Snapshot(PlayerController p, Vector3 pos, float yaw, bool grounded)
         {
             var data = new PlayerMoveData { position = pos, yaw = yaw, isGrounded = grounded };
-            PlayerWorld.Cmd(p.Syncer, "SendToServerCmd", new PlayerSyncData(PlayerInput.None, data, null));
+            p.Syncer.Call("SendToServerCmd", new PlayerSyncData(PlayerInput.None, data, null));
         }
 
         [Fact]
@@ -54,7 +54,7 @@ namespace Tests
             Driver.RunFor(1.1f);
             Assert.Equal(100f, p.Syncer.Sanity);
 
-            PlayerWorld.OnMap();
+            TestWorld.OnMap();
             var gib = Driver.Prefab("Gib");
             gib.AddComponent<MeshFilter>();
             TestWorld.Set(TestWorld.Scene<BloodManager>("BloodManager"), "gibPrefab", gib.AddComponent<Gib>());
@@ -78,7 +78,7 @@ namespace Tests
             HostedGame game = PlayerWorld.Play();
             PlayerController me = game.Local;
             PlayerController bob = game.Join(76561198000000002, "Bob");
-            PlayerWorld.OnMap();
+            TestWorld.OnMap();
             int alone = 0;
             me.Syncer.OnBecomeAlone += () => alone++;
             Assert.False(me.Syncer.IsAlone);

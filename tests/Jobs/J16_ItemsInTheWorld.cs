@@ -19,7 +19,6 @@ namespace Tests
             ItemWorld.RegisterItems();
             pool = ItemWorld.Spawner();
             ItemWorld.Sounds();
-            WorldServer.ChaosValueNormalized = 0f;
             WorldServer.OnSoundHeard += noises.Add;
         }
 
@@ -69,7 +68,7 @@ namespace Tests
             Assert.True(other.Inventory.Contains(AllItems.Saw));
             Assert.False(game.Local.Inventory.Contains(AllItems.Saw));
 
-            ItemWorld.Language("ingame_inventoryfull");
+            TestWorld.Language("ingame_inventoryfull");
             DroppedItem guitar = SpawnManager.SpawnDroppedItem(Vector3.zero, Quaternion.identity, new ItemData((byte)AllItems.Guitar, 0));
             for (int i = 0; i < 4; i++)
             {

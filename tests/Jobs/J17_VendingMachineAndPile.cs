@@ -15,10 +15,7 @@ namespace Tests
         public J17_VendingMachineAndPileTests()
         {
             TestWorld.Fresh();
-            game = TestWorld.Host();
-            ItemWorld.RegisterItems();
-            ItemWorld.Spawner();
-            ItemWorld.Sounds();
+            game = ItemWorld.Play();
             world = ItemWorld.World();
             WorldServer.OnSoundHeard += noises.Add;
         }
@@ -106,7 +103,7 @@ namespace Tests
         [Fact]
         public void UnlimitedPile_PutsItsItemInTheHotbarOncePerPerson()
         {
-            ItemWorld.Language("ingame_alreadyhas", "ingame_inventoryfull");
+            TestWorld.Language("ingame_alreadyhas", "ingame_inventoryfull");
             var pile = Pile();
             pile.Interact(game.Local);
 
@@ -124,7 +121,7 @@ namespace Tests
         [Fact]
         public void UnlimitedPile_RefusesAFullInventory()
         {
-            ItemWorld.Language("ingame_alreadyhas", "ingame_inventoryfull");
+            TestWorld.Language("ingame_alreadyhas", "ingame_inventoryfull");
             var pile = Pile();
             for (int i = 0; i < 4; i++)
             {

@@ -12,10 +12,7 @@ namespace Tests
         public J18_HandItemsTests()
         {
             TestWorld.Fresh();
-            game = TestWorld.Host();
-            ItemWorld.RegisterItems();
-            ItemWorld.Spawner();
-            ItemWorld.Sounds();
+            game = ItemWorld.Play();
         }
 
         [Fact]
@@ -81,7 +78,7 @@ namespace Tests
         public void Consumable_PressConsumesOnceAndAnEmptyServerSlotIsNotConsumed()
         {
             var drink = ItemWorld.Hand<SanityConsumableItem>(Local, AllItems.YeniRaki);
-            TestWorld.Set(drink, "consumeClip", ItemWorld.Clip());
+            TestWorld.Set(drink, "consumeClip", TestWorld.Clip("clip"));
             Local.Syncer.Sanity = 50f;
             Local.Inventory.AddItem(0, (byte)AllItems.YeniRaki);
             Local.Inventory.AddItem(1, (byte)AllItems.YeniRaki);
@@ -92,7 +89,7 @@ namespace Tests
             var sounds = Object.FindObjectsByType<AudioVfx>(FindObjectsSortMode.None).Length;
             Assert.Equal(1, sounds);
 
-            typeof(ConsumableItem).GetMethod("ConsumeCmd", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(drink, new object[] { 0 });
+            drink.Call("ConsumeCmd", 0);
             Assert.Equal(1, Local.Inventory.Count(AllItems.YeniRaki));
             Assert.Equal(sounds, Object.FindObjectsByType<AudioVfx>(FindObjectsSortMode.None).Length);
         }

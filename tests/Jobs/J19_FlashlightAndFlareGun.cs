@@ -12,17 +12,14 @@ namespace Tests
         public J19_FlashlightAndFlareGunTests()
         {
             TestWorld.Fresh();
-            game = TestWorld.Host();
-            ItemWorld.RegisterItems();
-            ItemWorld.Spawner();
-            ItemWorld.Sounds();
+            game = ItemWorld.Play();
         }
 
         [Fact]
         public void J19_FlashlightTogglesItsLightEveryFifthOfASecondWhileHeld()
         {
             var flashlight = ItemWorld.Hand<FlashlightItem>(Local, AllItems.Flashlight);
-            TestWorld.Set(flashlight, "clickClip", ItemWorld.Clip());
+            TestWorld.Set(flashlight, "clickClip", TestWorld.Clip("clip"));
             var light = ((Light)TestWorld.Get(flashlight, "lightPointer")).gameObject;
             Local.Inventory.AddItem(0, (byte)AllItems.Flashlight);
             Assert.False(light.activeSelf);
@@ -51,7 +48,7 @@ namespace Tests
         [Fact]
         public void FlareGun_ReloadsWithAShellThenFiresABurningFlare()
         {
-            ItemWorld.Language("sa");
+            TestWorld.Language("sa");
             ItemWorld.Networked<SpawnManagerNetworked>("SpawnManagerNetworked");
             ItemWorld.Hand<FlareGunItem>(Local, AllItems.FlareGun);
             Local.Inventory.AddItem(0, (byte)AllItems.FlareGun);

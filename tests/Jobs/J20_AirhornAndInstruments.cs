@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Music = InstrumentItem.InstrumentMusic;
 
 namespace Tests
 {
-    public class J20_AirhornAndInstrumentsTests : System.IDisposable
+    public class J20_AirhornAndInstrumentsTests
     {
         readonly HostedGame game;
         readonly List<EnemyHearableSoundData> noises = new List<EnemyHearableSoundData>();
@@ -16,16 +15,11 @@ namespace Tests
         public J20_AirhornAndInstrumentsTests()
         {
             TestWorld.Fresh();
-            InstrumentItem.syncedMusics.Clear();
             game = TestWorld.Host();
             ItemWorld.RegisterItems();
             ItemWorld.Sounds();
             WorldServer.OnSoundHeard += noises.Add;
         }
-
-        /// Leaves as the game does (the host stops, its players go, then the scenes), so a held instrument
-        /// is put away while the UI still exists.
-        public void Dispose() => game.Manager.StopHost();
 
         [Fact]
         public void J20_AirhornBlastsTwoNoisesAndTheHornEveryPointSevenSeconds()
@@ -48,7 +42,7 @@ namespace Tests
         {
             var guitar = ItemWorld.Hand<InstrumentItem>(Local, AllItems.Guitar);
             TestWorld.Set(guitar, "instrumentType", InstrumentItem.InstrumentType.Guitar);
-            TestWorld.Set(guitar, "instrumentClips", new[] { ItemWorld.Clip(), ItemWorld.Clip(), ItemWorld.Clip() });
+            TestWorld.Set(guitar, "instrumentClips", new[] { TestWorld.Clip("clip"), TestWorld.Clip("clip"), TestWorld.Clip("clip") });
             TestWorld.Set(guitar, "minIntensity", 0.5f);
             Local.Inventory.AddItem(0, (byte)AllItems.Guitar);
             Driver.Step();
@@ -108,13 +102,12 @@ namespace Tests
         public void Instrument_ConcertPartNeedsItsEntryAndIsNotStoppedByClick()
         {
             var guitar = Guitar();
-            MethodInfo play = typeof(InstrumentItem).GetMethod("IWantToPlayMusicCmd", BindingFlags.Instance | BindingFlags.NonPublic);
-            play.Invoke(guitar, new object[] { Music.ConcertPart1 });
+            guitar.Call("IWantToPlayMusicCmd", Music.ConcertPart1);
             Assert.Empty(InstrumentItem.syncedMusics);
             Assert.False(Local.instrumentSource.isPlaying);
 
             InstrumentItem.syncedMusics[Music.ConcertPart1] = new InstrumentItem.SyncedMusic { cantBeDestroyed = true, parts = new List<InstrumentItem.SyncedMusicPart>() };
-            play.Invoke(guitar, new object[] { Music.ConcertPart1 });
+            guitar.Call("IWantToPlayMusicCmd", Music.ConcertPart1);
             Assert.Equal(0f, Local.instrumentSource.spatialBlend);
             Driver.Press("Fire1");
             Driver.Step();

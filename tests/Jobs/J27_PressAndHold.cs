@@ -12,7 +12,7 @@ namespace Tests
         public J27_PressAndHoldTests()
         {
             TestWorld.Fresh();
-            game = T10.Host();
+            game = TestWorld.Host();
             me = game.Local;
         }
 

@@ -14,7 +14,7 @@ namespace Tests
         [InlineData(true)]
         public void J29_Trigger_ActivatesOnEntry_DeactivatesWhenNobodyTargettableIsInside(bool everybody)
         {
-            PlayerController me = T10.Host().Local;
+            PlayerController me = TestWorld.Host().Local;
             var go = T10.Net("Trigger");
             go.SetActive(false);
             var trigger = go.AddComponent<Trigger>();

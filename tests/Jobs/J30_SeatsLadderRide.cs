@@ -11,7 +11,7 @@ namespace Tests
         public J30_SeatsLadderRideTests()
         {
             TestWorld.Fresh();
-            me = T10.Host().Local;
+            me = TestWorld.Host().Local;
         }
 
         public static ForceLook Seat(Vector3 at)

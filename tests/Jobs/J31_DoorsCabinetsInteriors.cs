@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -6,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class J31_DoorsCabinetsInteriorsTests : IDisposable
+    public class J31_DoorsCabinetsInteriorsTests
     {
         readonly List<EnemyHearableSoundData> noises = new List<EnemyHearableSoundData>();
 
@@ -16,8 +15,6 @@ namespace Tests
             WorldServer.OnSoundHeard += noises.Add;
         }
 
-        public void Dispose() => WorldServer.OnSoundHeard -= noises.Add;
-
         static (Cabinet cabinet, Transform joint) Build(CabinetOpenType type)
         {
             var go = T10.Net("Cabinet");
@@ -25,7 +22,7 @@ namespace Tests
             var cabinet = go.AddComponent<Cabinet>();
             var joint = go.Child("Door").transform;
             cabinet.Set("cabinetJoint", joint).Set("openType", type).Set("openAngle", 90f)
-                .Set("openCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)).Set("openClip", T10.Clip("open"));
+                .Set("openCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)).Set("openClip", TestWorld.Clip("open", 0.1f));
             cabinet.OnToggled = new UnityEvent<bool>();
             go.SetActive(true);
             return (cabinet, joint);
@@ -85,7 +82,7 @@ namespace Tests
             house.SetActive(true);
             var door = new GameObject("Door").AddComponent<InteriorDoor>();
             door.Set("interior", interior);
-            PlayerController me = T10.Host().Local;
+            PlayerController me = TestWorld.Host().Local;
             int inside = LayerMask.NameToLayer("Interior");
             Assert.Equal(inside, wall.layer);
 

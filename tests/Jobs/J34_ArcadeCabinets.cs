@@ -19,7 +19,7 @@ namespace Tests
             machine = go.AddComponent<ArcadeMachine>();
             seat = go.Child("Seat0").transform;
             machine.Set("playerCount", 2).Set("arcadeToPlay", pong).Set("forceLookPositions", new[] { seat, go.Child("Seat1").transform });
-            me = T10.Host().Local;
+            me = TestWorld.Host().Local;
         }
 
         /// What PlayerInteraction hands the looked-at cabinet each frame.
@@ -82,7 +82,7 @@ namespace Tests
             hall.SetActive(false);
             var adjuster = hall.AddComponent<ArcadeAmbienceAdjuster>();
             var ambience = hall.AddComponent<AudioSource>();
-            ambience.clip = T10.Clip("ambience");
+            ambience.clip = TestWorld.Clip("ambience", 0.1f);
             adjuster.Set("arcadeMachinesParent", machine.transform).Set("src", ambience)
                 .Set("source", hall.AddComponent<VolumeMultiple>()).Set("modifiers", new AudioBehindWallModifier[0]);
             hall.SetActive(true);

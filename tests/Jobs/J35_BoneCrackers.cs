@@ -35,7 +35,7 @@ namespace Tests
                 .Set("maximumYVelocity", 10f).Set("trustForce", AnimationCurve.Linear(0f, 20f, 1f, 20f))
                 .Set("groundTrustForceMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f))
                 .Set("airRotationMultiplier", 720f).Set("maxRotationSpeed", 720f);
-            me = T10.Host().Local;
+            me = TestWorld.Host().Local;
             game.StartMenu(new[] { me }, 1);
             Driver.Step(2);
             game.lastInputs[0] = new PlayerInput { useItem = true };

@@ -30,7 +30,7 @@ namespace Tests
             p1.anchoredPosition = new Vector2(-250f, 0f);
             p2.anchoredPosition = new Vector2(250f, 0f);
             pong.Set("player1", p1).Set("player2", p2).Set("ball", go.Child<RectTransform>("Ball")).Set("collisionSource", go.AddComponent<AudioSource>())
-                .Set("collisionClip", T10.Clip("hit")).Set("goalClip", T10.Clip("goal"))
+                .Set("collisionClip", TestWorld.Clip("hit", 0.1f)).Set("goalClip", TestWorld.Clip("goal", 0.1f))
                 .Set("player1Tutorial", go.Child("Tut1")).Set("player2Tutorial", go.Child("Tut2"))
                 .Set("moveSpeed", 400f).Set("winAt", 3);
             foreach (string f in new[] { "player1PointsText", "player2PointsText", "player1ScoreText", "player2ScoreText", "gameoverSituationText" })

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class J38_RussianRouletteTests : System.IDisposable
+    public class J38_RussianRouletteTests
     {
         readonly HostedGame game;
         readonly PlayerController me, bob;
@@ -14,9 +14,9 @@ namespace Tests
         {
             TestWorld.Fresh();
             SaveSocket.Load();
-            game = T10.Host();
+            game = TestWorld.Host();
             bob = game.Join(2, "Bob");
-            T10.OnMap();
+            TestWorld.OnMap();
             me = game.Local;
             Foes.Pool(Foes.Character<SkinwalkerBrainless>("Brainless"));
             seats = new[] { J30_SeatsLadderRideTests.Seat(Vector3.zero), J30_SeatsLadderRideTests.Seat(Vector3.right) };
@@ -31,15 +31,6 @@ namespace Tests
                 .Set("gunRestTransform", go.Child("GunRest").transform).Set("tpsCameraFollow", go.Child("Camera").transform);
             go.SetActive(true);
             Mirror.NetworkServer.Spawn(go);
-        }
-
-        /// Players leave the table before the world goes (a seated player's teardown reaches a camera already gone).
-        public void Dispose()
-        {
-            foreach (ForceLook seat in seats)
-            {
-                seat.ForceStopOccupying(seat.OccupierServer);
-            }
         }
 
         int Turn => (int)table.Get("turnIndex");

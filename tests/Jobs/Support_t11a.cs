@@ -10,24 +10,29 @@ namespace Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-        /// The hosted game moved from the lobby to a map (where players can be hurt), its sound manager's clip
-        /// lists as long as the sounds they name.
+        /// The hosted game moved from the lobby to a map (where players can be hurt), the player kept on the floor.
         public static HostedGame Host()
         {
             HostedGame game = TestWorld.Host();
-            game.Local.playback = null;
+            game.Local.gameObject.AddComponent<StandsOnFloor>();
+            // (the player prefab's camera, with its shaker, sits in its view at eye height, so it looks where the
+            // player looks; the sway and lean turn parts below the view, not the view itself)
+            game.Local.viewTransform.GetComponent<ItemSway>().enabled = false;
+            game.Local.viewTransform.GetComponent<PlayerLean>().enabled = false;
+            Transform cam = game.Local.Cam.transform;
+            CameraBasics.RemoveShaker(cam.parent.GetComponent<EZCameraShake.CameraShaker>());
+            CameraBasics.AddShaker(game.Local.viewTransform.gameObject.AddComponent<EZCameraShake.CameraShaker>());
+            cam.SetParent(game.Local.viewTransform);
+            game.Local.Cam.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+            game.Local.Cam.transform.localRotation = Quaternion.identity;
             Driver.RegisterScene("Map", () => { });
             MultiplayerNetworkManager.ChangeMap("Map");
             Driver.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Map", 200);
             Driver.RunFor(2f);
-            var data = (SoundDataScriptable)TestWorld.Get(TelvivanSoundManager.SM, "soundData");
-            data.networkedClips = new AudioClip[Enum.GetValues<AudioNetworkedClips>().Length];
-            data.footstepSounds = new AudioClipMultiple[Enum.GetValues<SurfaceType>().Length];
-            data.physicsSounds = new AudioClipMultiple[Enum.GetValues<PhysicsBodyType>().Length];
             return game;
         }
 
-        /// The SpawnManager (scene object) whose pool holds the given prefabs in their slots.
+        /// The spawn pool holding the given prefabs in their slots (SpawnManager's static copy, as its Awake sets it).
         public static SpawnPoolScriptable Pool(params Component[] prefabs)
         {
             var pool = new SpawnPoolScriptable();
@@ -45,14 +50,7 @@ namespace Tests
             GameObject go = Driver.Prefab(name);
             go.AddComponent<NetworkIdentity>();
             go.AddComponent<CharacterController>();
-            var anims = TestWorld.Fill(TestWorld.Child(go, "Animator").AddComponent<PlayerAnimator>(), 1);
-            TestWorld.Set(anims, "itemsParent", HandItems(anims.gameObject));
-            TestWorld.Set(anims, "itemsLeftHandParent", HandItems(anims.gameObject));
-            var rig = (UnityEngine.Animations.Rigging.RigBuilder)TestWorld.Get(anims, "rigBuilder");
-            for (int i = 0; i < 4; i++)
-            {
-                rig.layers.Add(new UnityEngine.Animations.Rigging.RigLayer(rig.gameObject.AddComponent<UnityEngine.Animations.Rigging.Rig>()));
-            }
+            TestWorld.CharacterAnimator(go);
             T sk = go.AddComponent<T>();
             sk.config = new MoveConfig();
             sk.data = new PlayerMoveData();
@@ -85,16 +83,6 @@ namespace Tests
             return sk;
         }
 
-        static Transform HandItems(GameObject parent)
-        {
-            GameObject items = TestWorld.Child(parent, "Items");
-            foreach (string name in Enum.GetNames(typeof(AllItems)))
-            {
-                TestWorld.Child(items, name).AddComponent<JustHoldItem>();
-            }
-            return items.transform;
-        }
-
         /// Runs frames on a floor at y 0 under the character and the players (what the physics' ground check and
         /// the controllers' collisions would give).
         public static void RunGrounded(SkinwalkerBase sk, float seconds)
@@ -116,32 +104,41 @@ namespace Tests
                 Driver.Step();
             }
         }
+    }
 
-        /// The map's VentManager with a vent at each position.
-        public static VentManager Vents(params Vector3[] positions)
+    /// The floor at y 0 under a body the stand-in's controllers would let fall through: after the frame's
+    /// movement, the body is put back on it, a player grounded.
+    class StandsOnFloor : MonoBehaviour
+    {
+        void LateUpdate()
         {
-            var parent = new GameObject("Vents").transform;
-            foreach (Vector3 p in positions)
+            if (transform.position.y < 0f)
             {
-                TestWorld.Child(parent.gameObject, "Vent").transform.position = p;
+                transform.position = Vector3.Scale(transform.position, new Vector3(1f, 0f, 1f));
             }
-            var vents = new GameObject("VentManager").AddComponent<VentManager>();
-            vents.SetVentsParent(parent);
-            return vents;
-        }
-
-        /// Calls a method the network layer or a sibling would call.
-        public static object Call(object target, string method, params object[] args)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            // (a player's own ground check would find it, see PlayerWorld.Ground)
+            if (TryGetComponent(out PlayerController p) && p.data.velocityY <= 0f)
             {
-                MethodInfo m = t.GetMethod(method, Any | BindingFlags.DeclaredOnly);
-                if (m != null)
+                p.data.isGrounded = true;
+                p.data.velocityY = 1e-4f;
+            }
+        }
+    }
+
+    /// The players' capsules that a body's controller would stop against (radii summing to 1): after the frame's
+    /// movement, the body is put back to the edge.
+    class BlockedByPlayers : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            foreach (PlayerController p in PlayerController.AllPlayers)
+            {
+                Vector3 apart = (transform.position - p.transform.position).WithoutYAxis();
+                if (apart.sqrMagnitude < 1f)
                 {
-                    return m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
+                    transform.position = p.transform.position.WithoutYAxis() + apart.normalized + new Vector3(0f, transform.position.y, 0f);
                 }
             }
-            throw new MissingMethodException(target.GetType().Name, method);
         }
     }
 }

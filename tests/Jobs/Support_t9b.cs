@@ -9,6 +9,16 @@ namespace Tests
     /// The scene parts the item jobs (J15-J20) read: item assets, the spawn pool, the world server.
     public static class ItemWorld
     {
+        /// A hosted game with the scene parts the item jobs read: the item assets, the spawn pool, the sounds.
+        public static HostedGame Play()
+        {
+            HostedGame game = TestWorld.Host();
+            RegisterItems();
+            Spawner();
+            Sounds();
+            return game;
+        }
+
         /// An item asset for every AllItems value, held by the Init scene's InitUI and read by GameData.
         public static void RegisterItems()
         {
@@ -75,14 +85,8 @@ namespace Tests
             return pool;
         }
 
-        /// The world server, spawned; the UI's money "+n" prefab carries its text.
-        public static WorldServer World()
-        {
-            var plus = (GameObject)TestWorld.Get(InGameUI.Instance, "moneyAdditionPrefab");
-            plus.AddComponent<TMPro.TMP_Text>();
-            WorldServer.ChaosValueNormalized = 0f;
-            return Networked<WorldServer>("WorldServer");
-        }
+        /// The world server, spawned.
+        public static WorldServer World() => Networked<WorldServer>("WorldServer");
 
         /// A scene object with a NetworkIdentity, its references filled, spawned on the running server.
         public static T Networked<T>(string name) where T : NetworkBehaviour
@@ -118,29 +122,15 @@ namespace Tests
             TestWorld.Set(sm.AddComponent<TelvivanSoundManager>(), "soundData", new SoundDataScriptable
             {
                 networkedClips = new AudioClip[Enum.GetValues<AudioNetworkedClips>().Length],
-                defaultEquipSound = Clip(),
-                defaultPickupSound = Clip(),
-                defaultDropSound = Clip(),
-                airhornSound = Clip()
+                defaultEquipSound = TestWorld.Clip("clip"),
+                defaultPickupSound = TestWorld.Clip("clip"),
+                defaultDropSound = TestWorld.Clip("clip"),
+                airhornSound = TestWorld.Clip("clip")
             });
             sm.AddComponent<AudioPooling>();
             sm.SetActive(true);
         }
 
-        /// A one-second sound.
-        public static AudioClip Clip() => AudioClip.Create("clip", 44100, 1, 44100, false);
-
-        /// A language whose texts are their keys, so the texts shown can be read back.
-        public static void Language(params string[] keys)
-        {
-            var lang = new Localization { lang = new Dictionary<string, string>() };
-            foreach (string key in keys)
-            {
-                lang.lang[key] = key;
-            }
-            System.IO.File.WriteAllText(LocalizationSystem.GetLanguagePathByName("keys"), Newtonsoft.Json.JsonConvert.SerializeObject(lang));
-            LocalizationSystem.SetLanguage("keys");
-        }
 
         /// The info text the in-game UI shows.
         public static string InfoText => ((TMPro.TMP_Text)TestWorld.Get(InGameUI.Instance, "infoText")).text;

@@ -3,7 +3,8 @@ namespace UnityEngine
 {
     public class LineRenderer : Renderer
     {
-        private Vector3[] positions = new Vector3[0];
+        // (a new line renderer has two points, as in Unity)
+        private Vector3[] positions = { Vector3.zero, Vector3.forward };
 
         public int positionCount
         {
