@@ -43,7 +43,5 @@ namespace Mirror
         protected void ServerReject(NetworkConnectionToClient conn) => conn.Disconnect();
 
         protected void ClientAccept() => OnClientAuthenticated.Invoke();
-
-        protected void ClientReject() => NetworkClient.Disconnect();
     }
 }

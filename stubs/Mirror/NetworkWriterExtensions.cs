@@ -76,26 +76,11 @@ namespace Mirror
             value.AsSpan().CopyTo(writer.Take(value.Count));
         }
 
-        public static void WriteVector2(this NetworkWriter writer, Vector2 value)
-        {
-            writer.WriteFloat(value.x);
-            writer.WriteFloat(value.y);
-        }
+        public static void WriteVector2(this NetworkWriter writer, Vector2 value) => Floats(writer, value.x, value.y);
 
-        public static void WriteVector3(this NetworkWriter writer, Vector3 value)
-        {
-            writer.WriteFloat(value.x);
-            writer.WriteFloat(value.y);
-            writer.WriteFloat(value.z);
-        }
+        public static void WriteVector3(this NetworkWriter writer, Vector3 value) => Floats(writer, value.x, value.y, value.z);
 
-        public static void WriteVector4(this NetworkWriter writer, Vector4 value)
-        {
-            writer.WriteFloat(value.x);
-            writer.WriteFloat(value.y);
-            writer.WriteFloat(value.z);
-            writer.WriteFloat(value.w);
-        }
+        public static void WriteVector4(this NetworkWriter writer, Vector4 value) => Floats(writer, value.x, value.y, value.z, value.w);
 
         public static void WriteVector2Int(this NetworkWriter writer, Vector2Int value)
         {
@@ -110,13 +95,7 @@ namespace Mirror
             writer.WriteInt(value.z);
         }
 
-        public static void WriteColor(this NetworkWriter writer, Color value)
-        {
-            writer.WriteFloat(value.r);
-            writer.WriteFloat(value.g);
-            writer.WriteFloat(value.b);
-            writer.WriteFloat(value.a);
-        }
+        public static void WriteColor(this NetworkWriter writer, Color value) => Floats(writer, value.r, value.g, value.b, value.a);
 
         public static void WriteColor32(this NetworkWriter writer, Color32 value)
         {
@@ -126,21 +105,9 @@ namespace Mirror
             writer.WriteByte(value.a);
         }
 
-        public static void WriteQuaternion(this NetworkWriter writer, Quaternion value)
-        {
-            writer.WriteFloat(value.x);
-            writer.WriteFloat(value.y);
-            writer.WriteFloat(value.z);
-            writer.WriteFloat(value.w);
-        }
+        public static void WriteQuaternion(this NetworkWriter writer, Quaternion value) => Floats(writer, value.x, value.y, value.z, value.w);
 
-        public static void WriteRect(this NetworkWriter writer, Rect value)
-        {
-            writer.WriteFloat(value.x);
-            writer.WriteFloat(value.y);
-            writer.WriteFloat(value.width);
-            writer.WriteFloat(value.height);
-        }
+        public static void WriteRect(this NetworkWriter writer, Rect value) => Floats(writer, value.x, value.y, value.width, value.height);
 
         public static void WritePlane(this NetworkWriter writer, Plane value)
         {
@@ -158,14 +125,8 @@ namespace Mirror
 
         public static void WriteMatrix4x4(this NetworkWriter writer, Matrix4x4 value)
         {
-            foreach (float element in new[]
-            {
-                value.m00, value.m10, value.m20, value.m30, value.m01, value.m11, value.m21, value.m31,
-                value.m02, value.m12, value.m22, value.m32, value.m03, value.m13, value.m23, value.m33
-            })
-            {
-                writer.WriteFloat(element);
-            }
+            Floats(writer, value.m00, value.m10, value.m20, value.m30, value.m01, value.m11, value.m21, value.m31,
+                value.m02, value.m12, value.m22, value.m32, value.m03, value.m13, value.m23, value.m33);
         }
 
         public static void WriteGuid(this NetworkWriter writer, Guid value) => value.TryWriteBytes(writer.Take(16));
@@ -301,6 +262,14 @@ namespace Mirror
         public static void WriteGuidNullable(this NetworkWriter writer, Guid? value) => Nullable(writer, value, WriteGuid);
 
         public static void WriteDateTimeNullable(this NetworkWriter writer, DateTime? value) => Nullable(writer, value, WriteDateTime);
+
+        static void Floats(NetworkWriter writer, params float[] values)
+        {
+            foreach (float value in values)
+            {
+                writer.WriteFloat(value);
+            }
+        }
 
         static void Nullable<T>(NetworkWriter writer, T? value, Action<NetworkWriter, T> write) where T : struct
         {

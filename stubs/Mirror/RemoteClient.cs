@@ -19,9 +19,6 @@ namespace Mirror
             NetworkServer.OnConnected(connection);
         }
 
-        /// <summary>Every message the server sent this client: its type and its wire bytes (2-byte id, then its Writer&lt;T&gt; output).</summary>
-        public IReadOnlyList<(Type type, byte[] bytes)> received => connection.sent;
-
         /// <summary>The received messages of type T, read back with Reader&lt;T&gt;.</summary>
         public List<T> Received<T>() where T : struct, NetworkMessage
         {

@@ -28,7 +28,6 @@ namespace Steamworks
         internal static readonly List<CSteamID> LobbyList = new List<CSteamID>();
         internal static readonly HashSet<string> Achievements = new HashSet<string>();
         internal static readonly List<string> Timeline = new List<string>();
-        internal static readonly List<string> Overlays = new List<string>();
 
         /// <summary>CallResult and Callback objects waiting for deliveries.</summary>
         internal static readonly List<object> Listeners = new List<object>();
@@ -48,7 +47,6 @@ namespace Steamworks
             LobbyList.Clear();
             Achievements.Clear();
             Timeline.Clear();
-            Overlays.Clear();
             Listeners.Clear();
             pending.Clear();
             lastCall = 0;

@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.SteamFriends: the local user's name, an empty friends list, no avatars; overlays opened are recorded.
+// Stand-in for Steamworks.SteamFriends: the local user's name, an empty friends list, no avatars; overlays do not open.
 namespace Steamworks
 {
     public static class SteamFriends
@@ -38,20 +38,10 @@ namespace Steamworks
 
         public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby)
         {
-            RecordOverlay($"invite {steamIDLobby}");
         }
 
         public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode)
         {
-            RecordOverlay(pchURL);
-        }
-
-        private static void RecordOverlay(string page)
-        {
-            if (StandIn.Initialized)
-            {
-                StandIn.Overlays.Add(page);
-            }
         }
     }
 }

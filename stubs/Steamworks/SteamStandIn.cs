@@ -1,6 +1,4 @@
 // Test hooks of the Steamworks stand-in (not part of Steamworks.NET): only a test's own call sets a Steam client running; nothing in the stand-in calls these.
-using System.Collections.Generic;
-
 namespace Steamworks
 {
     public static class SteamStandIn
@@ -22,11 +20,5 @@ namespace Steamworks
         {
             StandIn.Post(callback);
         }
-
-        /// <summary>The timeline calls made, one line each ("mode …", "state …", "clear", "event …").</summary>
-        public static IReadOnlyList<string> Timeline => StandIn.Timeline;
-
-        /// <summary>The overlay pages opened: a web address, or "invite &lt;lobby id&gt;".</summary>
-        public static IReadOnlyList<string> Overlays => StandIn.Overlays;
     }
 }

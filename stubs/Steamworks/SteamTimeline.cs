@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.SteamTimeline: the game recording timeline; every call is recorded as a line of text (SteamStandIn.Timeline).
+// Stand-in for Steamworks.SteamTimeline: the game recording timeline; every call is recorded as a line of text in the stand-in state.
 namespace Steamworks
 {
     public static class SteamTimeline

@@ -10,10 +10,6 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;

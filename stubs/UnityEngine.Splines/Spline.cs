@@ -15,12 +15,5 @@ namespace UnityEngine.Splines
         {
             this.knots.AddRange(knots);
         }
-
-        public int Count => knots.Count;
-
-        public void Add(BezierKnot item)
-        {
-            knots.Add(item);
-        }
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine
             }
         }
 
-        public override void Send(SendOrPostCallback d, object state) => d(state);
-
         /// <summary>Runs what was posted before this frame's turn; what those post runs on the next frame.</summary>
         internal void Run()
         {

@@ -23,11 +23,6 @@ namespace UnityEngine
             return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < names.Length ? names[layer] : "";
-        }
-
         /// <summary>The mask of the named layers; unknown names add nothing.</summary>
         public static int GetMask(params string[] layerNames)
         {

@@ -5,11 +5,5 @@ namespace UnityEngine
     {
         public Vector3 normal;
         public float distance;
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            normal = inNormal.normalized;
-            distance = d;
-        }
     }
 }

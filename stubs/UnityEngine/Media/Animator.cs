@@ -33,11 +33,6 @@ namespace UnityEngine
             floats[id] = value;
         }
 
-        public float GetFloat(int id)
-        {
-            return floats.TryGetValue(id, out float value) ? value : 0f;
-        }
-
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             states[Mathf.Max(layer, 0)] = stateNameHash;

@@ -10,8 +10,6 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError,
         }
 
         public UnityWebRequest(string url)

@@ -11,10 +11,5 @@ namespace UnityEngine
         {
             blendShapeWeights[index] = value;
         }
-
-        public float GetBlendShapeWeight(int index)
-        {
-            return blendShapeWeights.TryGetValue(index, out float value) ? value : 0f;
-        }
     }
 }

@@ -6,12 +6,6 @@ namespace UnityEngine.EventSystems
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2,
-        }
-
-        public PointerEventData(EventSystem eventSystem)
-        {
         }
 
         public InputButton button { get; set; }
