@@ -156,5 +156,94 @@ namespace Tests
             Assert.False(trigger.gameObject.activeSelf);
             Assert.Equal(-120f, rotor.eulerAngles.z - 360f, 1);
         }
+
+        [Fact]
+        public void J28_PushPuzzle_MovesAlongItsSplineAtSpeedTimesPushersPerPlayer_ActivatesAtTheEnd()
+        {
+            HostedGame game = TestWorld.Host();
+            game.Join(7, "Second");
+            var go = T10.Net("Crate");
+            go.SetActive(false);
+            var path = new GameObject("Path").AddComponent<UnityEngine.Splines.SplineContainer>();
+            path.Spline = new UnityEngine.Splines.Spline(new[] { new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 0f)), new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 10f)) });
+            var crate = go.AddComponent<PushPuzzle>().Set("splineContainer", path).Set("moveSpeed", 0.5f);
+            int activations = 0;
+            crate.OnActivate += () => activations++;
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+
+            ((IInteractable)crate).LookUpdate(default, true, true, default);
+            Driver.RunFor(1f);
+            Assert.Equal(2.5f, go.transform.position.z, 0); // one of two players: 0.25 of the path per second
+            Assert.False(crate.IsActivated);
+            Driver.RunFor(3.5f);
+            Assert.True(crate.IsActivated);
+            Assert.Equal(1, activations);
+            Assert.Equal(10f, go.transform.position.z, 1);
+            Assert.False(crate.CanInteract(game.Local));
+        }
+
+        [Fact]
+        public void J28_InputListener_ActivatesWhenTheLastActionsOfThePlayerInsideMatch()
+        {
+            PlayerController me = TestWorld.Host().Local;
+            var go = T10.Net("Listener");
+            go.SetActive(false);
+            var listener = go.AddComponent<PlayerInputListener>().Set("requiredActions", new[]
+            {
+                PlayerInputListener.PlayerActions.WalkLeft, PlayerInputListener.PlayerActions.WalkRight, PlayerInputListener.PlayerActions.WalkForward,
+            });
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+            void Axis(string axis, float value)
+            {
+                Driver.SetAxis(axis, value);
+                Driver.Step(2);
+            }
+
+            Axis("HorizontalMovement", -1f); // outside: not heard
+            Axis("HorizontalMovement", 0f);
+            Driver.Send(go, "OnTriggerEnter", me.GetComponent<CharacterController>());
+            Axis("HorizontalMovement", 1f);
+            Axis("VerticalMovement", 1f);
+            Assert.False(listener.IsActivated); // right, forward
+            Axis("HorizontalMovement", -1f);
+            Axis("HorizontalMovement", 1f);
+            Axis("VerticalMovement", 0f);
+            Assert.False(listener.IsActivated); // forward, left, right
+            Axis("VerticalMovement", 1f);
+            Assert.True(listener.IsActivated); // left, right, forward
+        }
+
+        [Fact]
+        public void J28_AnimationPlayer_RunsItsAnimatorsOneByOneWithTheDelay_OnTheServersWord()
+        {
+            var go = T10.Net("Animations");
+            go.SetActive(false);
+            var anims = new[] { go.Child<Animator>("A"), go.Child<Animator>("B") };
+            anims[0].enabled = anims[1].enabled = false;
+            var player = go.AddComponent<PuzzleAnimationPlayer>().Set("anims", anims).Set("delay", 0.5f);
+            player.OnAnimationStarted = new UnityEngine.Events.UnityEvent();
+            player.OnPerAnimationFinished = new UnityEngine.Events.UnityEvent();
+            player.OnAnimationEnded = new UnityEngine.Events.UnityEvent();
+            int finished = 0;
+            player.OnPerAnimationFinished.AddListener(() => finished++);
+            go.SetActive(true);
+            player.Activate();
+            Assert.False(anims[0].enabled); // not a server yet
+            T10.StartServer();
+
+            player.Activate();
+            Driver.Step();
+            Assert.True(anims[0].enabled);
+            Assert.False(anims[1].enabled);
+            Driver.RunFor(0.55f);
+            Assert.True(anims[1].enabled);
+            Assert.Equal(1, finished);
+            Assert.False(player.AnimationEnded);
+            Driver.RunFor(0.5f);
+            Assert.Equal(2, finished);
+            Assert.True(player.AnimationEnded);
+        }
     }
 }

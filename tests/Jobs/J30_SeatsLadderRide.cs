@@ -99,5 +99,87 @@ namespace Tests
             Assert.Equal(speedXZ, me.XZVelocity.magnitude, 3);
             Assert.False(me.data.isGrounded);
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J30_Spooktrain_RidesALapFiveSecondsAfterBoarding_LockedIn_OnlyIfTheRiderStillPlays(bool inCutscene)
+        {
+            ForceLook wagon = Seat(Vector3.zero);
+            var go = T10.Net("Train");
+            go.SetActive(false);
+            var track = go.Child<UnityEngine.Splines.SplineContainer>("Track");
+            track.Spline = new UnityEngine.Splines.Spline(new[] { new UnityEngine.Splines.BezierKnot(Vector3.zero), new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 20f)) });
+            go.AddComponent<Spooktrain>().Set("splineContainer", track).Set("wagons", new[] { wagon }).Set("moveSpeed", 0.5f).Set("acceleration", 50f);
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+
+            wagon.Interact(me);
+            me.InCutscene = inCutscene;
+            Driver.RunFor(4.9f);
+            Assert.Equal(0f, wagon.transform.position.z);
+            Driver.RunFor(1f);
+            if (inCutscene)
+            {
+                Assert.Equal(0f, wagon.transform.position.z);
+                return;
+            }
+            Assert.InRange(wagon.transform.position.z, 6f, 12f);
+            me.GetPushedByForceOnClient(Vector3.forward);
+            Assert.Equal(wagon.ConstraintTransform, me.ConstraintClient.Value);
+            Assert.True(Driver.RunUntil(() => !me.CantSetConstraintNull, 150));
+            Driver.RunFor(0.1f);
+            float stop = wagon.transform.position.z;
+            Assert.InRange(stop, 0f, 1f); // back at the start
+            Driver.RunFor(1f);
+            Assert.Equal(stop, wagon.transform.position.z);
+        }
+
+        static Cabinet Door(string name)
+        {
+            var go = T10.Net(name);
+            go.SetActive(false);
+            var door = go.AddComponent<Cabinet>().Set("cabinetJoint", go.Child("Joint").transform).Set("openAngle", 90f)
+                .Set("openCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            door.OnToggled = new UnityEvent<bool>();
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+            return door;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J30_ShrinkBooth_ClosesFadesShrinksTheOneInside_ThenOpensTheExit_SkippingWhoLeftPlay(bool inCutscene)
+        {
+            Cabinet door = Door("Door"), tinyDoor = Door("TinyDoor");
+            var go = T10.Net("Booth");
+            go.SetActive(false);
+            var booth = go.AddComponent<Smallifier>().Set("door", door).Set("tinyDoor", tinyDoor)
+                .Set("col", go.AddComponent<BoxCollider>()).Set("smokeParticle", go.Child<ParticleSystem>("Smoke"));
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+            Assert.True(door.IsOpen);
+            Assert.False(tinyDoor.IsOpen);
+
+            booth.Activate(); // no one inside
+            Assert.True(door.IsOpen);
+            // (the stand-in's overlap query finds no one in the box: the process Activate starts for the one player found)
+            booth.StartCoroutine((System.Collections.IEnumerator)booth.Call("Process", me, false));
+            Assert.False(door.IsOpen);
+            Driver.RunFor(2.1f);
+            me.InCutscene = inCutscene;
+            Driver.RunFor(3f);
+            Assert.Equal(!inCutscene, me.data.isSmall);
+            booth.transform.SetPositionAndRotation(me.Position + Vector3.forward, Quaternion.LookRotation(Vector3.back));
+            Assert.Equal(inCutscene, booth.CanInteract(me)); // only normal-sized players, from the front
+            Assert.False(door.IsOpen);
+            Assert.True(tinyDoor.IsOpen);
+            me.InCutscene = false;
+
+            booth.Interact(me);
+            Assert.True(door.IsOpen);
+            Assert.False(tinyDoor.IsOpen);
+        }
     }
 }

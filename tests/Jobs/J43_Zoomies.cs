@@ -100,5 +100,75 @@ namespace Tests
             Driver.RunFor(11.1f);
             Assert.True(balloons[0] == null);
         }
+
+        FlyingZoomie Flyer(Vector3 from, params Vector3[] spots)
+        {
+            zoomies.DisableZoomies = true;
+            YozgatZoomieManager.attackPositions = spots; // (the map's attack points)
+            GameObject prefab = Driver.Prefab("Flying");
+            prefab.AddComponent<NetworkIdentity>();
+            var peak = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+            var flyer = TestWorld.Fill(prefab.AddComponent<FlyingZoomie>(), 0).Set("xzMove", AnimationCurve.Linear(0f, 0f, 1f, 1f))
+                .Set("yMove", AnimationCurve.Linear(0f, 0f, 1f, 1f)).Set("attackCurve", peak).Set("hitboxCurve", peak)
+                .Set("appearClips", new AudioClipMultiple { clips = new[] { TestWorld.Clip("Appear") } });
+            ((GameObject)flyer.Get("hitbox")).SetActive(false);
+            var pool = (SpawnPoolScriptable)typeof(SpawnManager).GetProperty("Pool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            pool.zoomieFlyingPrefab = flyer;
+            return SpawnManager.SpawnZoomieFlying(me, from, spots[0]);
+        }
+
+        [Fact]
+        public void J43_FlyingZoomie_FliesToItsSpot_LungesAtItsTargetOrMovesToAnotherSpot_Every3s_LeavesWithoutTargets()
+        {
+            Vector3 a = new Vector3(0f, 5f, 10f), b = new Vector3(10f, 5f, 10f);
+            FlyingZoomie flyer = Flyer(new Vector3(0f, 0f, 10f), a, b);
+            var alive = (System.Collections.Generic.HashSet<FlyingZoomie>)zoomies.Get("flyingZoomiesAlive");
+            Assert.Contains(flyer, alive);
+            Driver.RunFor(0.6f);
+            Assert.Equal(a, flyer.transform.position);
+
+            var hitbox = (GameObject)flyer.Get("hitbox");
+            Assert.True(Driver.RunUntil(() => hitbox.activeSelf, 720));
+            float closest = float.MaxValue;
+            Assert.True(Driver.RunUntil(() => (closest = Mathf.Min(closest, Vector3.Distance(flyer.transform.position, me.HeadHeight(0.5f)))) < 0f || !hitbox.activeSelf, 200));
+            Assert.True(closest < 0.2f);
+            Driver.Step(2);
+            Assert.Equal(a, flyer.transform.position);
+            Assert.True(Driver.RunUntil(() => flyer.transform.position == b, 720));
+
+            me.InCutscene = true;
+            Driver.RunFor(3.1f);
+            Assert.True(flyer == null);
+            Assert.Empty(alive);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void J43_FlyingZoomie_DiesOnTheFifthHit_PaysOnlyForACreditedKill(bool credited)
+        {
+            FlyingZoomie flyer = Flyer(new Vector3(0f, 0f, 10f), new Vector3(0f, 5f, 10f));
+            var world = StaticInstanceNetworked<WorldServer>.Instance;
+            var alive = (System.Collections.Generic.HashSet<FlyingZoomie>)zoomies.Get("flyingZoomiesAlive");
+            int money = world.Money;
+            var hit = new DamageContext { damage = 1, normal = Vector3.forward, playerIndex = credited ? me.playerIndex : null };
+            Assert.False(((IDamagable)flyer).TakeDamageOnServer(new DamageContext { damage = 0 }));
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.True(((IDamagable)flyer).TakeDamageOnServer(hit));
+            }
+            Assert.False(flyer.IsDead);
+            Assert.True(((IDamagable)flyer).TakeDamageOnServer(hit));
+            Assert.True(flyer.IsDead);
+            Assert.False(((IDamagable)flyer).TakeDamageOnServer(hit));
+            Driver.RunFor(1.85f);
+            Assert.InRange(Vector3.Distance(flyer.transform.position, new Vector3(0f, 0f, 10f)), 3f, 4f); // thrown along the hit
+            Assert.Contains(flyer, alive);
+            Driver.RunFor(0.1f);
+            Assert.True(flyer == null);
+            Assert.Empty(alive);
+            // (a fresh world's seeded sequence makes the 50 % pay out: 2–7)
+            Assert.InRange(world.Money - money, credited ? 2 : 0, credited ? 7 : 0);
+        }
     }
 }

@@ -100,5 +100,87 @@ namespace Tests
             Driver.RunFor(0.3f);
             Assert.True(potato == null);
         }
+
+        /// A seat (cannon, wheel) spawned on the host with the ForceLook it runs from.
+        static T Seat<T>(string name) where T : ForceLookInteractable
+        {
+            var look = T11b.Make<ForceLook>(name);
+            look.gameObject.SetActive(false);
+            var seat = TestWorld.Fill(look.gameObject.AddComponent<T>().Set("forceLooker", look), 1);
+            look.gameObject.SetActive(true);
+            NetworkServer.Spawn(look.gameObject);
+            return seat;
+        }
+
+        /// A pirate ship (its deck at the origin) with its captain, one crewman, a cannon and a wheel.
+        static PirateShip Ship(CaptainPirateSkinwalker captain, CrewSkinwalker crew)
+        {
+            new GameObject("Grappling").AddComponent<GrapplingHookManager>();
+            Cannon cannon = Seat<Cannon>("Cannon");
+            ShipWheel wheel = Seat<ShipWheel>("Wheel");
+            return T11b.Make<PirateShip>("PirateShip", s => TestWorld.Fill(s.Set("crew", new[] { crew }).Set("captain", captain)
+                .Set("cannons", new[] { cannon }).Set("wheel", wheel), 1), false);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ThePirateCaptainAboardOrdersHimselfToSteerAndTheFirstCrewmanToFireTheCannonAtAPlayer(bool captainAboard)
+        {
+            var captain = Foes.Character<CaptainPirateSkinwalker>("Captain");
+            var crew = Foes.Character<CrewSkinwalker>("Crew");
+            PirateShip ship = Ship(captain, crew);
+            Cannon cannon = ((Cannon[])TestWorld.Get(ship, "cannons"))[0];
+            NetworkServer.Spawn(ship.gameObject);
+            if (captainAboard)
+            {
+                ship.AddOnBoard(captain);
+            }
+            Foes.RunGrounded(null, 2.1f);
+            var order = TestWorld.Get(crew, "currentBehaviour") as PirateShip.PirateUseCannon;
+            Assert.Equal(captainAboard, TestWorld.Get(captain, "currentBehaviour") is PirateShip.PirateUseWheel);
+            Assert.Equal(captainAboard, order != null);
+            if (!captainAboard)
+            {
+                return;
+            }
+
+            // At its post and facing the ship's way, the crewman takes the cannon, turns to the player and fires.
+            game.Local.Teleport(new Vector3(10f, 0f, 0f));
+            var input = new PlayerInput();
+            crew.data.isGrounded = true;
+            crew.data.groundPosition = order.GroundPosition;
+            order.Update(1f, ref input, crew.data);
+            Assert.Same(crew, cannon.ForceLook.OccupierServer);
+            Assert.True(crew.data.isConstrainted);
+            Assert.Equal(90f, input.camX, 2);
+            Assert.True(input.useItem);
+
+            // The captain at the wheel swings it slowly: full right a quarter swing (2.5π s) in.
+            var steer = (PirateShip.PirateUseWheel)TestWorld.Get(captain, "currentBehaviour");
+            input = new PlayerInput();
+            captain.data.isGrounded = true;
+            captain.data.groundPosition = steer.GroundPosition;
+            steer.Update(Mathf.PI * 2.5f, ref input, captain.data);
+            Assert.Same(captain, ((ShipWheel)TestWorld.Get(ship, "wheel")).ForceLook.OccupierServer);
+            Assert.Equal(1f, input.x, 3);
+        }
+
+        [Fact]
+        public void APirateTargetsAPlayerAboardANearbyBoatAndComesBackOnHisFirstBoat()
+        {
+            var pirate = Foes.Character<CaptainPirateSkinwalker>("Captain");
+            PlayerBoat near = T11b.PlayerBoat(new Vector3(5f, 0f, 0f));
+            global::SeagateThink.Boats.Add(near);
+            near.AddOnBoard(game.Local);
+            PirateShip ship = Ship(pirate, Foes.Character<CrewSkinwalker>("Crew"));
+            pirate.OnMovingGroundChanged(ship.Ground);
+            Driver.Step();
+            global::SeagateThink.Boats.Remove(near);
+            Assert.Same(game.Local, pirate.TargetPlayer);
+
+            pirate.MyBoat = near;
+            Assert.Equal(new Vector3(0f, 10f, 0f), pirate.Call("OnFallenUnderMap"));
+        }
     }
 }

@@ -124,5 +124,27 @@ namespace Tests
             Driver.Step();
             Assert.Equal(kept, monster != null);
         }
+
+        [Fact]
+        public void TheLakeMonsterKeepsTrackOfTheBoatsOfTargettablePlayers()
+        {
+            HostedGame game = TestWorld.Host();
+            PlayerController watcher = game.Join(76561198000000002, "Watcher");
+            watcher.InCutscene = true;
+            PlayerBoat boat = T11b.PlayerBoat(Vector3.zero), other = T11b.PlayerBoat(new Vector3(20f, 0f, 0f));
+            // (aboard: what riding a deck sets; the boats are asset-like, so their decks are not found from a ground)
+            game.Local.Set("<MyBoat>k__BackingField", boat);
+            watcher.Set("<MyBoat>k__BackingField", other);
+            T11b.Spawn<FloorManager>("Floors");
+            var monster = T11b.Spawn<LochNessMonster>("Monster");
+            Driver.Step();
+            var tracked = (System.Collections.Generic.HashSet<Boat>)TestWorld.Get(monster, "playerBoats");
+            Assert.Equal(new Boat[] { boat }, tracked);
+
+            // A boat once seen stays tracked after its player leaves it.
+            game.Local.Set("<MyBoat>k__BackingField", null);
+            Driver.RunFor(3.1f);
+            Assert.Equal(new Boat[] { boat }, tracked);
+        }
     }
 }

@@ -158,5 +158,171 @@ namespace Tests
             Assert.Equal(45f, game.Local.Syncer.Sanity);
             Assert.True(prop == null);
         }
+
+        [Fact]
+        public void RandomNoisePlaysFiveToFifteenUnitsAroundThePlayer()
+        {
+            T11b.OnMap();
+            AudioClip noise = TestWorld.Clip("noise");
+            var effects = Effects();
+            TestWorld.Set(effects, "randomNoises", new AudioClipMultiple { clips = new[] { noise } });
+            TestWorld.Set(effects, "randomNoiseFrequencyOverSanity", new AnimationCurve(new Keyframe(0f, 1f)));
+            TestWorld.Set(effects, "nextRandomNoiseTime", 1f);
+            Driver.RunFor(1.1f);
+            AudioSource played = System.Array.Find(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), a => a.clip == noise);
+            Vector3 offset = played.transform.position - game.Local.Position;
+            Assert.InRange(offset.WithoutYAxis().magnitude, 5f, 15f);
+            Assert.InRange(offset.y, -0.5f, 0.5f);
+        }
+
+        [Fact]
+        public void SilhouettePeeksFromAValidPeekPointAndLeavesWhenThePlayerComesClose()
+        {
+            T11b.OnMap();
+            Vector3 at = game.Local.Position;
+            var parent = new GameObject("Peeks").transform;
+            Transform Point(int side, float z)
+            {
+                if (parent.childCount <= side)
+                {
+                    new GameObject("Side").transform.SetParent(parent);
+                }
+                var t = new GameObject("Point").transform;
+                t.SetParent(parent.GetChild(side));
+                t.SetPositionAndRotation(at + new Vector3(0f, 0f, z), Quaternion.Euler(0f, 90f, 0f));
+                return t;
+            }
+            Point(0, 20f); // (peeks away from the player)
+            Point(1, 5f); // (too close)
+            Transform good = Point(1, 20f);
+            T11b.Make<PeekManager>("PeekManager").SetPeekParent(parent);
+            var effects = Effects();
+            TestWorld.Set(effects, "silhouetteFrequencyOverSanity", new AnimationCurve(new Keyframe(0f, 1f)));
+            TestWorld.Set(effects, "nextSilhouetteTime", 1f);
+            TestWorld.Set(effects, "maxAmountOfSilhouettes", 1);
+            Driver.RunFor(3.1f);
+            Silhouette sil = Assert.Single(SanityInteractions.activeSilhouettes);
+            Assert.Equal(good.position, sil.transform.position);
+            Assert.True((good.right - sil.transform.forward).magnitude < 0.001f);
+
+            game.Local.transform.position = at + new Vector3(0f, 0f, 15f);
+            Driver.RunFor(1f);
+            Assert.True(sil == null);
+            Assert.Empty(SanityInteractions.activeSilhouettes);
+        }
+
+        [Fact]
+        public void EyeWatchesTheCameraBlinksAndClosesWithinThirtySeconds()
+        {
+            var eye = T11b.Make<Eye>("Eye", e => TestWorld.Set(e, "blinkMinTime", 1f).Set("blinkMaxTime", 1f));
+            SanityInteractions.activeEyes.Add(eye);
+            eye.transform.position = CameraBasics.Current.transform.position + new Vector3(3f, 4f, 5f);
+            Driver.RunFor(1.1f);
+            Transform pupil = (Transform)TestWorld.Get(eye, "pupil");
+            Assert.Equal(1f, Vector3.Dot(pupil.forward, (CameraBasics.Current.transform.position - eye.transform.position).normalized), 3);
+            var animator = (Animator)TestWorld.Get(eye, "eyeAnimator");
+            Assert.Equal(Animator.StringToHash("Blink"), animator.GetCurrentAnimatorStateInfo(0).shortNameHash);
+
+            Driver.RunFor(14f);
+            Assert.False(eye == null);
+            Driver.RunFor(19f);
+            Assert.True(eye == null);
+            Assert.Empty(SanityInteractions.activeEyes);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ManSlenderOnBoatSeenAddsParanoiaAndAStareCostsSanityElseItLeaves(bool stare)
+        {
+            T11b.OnMap();
+            Transform view = game.Local.Cam.transform;
+            view.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
+            GameObject prefab = Driver.Prefab("BoatMan");
+            TestWorld.Fill(prefab.AddComponent<ManSlenderOnBoat>(), 0);
+            var man = Object.Instantiate(prefab, new Vector3(0f, 0f, 20f), Quaternion.identity).GetComponent<ManSlenderOnBoat>();
+            float paranoia = game.Local.Syncer.Paranoia;
+            ((IManSlender)man).Initialize();
+            Assert.Equal(paranoia + 6f, game.Local.Syncer.Paranoia);
+            if (!stare)
+            {
+                view.rotation = Quaternion.Euler(0f, 180f, 0f);
+            }
+            Driver.RunFor(2.5f);
+            Assert.Equal(stare ? 30f : 60f, game.Local.Syncer.Sanity);
+            Assert.Equal(stare, man == null);
+            if (!stare)
+            {
+                Assert.InRange(man.transform.position.z, 27.4f, 27.6f);
+                Driver.RunFor(6f);
+                Assert.True(man == null);
+                Assert.Equal(60f, game.Local.Syncer.Sanity);
+            }
+        }
+
+        [Fact]
+        public void SeagateHeadsTimerRunsOnlyAboardAndWhileTheCurveIsAboveZero()
+        {
+            T11b.OnMap();
+            var heads = T11b.Make<SeagateInsanityManager>("SeagateInsanity");
+            TestWorld.Set(heads, "randomHeadsTimer", 0f).Set("nextRandomHeadsTime", 100f);
+            Driver.RunFor(1.1f);
+            Assert.Equal(0f, TestWorld.Get(heads, "randomHeadsTimer"));
+
+            var boat = new GameObject("Boat").AddComponent<SafeTrigger>();
+            boat.SafeFlags = SafeFlags.OnBoat;
+            Driver.Send(boat.gameObject, "OnTriggerEnter", game.Local.GetComponent<Collider>());
+            Driver.RunFor(1f);
+            Assert.Equal(1f, TestWorld.Get(heads, "randomHeadsTimer"));
+
+            TestWorld.Set(heads, "randomHeadsFrequencyOverSanity", new AnimationCurve(new Keyframe(0f, 0f)));
+            Driver.RunFor(1f);
+            Assert.Equal(1f, TestWorld.Get(heads, "randomHeadsTimer"));
+        }
+
+        [Fact]
+        public void ClientSightCostsSanityAfterTheDelayOnceItIsInView()
+        {
+            T11b.OnMap();
+            Transform view = game.Local.Cam.transform;
+            view.SetPositionAndRotation(Vector3.zero, Quaternion.Euler(0f, 180f, 0f));
+            var track = new GameObject("Track").transform;
+            track.position = new Vector3(0f, 0f, 8f);
+            var sight = new GameObject("Sight").AddComponent<GetInsaneOnFirstSeenClientSided>();
+            sight.Initialize(track, 0.5f, 15f, false);
+            Driver.RunFor(1f);
+            Assert.Equal(60f, game.Local.Syncer.Sanity);
+
+            view.rotation = Quaternion.identity;
+            Driver.RunFor(0.3f);
+            Assert.True(sight == null);
+            Assert.Equal(60f, game.Local.Syncer.Sanity);
+            Driver.RunFor(0.5f);
+            Assert.Equal(45f, game.Local.Syncer.Sanity);
+            Driver.RunFor(2f);
+            Assert.Equal(45f, game.Local.Syncer.Sanity);
+        }
+
+        [Fact]
+        public void JumpscareShowsTheSceneKillsAfterKillTimeAndRestoresAfterItsDuration()
+        {
+            T11b.OnMap();
+            T11b.Make<AmbienceManager>("Ambience");
+            var killer = T11b.Spawn<JumpscareKiller>("Jumpscare");
+            var scare = (GameObject)TestWorld.Get(killer, "jumpscareObject");
+            var hidden = (GameObject)TestWorld.Get(killer, "disableWhen");
+            scare.SetActive(false);
+            scare.AddComponent<AudioListener>();
+            var source = (AudioSource)TestWorld.Get(killer, "tempSource");
+
+            killer.Jumpscare(game.Local);
+            Driver.Step();
+            Assert.True(scare.activeSelf && !hidden.activeSelf && source.mute && game.Local.InCutscene);
+            Driver.RunFor(3.1f);
+            Assert.True(game.Local.IsDead);
+            Assert.Null(scare.GetComponent<AudioListener>());
+            Driver.RunFor(9f);
+            Assert.True(!scare.activeSelf && hidden.activeSelf && !source.mute && !game.Local.InCutscene);
+        }
     }
 }
