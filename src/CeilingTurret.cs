@@ -268,7 +268,7 @@ public class CeilingTurret : NetworkBehaviour
         pooledImpact.Play(true);
         this.InvokeIn(0.75f, () =>
         {
-            pooledBullet.gameObject.SetActive(false);
+            pooledImpact.gameObject.SetActive(false);
         });
         lastImpactIndex[surfaceInt] = (lastImpactIndex[surfaceInt] + 1) % IMPACT_POOLING;
 

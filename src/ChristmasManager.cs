@@ -58,10 +58,10 @@ public class ChristmasManager : MonoBehaviour
     {
         System.DateTime currentDate = System.DateTime.Now;
 
-        System.DateTime startDate = new System.DateTime(currentDate.Year, 12, 1);
-        // The window always runs from 1 December to 5 January of the next year, so early-January
-        // dates fall before that year's start and return false.
-        System.DateTime endDate = new System.DateTime(currentDate.Year + 1, 1, 5);
+        // The window runs from 1 December to 5 January of the next year; in January it started
+        // on 1 December of the previous year.
+        System.DateTime startDate = new System.DateTime(currentDate.Month == 1 ? currentDate.Year - 1 : currentDate.Year, 12, 1);
+        System.DateTime endDate = new System.DateTime(startDate.Year + 1, 1, 5);
 
         return currentDate >= startDate && currentDate < endDate;
     }

@@ -176,7 +176,7 @@ public class Cockroach : MonoBehaviour
 		{
 			yield return new WaitForSeconds(Random.Range(minStateChangeTime, maxStateChangeTime));
 
-			state = (CockroachState)(((int)state + Random.Range(1, len - 1)) % len);
+			state = (CockroachState)(((int)state + Random.Range(1, len)) % len);
 		}
 	}
 }

@@ -107,7 +107,7 @@ public abstract class Drill : HoldInteraction, IActivator
         targetRot       = lastRot;
         interpLerp      = 0f;
 
-        cart.SetPositionAndRotation(pos, Quaternion.LookRotation(forward));
+        cart.SetPositionAndRotation(actualPos, Quaternion.LookRotation(actualTangent));
     }
 
     protected Vector3 targetPos;

@@ -441,18 +441,16 @@ public static class EntityUtils
             case 1: return playersWithDistance[0].ply;
         }
 
-        // Weights are the normalized distances themselves, so in this pick farther in-range
-        // players get the larger share.
         float totalWeight = 0f;
         foreach (var player in playersWithDistance)
         {
-            totalWeight += player.normalizedDistance;
+            totalWeight += 1f - player.normalizedDistance;
         }
         float randomWeight = UnityEngine.Random.value * totalWeight;
         float currentWeight = 0f;
         for (int i = 0; i < playersWithDistance.Length; i++)
         {
-            currentWeight += playersWithDistance[i].normalizedDistance;
+            currentWeight += 1f - playersWithDistance[i].normalizedDistance;
             if (randomWeight <= currentWeight)
             {
                 return playersWithDistance[i].ply;

@@ -26,11 +26,11 @@ public class ExplodabaleRigidbody : MonoBehaviour, IExplodable
     public Vector3 FeetPosition => transform.position;
 
     /// <summary>
-    /// The impulse grows with distance from the blast, because the offset vector is not normalized.
+    /// Pushes the body away from the blast with an impulse of the given force.
     /// </summary>
     public bool ExplotanoOnServer(Vector3 position, float force)
     {
-        rb.AddForce((transform.position - position) * force, ForceMode.Impulse);
+        rb.AddForce((transform.position - position).normalized * force, ForceMode.Impulse);
         return true;
     }
 }

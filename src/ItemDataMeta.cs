@@ -4,5 +4,5 @@
 public static class ItemDataMeta
 {
     /// <summary>The data a spawned item gets when nothing else is asked for.</summary>
-    public const byte DefaultProperties = 64;
+    public const byte DefaultProperties = 0;
 }

@@ -35,10 +35,11 @@ public class Ladder : MonoBehaviour, IInteractable {
 
 	private IEnumerator LadderRoutine()
 	{
-		// Subscribed per climb; unsubscribed when the loop ends or the ladder is destroyed. The
-		// flag it sets is never cleared here, so a later climb after a forced leave exits at once.
+		// Subscribed per climb; unsubscribed when the climb ends or the ladder is destroyed. The
+		// flag is cleared here, so only a forced leave during this climb ends it.
 		PlayerController.OnPlayerClientSetConstraintNull += PlayerController_OnPlayerClientSetConstraintNull;
 		usingLadder = true;
+		forceLeaveLadder = false;
 
 		PlayerController client = PlayerController.PlayerClient.Value;
 		while (!forceLeaveLadder && EntityUtils.IsTargettablePlayer(client))
@@ -94,8 +95,8 @@ public class Ladder : MonoBehaviour, IInteractable {
 					client.data.yaw = MathUtils.ClampAngle(client.data.yaw, lerpedYaw - angleRestriction, lerpedYaw + angleRestriction);
 					yield return null;
 				}
-				// Ends without reaching the unsubscribe below, so the constraint handler stays
-				// attached after a normal dismount.
+				// Ends before the loop's own unsubscribe, so the handler is detached here.
+				PlayerController.OnPlayerClientSetConstraintNull -= PlayerController_OnPlayerClientSetConstraintNull;
 				yield break;
 			}
 

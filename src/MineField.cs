@@ -267,7 +267,7 @@ public class MineField : NetworkBehaviour
             return;
         }
 
-        if (allMines.Count != 0)
+        if (this.allMines.Count != 0)
         {
             return;
         }

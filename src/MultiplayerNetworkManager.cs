@@ -84,7 +84,7 @@ public class MultiplayerNetworkManager : NetworkManager
 
         ReachedEndGamePointOfNoReturn = false;
         maploadedDatas = null;
-        OnClientStop?.Invoke();
+        OnServerStop?.Invoke();
     }
     #endregion
     #region OnDestroy

@@ -221,8 +221,11 @@ public class NaberMudurCharger : NetworkBehaviour, IBoxable, ITrambolinable {
 
                 // Moving less than half the expected distance 100 times, not necessarily in a row,
                 // or falling below -6 makes it explode.
-                if ((movedDiff < dt * velocity * 0.5f && ++notEnoughMovement >= 100)
-                || transform.position.y < -6f) {
+                // The stuck sound plays once, on the first slow frame.
+                if (movedDiff < dt * velocity * 0.5f && ++notEnoughMovement == 1)
+                    NetworkServer.SendToReady(new Audio3DMessage(transform.position, (int)AudioNetworkedClips.MudurCantMove));
+
+                if (notEnoughMovement >= 100 || transform.position.y < -6f) {
                     exploded = true;
                     this.InvokeIn(0.3f, () => {
                         // The explosion message goes out only if a player is within 56 units; the
@@ -233,10 +236,6 @@ public class NaberMudurCharger : NetworkBehaviour, IBoxable, ITrambolinable {
                         YozgatThink.MudurManager.DestroyCharger();
                     });
                 }
-
-                // The stuck sound plays once, on the first slow frame.
-                if (notEnoughMovement == 1)
-                    NetworkServer.SendToReady(new Audio3DMessage(transform.position, (int)AudioNetworkedClips.MudurCantMove));
             }
 
             yield return null;

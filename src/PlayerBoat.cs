@@ -297,6 +297,8 @@ public class PlayerBoat : Boat
     {
         // A save from before launch is ignored, leaving the boat at its scene position.
         if (!save.pushedToTheSea) return;
+        pushedToTheSea = true;
+        _followingSpline = false;
 
         transform.SetPositionAndRotation(new Vector3(save.positionX, 0, save.positionZ), Quaternion.Euler(0f, save.yaw, 0f));
         fuelReserve = save.fuelReserve;

@@ -2950,7 +2950,7 @@ public class PlayerController : NetworkBehaviour, IDamagable, IBoxable, IInterac
     void SetActiveFilter(VoiceFilter filter)
     {
         if (playback == null) return;
-        var mult = data.isSmall ? DEFAULT_HEAR_DISTANCE : 1f;
+        var mult = data.isSmall ? SMALL_MULTIPIER : 1f;
 
         if (filter == null)
         {

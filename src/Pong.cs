@@ -198,6 +198,8 @@ public class Pong : ArcadeBase
         float player2Input = player2IsBot ? GetBotInput(false) : inputs[playType == PlayType.AllPlayers ? 1 : 0].z;
         MovePlayer(ref serverPositions[0], player1Input, deltaTime);
         MovePlayer(ref serverPositions[1], player2Input, deltaTime);
+        ulong[] gameOverScores = null;
+        int gameOverSituation = 0;
 
         for (int i = 0; i < iterations; i++)
         {
@@ -246,9 +248,8 @@ public class Pong : ArcadeBase
                 else
                 {
                     // Against bots seat 0 holds the human's paddle, so its score comes first.
-                    ulong[] scores = playType != PlayType.AllPlayers && !controllingPlayer1 ? new[] { player2Score, player1Score } : new[] { player1Score, player2Score };
-                    GameOverRpc(interactingPlayersRef, scores, playType == PlayType.BotsVsPlayers ? (player1Win == controllingPlayer1 ? 2 : 3) : (player1Win ? 0 : 1));
-                    return true;
+                    gameOverScores = playType != PlayType.AllPlayers && !controllingPlayer1 ? new[] { player2Score, player1Score } : new[] { player1Score, player2Score };
+                    gameOverSituation = playType == PlayType.BotsVsPlayers ? (player1Win == controllingPlayer1 ? 2 : 3) : (player1Win ? 0 : 1);
                 }
                 break;
             }
@@ -273,6 +274,11 @@ public class Pong : ArcadeBase
         player2PointsText.text = player2Points.ToString();
         player1ScoreText.text = player1Score.ToString();
         player2ScoreText.text = player2Score.ToString();
+        // The final goal reaches the texts first; the game over then resets the game.
+        if (gameOverScores != null)
+        {
+            GameOverRpc(interactingPlayersRef, gameOverScores, gameOverSituation);
+        }
         return true;
     }
     #endregion

@@ -349,9 +349,7 @@ public class SanityInteractions : MonoBehaviour, IGameEnd
         Vector3 dir = Quaternion.Slerp(Random.rotation, Quaternion.LookRotation(client.GetRay().direction), Random.Range(0.3f, 0.6f)) * Vector3.forward;
         dir.y *= 0.5f;
 
-        // Because && binds tighter than ||, the distance test only applies when the sphere cast
-        // misses; with the cap reached it backs off 3 s like silhouettes.
-        if (activeEyes.Count >= randomEyeMax || !Physics.SphereCast(client.DefaultHeadHeight, 0.3f, dir, out RaycastHit hit, 15, (int)LayerManager.GroundLayer, QueryTriggerInteraction.Ignore) && hit.distance < 5)
+        if (activeEyes.Count >= randomEyeMax || !Physics.SphereCast(client.DefaultHeadHeight, 0.3f, dir, out RaycastHit hit, 15, (int)LayerManager.GroundLayer, QueryTriggerInteraction.Ignore) || hit.distance < 5)
         {
             randomEyeTimer -= 3;
             return;

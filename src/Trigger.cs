@@ -106,6 +106,7 @@ public class Trigger : NetworkBehaviour, IActivator
                     return;
                 }
             }
+            return;
         }
 
         //when previously unactivated, detect now if we have activated

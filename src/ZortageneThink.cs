@@ -469,7 +469,7 @@ public class ZortageneThink : MapThinkBase
 
         TryUtils.InvokeIn(ZT, 15f, () =>
         {
-            if (!EntityUtils.IsTargettablePlayer(ply) && ((ITelvivanCharacter)ply).IsSafe || randomSkinwalkerEventCooldown.InCooldown()) { return; }
+            if (!EntityUtils.IsTargettablePlayer(ply) || ((ITelvivanCharacter)ply).IsSafe || randomSkinwalkerEventCooldown.InCooldown()) { return; }
             // The cooldown is set before the action runs, so events overlapping within 50 s
             // (scaled by chaos) are dropped.
             randomSkinwalkerEventCooldown.SetCooldown(50f * WorldServer.ChaosValue_1_025);

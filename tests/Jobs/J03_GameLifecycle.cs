@@ -131,9 +131,13 @@ namespace Tests
         public void AKickedClientGoesToTheMainMenuWithAPopup()
         {
             TestWorld.Host();
+            var returnToLobby = (GameObject)TestWorld.Get(InGameUI.Instance, "returnToLobbyButton");
+            Assert.True(returnToLobby.activeSelf);
             NetworkServer.localConnection.Send(new KickMessage());
             Driver.RunFor(0.2f);
             Assert.False(NetworkServer.active);
+            // Stopping the host raises OnServerStop, which hides the host's return-to-lobby button.
+            Assert.False(returnToLobby.activeSelf);
             Assert.True(SceneManager.GetSceneByName("MainMenu").IsValid());
             Assert.Equal(1, InitUI.PopupManager.GetPopupCount);
         }

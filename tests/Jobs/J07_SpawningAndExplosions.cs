@@ -120,7 +120,8 @@ namespace Tests
             Assert.Equal(new Vector3(100, 0, 0), effect.transform.position);
             Driver.RunFor(0.1f);
 
-            Assert.Equal(new Vector3(200, 0, 0), near.velocity);
+            // The push is the force along the direction away from the blast, whatever the distance.
+            Assert.Equal(new Vector3(100, 0, 0), near.velocity);
             Assert.Equal(Vector3.zero, far.velocity);
             Assert.InRange(effect.GetComponentInChildren<Light>().intensity, 40f, 47f);
         }

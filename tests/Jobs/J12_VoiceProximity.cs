@@ -80,6 +80,10 @@ namespace Tests
             bob.AddVoiceFilter(new VoiceFilter { maxDistance = 8f });
             bob.AddVoiceFilter(new VoiceFilter { maxDistance = 9f });
             Assert.Equal(9f, voice.maxDistance);
+            // A small speaker's range is scaled down by the small multiplier.
+            bob.data.isSmall = true;
+            bob.AddVoiceFilter(new VoiceFilter { maxDistance = 10f });
+            Assert.Equal(1f, voice.maxDistance, 3);
         }
 
         [Fact]

@@ -31,6 +31,13 @@ namespace Tests
             Assert.Same(me, EntityUtils.CalculateTargetWeightedTowardsLeastParanoid());
             Assert.Null(EntityUtils.CalculateTargetWeightedTowardsLoneliest(x => false));
             Assert.Null(EntityUtils.CalculateTargetWeightedTowardsClosest(Vector3.zero, 0.01f, x => false));
+
+            // The closer of two players in range is picked more often.
+            bob.InCutscene = false;
+            me.transform.position = new Vector3(0f, 0f, 9f);
+            bob.transform.position = new Vector3(0f, 0f, 4f);
+            int bobPicked = Enumerable.Range(0, 1000).Count(_ => EntityUtils.CalculateTargetWeightedTowardsClosest(Vector3.zero, 1f / 100f) == bob);
+            Assert.InRange(bobPicked, 600, 900);
         }
 
         [Theory]

@@ -27,7 +27,8 @@ namespace Tests
 
             T9c.Charge(45);
             var bottle = T9c.Only<ProjectileInAir>();
-            Assert.Equal(Mathf.Lerp(5f, 50f, T9c.Power(45)), bottle.Rigidbody.velocity.magnitude, 1);
+            // Power after 45 frames: (sin(0.75 s x 2) + 1) / 2 = 0.9987, so Lerp(5, 50) = 49.94.
+            Assert.Equal(49.94f, bottle.Rigidbody.velocity.magnitude, 1);
             Assert.Equal(ProjectileType.BOTTLE, bottle.ProjectileType);
             Vector3 point = bottle.transform.position + bottle.transform.forward;
             Driver.Send(bottle.gameObject, "OnCollisionEnter", T9c.Contact(other.GetComponent<Collider>(), point, Vector3.back));

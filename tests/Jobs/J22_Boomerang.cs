@@ -21,8 +21,8 @@ namespace Tests
         {
             T9c.Charge(80);
 
-            // Power past 0.5 folds back: 0.73 throws as 0.27, 16.35 units out.
-            float distance = Mathf.Lerp(15f, 20f, Mathf.PingPong(T9c.Power(80), .5f));
+            // Power after 80 frames, (sin(1.333 s x 2) + 1) / 2 = 0.7286, folds back past 0.5 to 0.2714: Lerp(15, 20) = 16.357 units out.
+            float distance = 16.357f;
             float outTime = .2f + .15f * distance;
             var boomerang = T9c.Only<Boomerang>();
             Vector3 start = boomerang.transform.position;

@@ -47,8 +47,9 @@ namespace Tests
             Driver.Step();
             var ball = T9c.Only<BowlingBall>();
             var body = ball.GetComponent<Rigidbody>();
-            // The folded charge 0.27 gives (0.27 + 0.5) x 15 along the facing, plus only the sideways part of the player's velocity.
-            Assert.Equal((Mathf.PingPong(T9c.Power(80), .5f) + .5f) * 15f, Vector3.Dot(body.velocity, Local.Forward), 1);
+            // Power after 80 frames, (sin(1.333 s x 2) + 1) / 2 = 0.7286, folds to 0.2714: (0.2714 + 0.5) x 15 = 11.57 along the
+            // facing, plus only the sideways part of the player's velocity.
+            Assert.Equal(11.57f, Vector3.Dot(body.velocity, Local.Forward), 1);
             Assert.Equal(3f, body.velocity.x, 3);
             Assert.True(ball.GetComponent<AudioSource>().isPlaying);
             Assert.False(Local.Inventory.Contains(AllItems.BowlingBall));

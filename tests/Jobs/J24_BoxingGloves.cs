@@ -37,10 +37,11 @@ namespace Tests
             Driver.Hold("Fire1", false);
             Driver.Step();
 
-            float power = Mathf.Lerp(9f, 35f, T9c.Power(45));
             Assert.Equal(0f, Local.data.forcedAcceleration);
             Assert.True(trigger.gameObject.activeSelf);
-            Assert.Equal(power, trigger.Power, 3);
+            // Power after 45 frames: (sin(0.75 s x 2) + 1) / 2 = 0.99875, so Lerp(9, 35) = 34.967.
+            Assert.Equal(34.967f, trigger.Power, 3);
+            float power = trigger.Power;
             Assert.Equal(Local.CameraForward, trigger.CameraForward);
             Assert.True(Local.Inventory.Contains(AllItems.BoxingGloves));
             Assert.True(Local.itemSource.isPlaying);

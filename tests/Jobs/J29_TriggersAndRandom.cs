@@ -14,7 +14,8 @@ namespace Tests
         [InlineData(true)]
         public void J29_Trigger_ActivatesOnEntry_DeactivatesWhenNobodyTargettableIsInside(bool everybody)
         {
-            PlayerController me = TestWorld.Host().Local;
+            HostedGame game = TestWorld.Host();
+            PlayerController me = game.Local;
             var go = T10.Net("Trigger");
             go.SetActive(false);
             var trigger = go.AddComponent<Trigger>();
@@ -30,6 +31,16 @@ namespace Tests
             Driver.Send(go, "OnTriggerEnter", body);
             Assert.True(trigger.IsActivated);
             Driver.Send(go, "OnTriggerEnter", body);
+            Assert.Equal(1, activations);
+            // A second player inside dies: the trigger stays active and is not activated again.
+            PlayerController guest = game.Join(2, "Guest");
+            T11b.OnMap();
+            Driver.RunFor(2.1f);
+            Driver.Send(go, "OnTriggerEnter", guest.GetComponent<CharacterController>());
+            guest.TakeDamageOnServer(new DamageContext { damage = 500, backroomsDeMultiplier = 1 });
+            Driver.Step();
+            Assert.True(guest.IsDead);
+            Assert.True(trigger.IsActivated);
             Assert.Equal(1, activations);
             Driver.Send(go, "OnTriggerExit", body);
             Assert.False(trigger.IsActivated);

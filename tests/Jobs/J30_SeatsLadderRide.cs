@@ -73,6 +73,18 @@ namespace Tests
             Driver.RunFor(1f);
             Assert.InRange(me.Position.y, 2f, 4f);
             Assert.True(Driver.RunUntil(() => Vector3.Distance(me.Position, new Vector3(0f, 4f, 1f)) < 0.01f, 90));
+
+            // Leaving a seat after the climb does not cut the next climb short.
+            ForceLook seat = Seat(me.Position + Vector3.forward);
+            seat.transform.rotation = Quaternion.LookRotation(Vector3.back);
+            seat.Interact(me);
+            Driver.RunFor(0.6f);
+            seat.Interact(me);
+            Assert.False(me.ConstraintClient.Enabled);
+            me.transform.position = Vector3.zero;
+            ladder.Interact(me);
+            Driver.RunFor(1f);
+            Assert.InRange(me.Position.y, 2f, 4f);
         }
 
         [Theory]

@@ -26,10 +26,13 @@ namespace Tests
             (map, boat) = MapScene.Seagate(10f, false, new Vector3(5, 0, 5));
             TestWorld.Host();
             Assert.True(map.Story.beatenAminakuBoss);
-            Assert.Equal(220f, boat.FuelReserve);
-            Assert.Equal(30f, boat.transform.position.x, 3);
-            Assert.Equal(40f, boat.transform.position.z, 3);
+            // The loaded boat is at sea again: it burns its loaded fuel while hosting starts.
+            Assert.InRange(boat.FuelReserve, 219f, 219.99f);
+            Assert.Equal(30f, boat.transform.position.x, 1);
+            Assert.Equal(40f, boat.transform.position.z, 1);
             Assert.Equal(90f, boat.transform.eulerAngles.y, 1);
+            map.SaveMap();
+            Assert.Contains("\"pushedToTheSea\":true", File.ReadAllText(SavePath));
         }
 
         [Fact]

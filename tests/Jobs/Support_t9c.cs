@@ -47,9 +47,6 @@ namespace Tests
             Driver.Step();
         }
 
-        /// The charge power after holding for the given frames (ChargeItem's sine, no offset, speed 2).
-        public static float Power(int frames) => (Mathf.Sin(frames * Driver.FrameTime * 2f) + 1f) * 0.5f;
-
         /// A contact at point, as the physics would report it against collider.
         public static Collision Contact(Collider collider, Vector3 point, Vector3 normal) =>
             new Collision { collider = collider, contacts = new[] { new ContactPoint { point = point, normal = normal } } };

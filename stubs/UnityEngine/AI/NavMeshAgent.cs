@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.AI.NavMeshAgent: moves straight toward its destination at its speed each Update.
+// Stand-in for UnityEngine.AI.NavMeshAgent: moves straight toward its destination at its speed each Update,
+// turning the transform toward where it moves (Unity's updateRotation, on by default).
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
@@ -36,6 +37,11 @@ namespace UnityEngine.AI
             Vector3 to = Vector3.MoveTowards(from, destination, speed * Time.deltaTime);
             transform.position = to;
             velocity = Time.deltaTime > 0f ? (to - from) / Time.deltaTime : Vector3.zero;
+            Vector3 flat = new Vector3(to.x - from.x, 0f, to.z - from.z);
+            if (flat.sqrMagnitude > 0f)
+            {
+                transform.rotation = Quaternion.LookRotation(flat);
+            }
             if (to == destination)
             {
                 hasDestination = false;
