@@ -54,10 +54,10 @@ public class ChristmasManager : MonoBehaviour
         Destroy(gameObject);
     }
 
-    private static bool IsChristmas()
-    {
-        System.DateTime currentDate = System.DateTime.Now;
+    private static bool IsChristmas() => IsChristmas(System.DateTime.Now);
 
+    private static bool IsChristmas(System.DateTime currentDate)
+    {
         // The window runs from 1 December to 5 January of the next year; in January it started
         // on 1 December of the previous year.
         System.DateTime startDate = new System.DateTime(currentDate.Month == 1 ? currentDate.Year - 1 : currentDate.Year, 12, 1);

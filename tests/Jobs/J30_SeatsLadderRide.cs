@@ -81,6 +81,7 @@ namespace Tests
             Driver.RunFor(0.6f);
             seat.Interact(me);
             Assert.False(me.ConstraintClient.Enabled);
+            Assert.False((bool)ladder.Get("forceLeaveLadder"));
             me.transform.position = Vector3.zero;
             ladder.Interact(me);
             Driver.RunFor(1f);

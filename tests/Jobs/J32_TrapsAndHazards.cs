@@ -156,6 +156,25 @@ namespace Tests
         }
 
         [Fact]
+        public void J32_MineField_AClientWithNoMinesTakesTheSentList_AndShowsThem()
+        {
+            // No server here: the client path of SetActiveMinesRpc builds a mine at each sent position, once.
+            var go = new GameObject("Mines");
+            go.SetActive(false);
+            var field = go.AddComponent<MineField>().Set("spawnedMinesParent", go.Child("Spawned").transform).Set("minePrefab", Driver.Prefab("Mine"));
+            go.SetActive(true);
+            var sent = new System.Collections.Generic.List<Vector3> { new Vector3(0, 100, 0), new Vector3(20, 100, 0) };
+
+            field.Call("SetActiveMinesRpc", sent);
+            field.Call("SetActiveMinesRpc", new System.Collections.Generic.List<Vector3> { Vector3.zero });
+            Assert.Equal(sent, (System.Collections.Generic.List<Vector3>)field.Get("allMines"));
+            var shown = (Transform)field.Get("spawnedMinesParent");
+            Assert.Equal(2, shown.childCount);
+            Assert.Equal(sent[1], shown.GetChild(1).position);
+            Assert.True(shown.GetChild(1).gameObject.activeSelf);
+        }
+
+        [Fact]
         public void J32_AlarmRobot_MeterFollowsTheLoudestNearSound_VoiceBoosted_AlarmPulses_ThenRearms()
         {
             TestWorld.Host();

@@ -143,6 +143,15 @@ namespace Tests
             Assert.True(off == null);
         }
 
+        [Theory]
+        [InlineData(2, true)]
+        [InlineData(5, false)]
+        public void J33_Christmas_StartedOnTheFirstOfDecemberOfTheYearBeforeInJanuary(int januaryDay, bool christmas)
+        {
+            var isChristmas = typeof(ChristmasManager).GetMethod("IsChristmas", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, new[] { typeof(System.DateTime) });
+            Assert.Equal(christmas, isChristmas.Invoke(null, new object[] { new System.DateTime(2027, 1, januaryDay) }));
+        }
+
         [Fact]
         public void J33_ChristmasGift_FirstNeverExplodes_LateRollGivesMoney_ThenExplosion_GiftGoes()
         {

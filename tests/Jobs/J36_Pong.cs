@@ -63,6 +63,10 @@ namespace Tests
         {
             Choose(1);
             Assert.Equal(ArcadeBase.ArcadeState.InGame, pong.State);
+            var gamer = new GameObject("Gamer");
+            gamer.SetActive(false);
+            ((PlayerController[])pong.Get("interactingPlayersRef"))[0] = gamer.AddComponent<PlayerController>()
+                .Set("<PlayerData>k__BackingField", new MultiplayerAuthenticator.AuthRequestMessage { username = "ANN" });
             pong.lastInputs[0] = new PlayerInput { z = 1f };
             pong.lastInputs[1] = new PlayerInput { z = -1f };
             Driver.RunFor(0.2f);
@@ -86,6 +90,10 @@ namespace Tests
             Assert.True(wallBounce && paddleBounce && goalShown && saveScored);
             Assert.Equal(ArcadeBase.ArcadeState.InMenu, pong.State);
             Assert.Equal("PLAYER 1 WON!", Text("gameoverSituationText"));
+            // The final goal reaches the texts: the winner's points show winAt, its score what the leaderboard got.
+            Assert.Equal("3", Text("player1PointsText"));
+            var board = (Transform)pong.Get("leaderboardParent");
+            Assert.Equal(board.GetChild(0).GetComponent<ArcadeLeaderboardItem>().Score.ToString(), Text("player1ScoreText"));
             var pages = (ArcadeBase.ArcadePage[])pong.Get("pages");
             Assert.True(pages[3].pageObject.activeSelf);
         }

@@ -51,11 +51,14 @@ namespace Tests
         [Fact]
         public void J43_ZoomiesCrawlFromVentsCatchAndEatUntilShovedOff()
         {
+            // A zoomie out of a vent facing away from the player turns toward it as it walks, and still grabs.
+            ((Transform)TestWorld.Get(StaticInstance<VentManager>.Instance, "ventsParent")).GetChild(0).rotation = Quaternion.LookRotation(Vector3.back);
             Driver.RunFor(0.6f);
             Assert.Single(Alive);
             zoomies.DisableZoomies = true;
             var zoomie = Alive[0];
             Assert.Equal(new Vector3(0f, 0f, -15f), zoomie.transform.position);
+            Assert.True(zoomie.transform.forward.z < 0f);
             Assert.True(Driver.RunUntil(() => me.ZoomieEating == zoomie, 1800));
             Driver.RunFor(1.3f);
             Assert.Equal(76, me.Health);

@@ -51,6 +51,7 @@ namespace Tests
         [Fact]
         public void J45_ChargerWindsUpThenChargesForTwentySeconds()
         {
+            game.Join(7, "Other");
             var charger = Charger(new Vector3(0f, 0f, -70f), true);
             Driver.RunFor(2.9f);
             Assert.Equal(-70f, charger.transform.position.z);
@@ -58,7 +59,14 @@ namespace Tests
             Driver.RunFor(2f);
             Assert.True(charger.transform.position.z > -65f);
             Assert.True((float)TestWorld.Get(charger, "velocity") > 10f);
-            Driver.RunFor(18f);
+            Driver.RunFor(4f);
+            var cc = charger.GetComponent<CharacterController>();
+            cc.enabled = false;
+            Driver.Step();
+            cc.enabled = true;
+            Driver.RunFor(14f);
+            // One slow frame past the 5 s mark, then normal driving: the stuck sound goes out once, not every frame after.
+            Assert.Single(game.Remotes[0].Received<Audio3DMessage>(), m => m.index == (int)AudioNetworkedClips.MudurCantMove);
             Assert.True(charger != null);
             Driver.RunFor(2.2f);
             Assert.True(charger == null);

@@ -52,6 +52,13 @@ namespace Tests
             Assert.Equal(100, me.Health);
             Foes.RunGrounded(null, 1.5f);
             Assert.Equal(0f, matcher.turretTopRotationOffset);
+            // Each impact a shot turned on is off again 0.75 s later: none of them stays on after the firing.
+            Foes.RunGrounded(null, 0.8f);
+            var pool = (ParticleSystem[,])TestWorld.Get(turret, "impactsPool");
+            for (int i = 0; i < Shots; i++)
+            {
+                Assert.False(pool[0, i].gameObject.activeSelf);
+            }
         }
 
         [Fact]

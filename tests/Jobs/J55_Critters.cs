@@ -38,13 +38,24 @@ namespace Tests
             Cockroach roach = Alive[0];
             float lowest = 0f;
             bool back = false;
+            Cockroach[] all = Alive;
+            int[] last = all.Select(c => (int)TestWorld.Get(c, "state")).ToArray();
+            bool skipped = false;
             for (int i = 0; i < 60 * 6; i++)
             {
                 Driver.Step();
                 back |= lowest < -20f && roach.transform.position.y > lowest + 10f;
                 lowest = Mathf.Min(lowest, roach.transform.position.y);
+                for (int j = 0; j < all.Length; j++)
+                {
+                    int now = (int)TestWorld.Get(all[j], "state");
+                    skipped |= now == (last[j] + 2) % 3;
+                    last[j] = now;
+                }
             }
             Assert.True(back);
+            // A state change steps 1 or 2 of the three states, so some change skips one.
+            Assert.True(skipped);
             Assert.InRange(lowest, -40f, -20f);
 
             manager.DespawnCockroaches();

@@ -33,6 +33,27 @@ namespace Tests
         }
 
         [Fact]
+        public void J58_LonePlayerEventSkipsUntargettablePlayers()
+        {
+            TestWorld.Vents(new Vector3(0, 0, -8));
+            MapScene.Pool();
+            MapScene.Networked<ZortageneThink>("Map");
+            var game = TestWorld.Host();
+            var becomeAlone = (System.Action<PlayerController>)typeof(PlayerSync).GetField("OnAnyPlayerBecomeAlone", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            // A lone player who is untargettable when the 15 s pass gets no skinwalkers, even outside any safe zone.
+            Random.InitState(1); // first roll >= 0.99
+            becomeAlone(game.Local);
+            game.Local.InCutscene = true;
+            Driver.RunFor(16f);
+            Assert.Empty(Object.FindObjectsByType<SkinwalkerBase>(FindObjectsSortMode.None));
+            game.Local.InCutscene = false;
+            Random.InitState(1);
+            becomeAlone(game.Local);
+            Driver.RunFor(16f);
+            Assert.NotEmpty(Object.FindObjectsByType<SkinwalkerBase>(FindObjectsSortMode.None));
+        }
+
+        [Fact]
         public void J58_WinningTheGarageEndsTheMap()
         {
             MapScene.Plain<ObjectiveManager>("Objectives");

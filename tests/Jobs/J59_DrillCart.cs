@@ -9,7 +9,7 @@ namespace Tests
     {
         public J59_DrillCartTests() => TestWorld.Fresh();
 
-        static YozgatRatholeLight Cart(Drill.DrillComplication complication)
+        static YozgatRatholeLight Cart(Drill.DrillComplication complication, Vector3 offset = default)
         {
             var go = new GameObject("Drill");
             go.SetActive(false);
@@ -21,6 +21,7 @@ namespace Tests
             TestWorld.Set(drill, "drillMovement", sound.AddComponent<VolumeMultiplier>());
             TestWorld.Fill(drill, 1);
             var container = TestWorld.Child(go, "splines").AddComponent<SplineContainer>();
+            container.transform.position = offset;
             container.Splines = new[]
             {
                 new Spline(new[] { new BezierKnot(new float3(0, 0, 0)), new BezierKnot(new float3(0, 0, 10)) }),
@@ -38,7 +39,9 @@ namespace Tests
         [Fact]
         public void J59_PushedCartRunsBothSplinesAndActivates()
         {
-            var drill = Cart(null);
+            var drill = Cart(null, new Vector3(100f, 0f, 0f));
+            // Awake places the cart at the spline's start in world space (the container's transform applied).
+            Assert.Equal(100f, drill.Cart.position.x, 3);
             int activated = 0;
             drill.OnActivate += () => activated++;
             var game = TestWorld.Host();

@@ -215,7 +215,9 @@ namespace Tests
             Assert.True(safe.SafeFlags.HasFlag(SafeFlags.InConcertZone));
             Driver.RunFor(9f);
             Assert.False(safe.SafeFlags.HasFlag(SafeFlags.InConcertZone));
-            Assert.Contains(Object.FindObjectsByType<DroppedItem>(FindObjectsSortMode.None), d => d.Data.itemData.itemIndex == (byte)AllItems.MudurHeart);
+            var heart = Assert.Single(Object.FindObjectsByType<DroppedItem>(FindObjectsSortMode.None), d => d.Data.itemData.itemIndex == (byte)AllItems.MudurHeart);
+            // The heart is a plain item: no vending-machine bit (64) in its data.
+            Assert.Equal(0, heart.Data.itemData.data);
         }
 
         /// Runs frames with the player held on the ground (the plain physics has none), so an emote is not cut short.
