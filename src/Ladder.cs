@@ -95,9 +95,8 @@ public class Ladder : MonoBehaviour, IInteractable {
 					client.data.yaw = MathUtils.ClampAngle(client.data.yaw, lerpedYaw - angleRestriction, lerpedYaw + angleRestriction);
 					yield return null;
 				}
-				// Ends before the loop's own unsubscribe, so the handler is detached here.
-				PlayerController.OnPlayerClientSetConstraintNull -= PlayerController_OnPlayerClientSetConstraintNull;
-				yield break;
+				// Leaves the loop, so the handler is detached below as after a forced leave.
+				break;
 			}
 
 			// Closes a fraction of the gap each frame (15 per second) instead of snapping, so the

@@ -219,12 +219,12 @@ public class NaberMudurCharger : NetworkBehaviour, IBoxable, ITrambolinable {
             if (NetworkServer.active && !exploded && tPassed > 5) {
                 var movedDiff = (transform.position - lastPosition).WithoutYAxis().magnitude;
 
-                // Moving less than half the expected distance 100 times, not necessarily in a row,
-                // or falling below -6 makes it explode.
                 // The stuck sound plays once, on the first slow frame.
                 if (movedDiff < dt * velocity * 0.5f && ++notEnoughMovement == 1)
                     NetworkServer.SendToReady(new Audio3DMessage(transform.position, (int)AudioNetworkedClips.MudurCantMove));
 
+                // Moving less than half the expected distance 100 times, not necessarily in a row,
+                // or falling below -6 makes it explode.
                 if (notEnoughMovement >= 100 || transform.position.y < -6f) {
                     exploded = true;
                     this.InvokeIn(0.3f, () => {
