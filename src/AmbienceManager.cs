@@ -341,6 +341,7 @@ public class AmbienceManager : StaticInstance<AmbienceManager>
             return;
         }
 
+        currentLayer = null;
         StopAllCoroutines();
         StartCoroutine(FadeOutCurrentClip());
     }
