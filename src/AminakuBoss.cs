@@ -156,5 +156,7 @@ public class AminakuBoss : NetworkBehaviour
     {
         PlayAnimationFunction(HASH_ANIM_GETUP);
         activateWhenFallen.SetActive(false);
+        leftLegHittable.gameObject.SetActive(true);
+        rightLegHittable.gameObject.SetActive(true);
     }
 }
