@@ -44,9 +44,13 @@ public class ArcadeMachine : NetworkBehaviour, IInteractable
                         // paired.
                         item.player.gameObject.AddComponent<VolumeMultiplier>().Volume = 0;
                     }
-                    // Shutting down releases the local player's view constraint, which in turn
-                    // raises the stop request through the constraint-null handler.
-                    ForceQuit();
+                    // Shutting down releases the local player's view constraint when they are
+                    // seated here, which in turn raises the stop request through the
+                    // constraint-null handler.
+                    if (responseCame && IsPlaying)
+                    {
+                        ForceQuit();
+                    }
                     StartCoroutine(arcadeToPlay.OnShutdown());
                 }
                 else
