@@ -27,6 +27,10 @@ public class AudioBehindWallModifier : MonoBehaviour
         bounds.isTrigger = true;
         defaultIndexesFull = new int[fullSourcesMultiples.Length];
         targetFrequencies = new float[filter.Length];
+        for (int i = 0; i < targetFrequencies.Length; i++)
+        {
+            targetFrequencies[i] = filter[i].cutoffFrequency;
+        }
         for (int i = 0; i < defaultIndexesFull.Length; i++)
         {
             defaultIndexesFull[i] = fullSourcesMultiples[i].RegisterVolumeSetter(0f);
