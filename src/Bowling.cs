@@ -89,11 +89,11 @@ public class Bowling : MonoBehaviour, IPowerCutoffable
 
         yield return new WaitForSeconds(skittleResetTime);
 
-        int hits = Physics.OverlapBoxNonAlloc(col.bounds.center, col.bounds.extents, overlapAlloc, col.transform.rotation, LayerManager.GroundLayer, QueryTriggerInteraction.Ignore);
+        int hits = Physics.OverlapBoxNonAlloc(col.transform.TransformPoint(col.center), Vector3.Scale(col.size, col.transform.lossyScale) * 0.5f, overlapAlloc, col.transform.rotation, LayerManager.GroundLayer, QueryTriggerInteraction.Ignore);
 
         for (int i = 0; i < hits; i++)
         {
-            if (overlapAlloc[i].transform.parent == null)
+            if (overlapAlloc[i] == null || overlapAlloc[i].transform.parent == null)
                 continue;
 
             if (overlapAlloc[i].transform.parent.TryGetComponent(out BowlingBall ball))
