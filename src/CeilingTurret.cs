@@ -97,6 +97,7 @@ public class CeilingTurret : NetworkBehaviour
     void Update()
     {
         gunParent.rotation = Quaternion.RotateTowards(gunParent.rotation, targetRotation, Time.deltaTime * turnSpeed);
+#if UNITY_EDITOR
         if (Input.GetKeyDown(KeyCode.C))
         {
             foreach (var character in GameData.AllCharacters)
@@ -104,6 +105,7 @@ public class CeilingTurret : NetworkBehaviour
                 AddTarget(character.Transform);
             }
         }
+#endif
     }
 
     IEnumerator Lifetime()
