@@ -36,7 +36,7 @@ public class ChatSystem : MonoBehaviour
     private void _OnStartClient()
     {
         // Clients only receive chat; they never handle ChatMessageToServer.
-        NetworkClient.RegisterHandler<ChatMessageToClient>(OnChatMessageReceived, true);
+        NetworkClient.RegisterHandler<ChatMessageToClient>(msg => OnChatMessageReceived?.Invoke(msg), true);
     }
     private void _OnStopClient()
     {
