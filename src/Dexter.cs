@@ -222,7 +222,6 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
             // Runs before the switch, so a lost or untargetable target overrides any state on the
             // same tick. With Failed set, the monster leaves through the vent.
             if (gameIsGonnaEnd || !EntityUtils.IsTargettablePlayer(target, EntityUtils.IsTargettableRuleEnemyDefault)) {
-                StopCoroutine(secondaryThinkRoutine);
                 result = DexterExistanceResult.Failed;
                 ChangeState(DexterState.RunningAway);
             }
@@ -295,9 +294,11 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
                     MoveType = MOVE_TYPE_RUN;
                     MoveRoutine = MoveToSpecialSin(foundPeekPoint.Value.Point, moveSpeedFast);
                     yield return StartCoroutine(MoveRoutine);
-                    // Set by ThinkRoutine2 when the chosen peek point stops being valid. The
-                    // monster then searches again instead of snapping onto a stale point.
-                    if (moveRoutineStopped) {
+                    // Set by ThinkRoutine2 when the chosen peek point stops being valid, and by
+                    // MoveToSpecialSin when no path could be found. An incomplete or truncated
+                    // path also counts. The monster then searches again instead of snapping onto
+                    // a point it did not reach.
+                    if (moveRoutineStopped || path.status != NavMeshPathStatus.PathComplete || path.corners.Length > corners.Length) {
                         Debug.Log("move routinemiz patladiii....");
                         continue;
                     }
@@ -371,7 +372,7 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
                         ChangeState(DexterState.RunningAway);
                         continue;
                     }
-                    if (isSpotted || missedTimes >= 3) {
+                    if (missedTimes >= 3) {
                         Debug.Log("simdi yavasca oyuncuya dogru yuruyecegim!!!");
                         ChangeState(DexterState.SlowlyMovingToPlayer);
                         continue;
@@ -481,15 +482,18 @@ public class Dexter : ZortageneMonster, IDamagable, IBoxable, IBoomerangable, IE
 
     private IEnumerator MoveToSpecialSin(Vector3 targetPoint, float moveSpeed) {
         if (!NavMesh.SamplePosition(transform.position, out NavMeshHit from, 5f, NavMeshQueryFilterManager.DexterFilter)) {
+            moveRoutineStopped = true;
             _moveRoutine = null;
             yield break;
         }
         Vector3 startingPoint = from.position;
         if (!NavMesh.SamplePosition(targetPoint, out from, 5f, NavMeshQueryFilterManager.DexterFilter)) {
+            moveRoutineStopped = true;
             _moveRoutine = null;
             yield break;
         }
         if (!NavMesh.CalculatePath(startingPoint, from.position, NavMeshQueryFilterManager.DexterFilter, path)) {
+            moveRoutineStopped = true;
             _moveRoutine = null;
             yield break;
         }

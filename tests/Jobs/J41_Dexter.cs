@@ -54,8 +54,10 @@ namespace Tests
             Assert.True(Driver.RunUntil(() => dexter.data.state == Dexter.DexterState.Peeking, 600));
             Assert.Equal(new Vector3(0f, 0f, -20f), dexter.transform.position);
             me.SetCameraValues(0f, 180f);
-            Assert.True(Driver.RunUntil(() => dexter.data.state == Dexter.DexterState.SlowlyMovingToPlayer, 600));
+            // Spotted, it stalks again; the third peek, unseen, sends it toward the player.
+            Assert.True(Driver.RunUntil(() => dexter.data.state == Dexter.DexterState.MovingToAStalkPoint, 600));
             me.SetCameraValues(0f, 0f);
+            Assert.True(Driver.RunUntil(() => dexter.data.state == Dexter.DexterState.SlowlyMovingToPlayer, 3000));
             Assert.True(Driver.RunUntil(() => dexter.data.state == Dexter.DexterState.Attacking, 600));
             Assert.True(coming);
             Assert.True((dexter.transform.position - me.transform.position).magnitude < 7f);

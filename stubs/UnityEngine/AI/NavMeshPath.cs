@@ -1,11 +1,13 @@
-// Stand-in for UnityEngine.AI.NavMeshPath: the corners of a calculated path.
+// Stand-in for UnityEngine.AI.NavMeshPath: the corners and status of a calculated path.
 using System;
 
 namespace UnityEngine.AI
 {
     public class NavMeshPath
     {
-        internal Vector3[] corners = new Vector3[0];
+        public Vector3[] corners { get; internal set; } = new Vector3[0];
+
+        public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
         /// <summary>Copies as many corners as fit into results and returns that count.</summary>
         public int GetCornersNonAlloc(Vector3[] results)
@@ -14,5 +16,12 @@ namespace UnityEngine.AI
             Array.Copy(corners, results, count);
             return count;
         }
+    }
+
+    public enum NavMeshPathStatus
+    {
+        PathComplete = 0,
+        PathPartial = 1,
+        PathInvalid = 2,
     }
 }
