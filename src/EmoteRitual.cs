@@ -393,7 +393,7 @@ public abstract class EmoteRitual : NetworkBehaviour, IActivator
                 skw.SetCustomBehaviour(new SkinwalkerCustomBehaviourGoAndEmote(
                     ritualPoint.transform.position,
                     ritualPoint.transform.eulerAngles.y,
-                    0));
+                    requiredEmoteIndex));
                 spawnedSkinwalkers.Add(skw, selectedRitualIndex);
             }
         }
