@@ -49,8 +49,8 @@ public class FlareGunItem : HandItem
                     return false;
                 }
 
-                // The command removes the shell on a dedicated server; the shared call removes it
-                // locally.
+                // The command removes the shell on the server for a remote client; the shared call
+                // removes it locally.
                 UseShellPleaseCmd();
                 UseShellShared();
 
@@ -73,7 +73,7 @@ public class FlareGunItem : HandItem
     {
         // On a host the local UseShellShared call has already removed a shell, so a second removal
         // is skipped.
-        if (isServer) // listen
+        if (connectionToClient == NetworkServer.localConnection) // listen
         {
             return;
         }
