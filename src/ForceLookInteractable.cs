@@ -85,9 +85,9 @@ public abstract class ForceLookInteractable : NetworkBehaviour
 
    private void OnStoppedOccupiedClient()
    {
-      // Expects a running client coroutine; StopCoroutine is not guarded against null here, unlike
-      // the server side.
-      StopCoroutine(cannonClientLifetime);
+      // Stops the client coroutine only if one is stored, like the server side.
+      if (cannonClientLifetime != null)
+         StopCoroutine(cannonClientLifetime);
 
       cannonClientLifetime = null;
    }
