@@ -45,21 +45,20 @@ public class InteractEverybody : NetworkBehaviour, IActivator, IInteractable
 		}
 		int count = interactedPlayers.Count;
 		interactedPlayers.Remove(ply);
-		// Only react if the player was actually in the set, so deaths or leaves of
-		// non-participants change nothing.
+		int num = EntityUtils.TargettablePlayers().Count();
+		// Losing any player can also complete the set, e.g. 2 of 3 joined and the third
+		// dies: 2 joined now equals 2 targettable.
+		if (!IsActivated && interactedPlayers.Count == num && num > 0)
+		{
+			OnActivated();
+			return;
+		}
+		// Only release the player if they were actually in the set.
 		if (count != interactedPlayers.Count)
 		{
-			int num = EntityUtils.TargettablePlayers().Count();
-			// Losing a participant can also complete the set, e.g. 2 of 3 joined and the third
-			// dies: 2 joined now equals 2 targettable.
 			if (IsActivated && interactedPlayers.Count != num)
 			{
 				IsActivated = false;
-			}
-			else if (!IsActivated && interactedPlayers.Count == num && num > 0)
-			{
-				OnActivated();
-				return;
 			}
 			// A player who left has no connection to send the release to.
 			if (!ply.MarkedAsDestroyed)
