@@ -118,6 +118,10 @@ public class InteractHoldOnce : HoldInteraction, IActivator
 			// stop event twice.
 			fillRoutineServer = null;
 			IsActivated = true;
+			if (deactivateAfter.Enabled)
+			{
+				this.InvokeIn(deactivateAfter.Value, ForceDeactivate);
+			}
 			this.OnActivate?.Invoke();
 		}
 	}
@@ -149,8 +153,8 @@ public class InteractHoldOnce : HoldInteraction, IActivator
 			IsActivated = true;
 			this.OnActivate?.Invoke();
 		}
-		// Runs on the server too, since a ClientRpc also runs on a host.
-		if (deactivateAfter.Enabled)
+		// The server schedules its own deactivation at the end of the fill.
+		if (!base.isServer && deactivateAfter.Enabled)
 		{
 			this.InvokeIn(deactivateAfter.Value, ForceDeactivate);
 		}
