@@ -18,8 +18,9 @@ public class ItemSweeper : MonoBehaviour, IActivatable
         for (int i = 0, l = boxes.Length; i < l; i++)
         {
             BoxCollider box = boxes[i];
-            var bounds = box.bounds;
-            int length = Physics.OverlapBoxNonAlloc(bounds.center, bounds.extents, sweepBuffer, box.transform.rotation, (int)LayerManager.GroundLayer);
+            Vector3 center = box.transform.TransformPoint(box.center);
+            Vector3 halfExtents = Vector3.Scale(box.size, box.transform.lossyScale) * 0.5f;
+            int length = Physics.OverlapBoxNonAlloc(center, halfExtents, sweepBuffer, box.transform.rotation, (int)LayerManager.GroundLayer);
             for (int j = 0; j < length; ++j)
             {
                 Collider col = sweepBuffer[j];
