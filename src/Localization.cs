@@ -37,6 +37,13 @@ public class Localization
             }
         }
 
-        return string.Format(lang[key], format);
+        try
+        {
+            return string.Format(lang[key], format);
+        }
+        catch (System.FormatException)
+        {
+            return lang[key];
+        }
     }
 }
