@@ -193,8 +193,9 @@ public class MainMenuManager : StaticInstance<MainMenuManager>
         }
 
         m_LobbyEnter.Set(SteamMatchmaking.JoinLobby(lobbyId));
-        // The loading popup only ends once StartGame sets isGameStarted.
-        InitUI.PopupManager.ShowPopup(AllPopups.Loading).SetAsLoadingPopup(new WaitUntil(() => isGameStarted));
+        // The loading popup ends once StartGame sets isGameStarted, or when the entry result came
+        // back without starting a game.
+        InitUI.PopupManager.ShowPopup(AllPopups.Loading).SetAsLoadingPopup(new WaitUntil(() => isGameStarted || !m_LobbyEnter.IsActive()));
     }
 
     // Start is called before the first frame update
@@ -443,6 +444,11 @@ public class MainMenuManager : StaticInstance<MainMenuManager>
     {
         if (bIOFailure) {
             Debug.LogError("There was an error when connecting to a lobby!");
+            return;
+        }
+
+        if (callback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess) {
+            Debug.LogError("Lobby entry was refused! " + callback.m_EChatRoomEnterResponse);
             return;
         }
 

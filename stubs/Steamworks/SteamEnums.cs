@@ -17,6 +17,11 @@ namespace Steamworks
         k_EResultOK = 1,
     }
 
+    public enum EChatRoomEnterResponse
+    {
+        k_EChatRoomEnterResponseSuccess = 1,
+    }
+
     public enum EFriendFlags
     {
         k_EFriendFlagImmediate = 0x04,
