@@ -80,6 +80,8 @@ public class MoveWithGround : NetworkBehaviour
 
             stick.ForceEndMovingWithGround -= RemoveStickable;
             movables.Remove(stick);
+
+            OnExited.Invoke(stick);
         }
         else
         {
