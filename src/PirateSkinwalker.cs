@@ -70,6 +70,11 @@ public abstract class PirateSkinwalker : SkinwalkerBase
 	{
 		base.OnStartServer();
 		calculatedJump = new();
+		// Routes the inspector-assigned boat through the setter so it is subscribed and kept as
+		// the first boat.
+		Boat initialBoat = myBoat;
+		myBoat = null;
+		MyBoat = initialBoat;
 	}
 	protected override void NormalState(ref PlayerInput input)
 	{
