@@ -357,8 +357,8 @@ public class PlayerAnimator : MonoBehaviour
 
     public void PlayPushAnimation()
     {
-        // isPushing blocks EnableTotalRig until the delayed callback clears it. That callback is
-        // scheduled only while the object is active.
+        // isPushing blocks EnableTotalRig until the delayed callback clears it, or at once when
+        // inactive. That callback is scheduled only while the object is active.
         isPushing = true;
 
         DisableTotalRig();
@@ -371,6 +371,11 @@ public class PlayerAnimator : MonoBehaviour
                 isPushing = false;
                 EnableTotalRig();
             });
+        }
+        else
+        {
+            isPushing = false;
+            EnableTotalRig();
         }
     }
 
