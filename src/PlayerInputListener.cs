@@ -71,6 +71,8 @@ public class PlayerInputListener : NetworkBehaviour, IActivator
     [Command(requiresAuthority = false)]
     private void AppendActionCmd(PlayerActions action)
     {
+        if (IsActivated) return;
+
         if (savedActions.Count == requiredActions.Length)
             savedActions.RemoveAt(savedActions.Count - 1);
 
