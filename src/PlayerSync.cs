@@ -394,6 +394,9 @@ public class PlayerSync : NetworkBehaviour
 
     private void HandleParanoia(in PlayerSyncData data)
     {
+        PlayerSyncData previousData = paranoiaPreviousData;
+        paranoiaPreviousData = data;
+
         if (isLocalPlayer)
         {
             groupCheck--;
@@ -416,8 +419,8 @@ public class PlayerSync : NetworkBehaviour
 
         if (GroupIndex != -1)
         {
-            float gainedParanoiaThisTick = paranoiaCurve.Evaluate(Mathf.Abs(Mathf.DeltaAngle(lastSyncData.yaw, data.yaw)) / 90) +
-                paranoiaCurve.Evaluate(Mathf.Abs(Mathf.DeltaAngle(lastSyncData.pitch, data.pitch)) / 90) * 0.5f;
+            float gainedParanoiaThisTick = paranoiaCurve.Evaluate(Mathf.Abs(Mathf.DeltaAngle(previousData.yaw, data.yaw)) / 90) +
+                paranoiaCurve.Evaluate(Mathf.Abs(Mathf.DeltaAngle(previousData.pitch, data.pitch)) / 90) * 0.5f;
             ParanoiaGainedTotal += gainedParanoiaThisTick;
             paranoia += gainedParanoiaThisTick;
             int friendsNearby = FriendGroup.GetFriendsNearby(ply);
@@ -720,6 +723,7 @@ public class PlayerSync : NetworkBehaviour
 
     private PlayerSyncData currentSyncData;
     private PlayerSyncData lastSyncData;
+    private PlayerSyncData paranoiaPreviousData;
     private PlayerInput lastRecreatedPlayerInput;
 
     public void IFarted()
