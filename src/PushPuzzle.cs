@@ -31,7 +31,10 @@ public class PushPuzzle : HoldInteraction, IActivator
 
         SplineUtility.Evaluate(spline, 0f, out float3 posLocal, out float3 tangentLocal, out _);
 
-        transform.SetPositionAndRotation(posLocal, Quaternion.LookRotation(tangentLocal));
+        transform.SetPositionAndRotation(
+            splineContainer.transform.TransformPoint(posLocal),
+            Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentLocal))
+        );
     }
 
     private void FixedUpdate()
@@ -59,8 +62,8 @@ public class PushPuzzle : HoldInteraction, IActivator
             timePassed += Time.deltaTime / Time.fixedDeltaTime;
 
             transform.SetPositionAndRotation(
-                Vector3.Lerp(positionFrom, positionTo, timePassed),
-                Quaternion.Slerp(Quaternion.LookRotation(tangentFrom), Quaternion.LookRotation(tangentTo), timePassed)
+                Vector3.Lerp(splineContainer.transform.TransformPoint(positionFrom), splineContainer.transform.TransformPoint(positionTo), timePassed),
+                Quaternion.Slerp(Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentFrom)), Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentTo)), timePassed)
             );
 
             yield return null;
