@@ -79,9 +79,15 @@ public class RandomItemSpawner : NetworkBehaviour {
 			bool spawnMoney = x >= count1 + count2;
 			
 			Transform chosenOne = null;
+			bool refilled = false;
 			while (chosenOne == null) {
 				// When spawnpoints run out the list is refilled, so points can be reused.
 				if (allSpawnpoints.Count == 0) {
+					// Every point left after a refill is an exhausted group, so nothing more can be placed.
+					if (refilled) {
+						return;
+					}
+					refilled = true;
 					// we run out better change this spawn logic!...
 					allSpawnpoints.AddRange(baseItems.itemSpawnpointsParent.ChildrenActive());
 					Debug.LogWarning("gereginden fazla item spawn edecegiz!");
