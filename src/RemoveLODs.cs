@@ -13,9 +13,13 @@ public class RemoveLODs : MonoBehaviour
             var allLods = lods.GetLODs();
             for (int i = 1, l = allLods.Length; i < l; i++)
             {
-                // Destroys the GameObject of only the first renderer in each lower LOD, and throws
-                // if that LOD has no renderers.
-                Destroy(allLods[i].renderers[0].gameObject);
+                // Destroys the GameObject of every renderer in each lower LOD, except objects that
+                // also hold a LOD 0 renderer.
+                foreach (var r in allLods[i].renderers)
+                {
+                    if (!System.Array.Exists(allLods[0].renderers, top => top.gameObject == r.gameObject))
+                        Destroy(r.gameObject);
+                }
             }
             Destroy(lods);
         }
