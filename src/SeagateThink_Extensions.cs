@@ -58,9 +58,16 @@ public partial class SeagateThink
             // Get the boat's size and orientation
             Vector3 boxCenter = boatBounds.center;
             Vector3 boxHalfSize = boatBounds.extents;
+            Quaternion boxRotation = Quaternion.identity;
+            if (boatCol is BoxCollider box)
+            {
+                boxCenter = box.transform.TransformPoint(box.center);
+                boxHalfSize = Vector3.Scale(box.size, box.transform.lossyScale) * 0.5f;
+                boxRotation = box.transform.rotation;
+            }
 
             // Overlapping things in the boat's box
-            count = Physics.OverlapBoxNonAlloc(boxCenter, boxHalfSize, colsCachedForCasCounting, boatCol.transform.rotation, LayerManager.GroundLayer);
+            count = Physics.OverlapBoxNonAlloc(boxCenter, boxHalfSize, colsCachedForCasCounting, boxRotation, LayerManager.GroundLayer);
             for (int i = 0; i < count; i++)
             {
                 if (colsCachedForCasCounting[i].CompareTag(ItemOnGround.ItemTag.Value))
