@@ -320,7 +320,7 @@ public class SideBoat : NetworkBehaviour
         // -9.81, take-off speed is √(2·15·9.81) ≈ 17.2 and the rise lasts about 1.75 s.
         float jumpPhaseTakeOffVelocityYRequired = Mathf.Sqrt(-2f * (heightStatic + heightOffset) * gravity);
         float jumpPhaseTakeOffTime = jumpPhaseTakeOffVelocityYRequired / -gravity;
-        float fallPhaseHeight = jumpPhaseTakeOffVelocityYRequired * jumpPhaseTakeOffVelocityYRequired / (-2f * gravity) + heightStatic;
+        float fallPhaseHeight = jumpPhaseTakeOffVelocityYRequired * jumpPhaseTakeOffVelocityYRequired / (-2f * gravity) - heightStatic;
 
         float fallPhaseTime = Mathf.Sqrt(2f * fallPhaseHeight / -gravity);
         
