@@ -344,7 +344,7 @@ public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable
         {
             if (data.currentGround != null)
             {
-                transform.position = data.currentGround.GroundPosition +
+                transform.position = data.currentGround.GroundPosition + data.currentGround.GroundRotation *
                                      Vector3.Lerp(lastSyncData.groundPos, currentSyncData.groundPos, t);
             }
             else transform.position = Vector3.Lerp(lastSyncData.pos, currentSyncData.pos, t);
@@ -360,7 +360,7 @@ public abstract class SkinwalkerBase : ZortageneMonster, IInteractable, IBoxable
 
     void UpdateConstraint()
     {
-        if (data.isConstrainted || constrainer == null)
+        if (!data.isConstrainted || constrainer == null)
             return;
 
         var constrainerTransform = constrainer.ConstraintTransform;
