@@ -36,7 +36,7 @@ public class Smallifier : NetworkBehaviour, IActivatable, IInteractable
 
 	public void Activate()
 	{
-		if (!NetworkServer.active)
+		if (!NetworkServer.active || smallifyRoutine != null)
 		{
 			return;
 		}
@@ -89,6 +89,7 @@ public class Smallifier : NetworkBehaviour, IActivatable, IInteractable
 		// Opens the exit on the other side from the entry door set on start.
 		door.IsOpen = turnsToNormal;
 		tinyDoor.IsOpen = !turnsToNormal;
+		smallifyRoutine = null;
 	}
 
 	[ClientRpc]
