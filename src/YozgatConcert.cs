@@ -480,6 +480,7 @@ public class YozgatConcert : NetworkBehaviour, IActivatable
         while (true)
         {
             yield return tvWaiter;
+            tvAnimationIndex %= animation.Length;
             tvAnimationBlock.SetTexture(HASH_MAINTEX, animation[tvAnimationIndex]);
             // tvAnimationIndex is not reset when a new animation starts. The next animation picks
             // up from the index the previous one reached.
