@@ -236,9 +236,9 @@ public class YozgatRadioTower : MonoBehaviour, IActivatable, IActivator
             var timePassed = 0f;
             while (timePassed < 1f)
             {
-                // The spark needs sparkTime above zero to advance. The sound starts at the origin
-                // and then follows the spark.
-                timePassed += Time.deltaTime / sparkTime;
+                // With sparkTime zero or below, the spark jumps straight to the end. The sound
+                // starts at the origin and then follows the spark.
+                timePassed += sparkTime > 0f ? Time.deltaTime / sparkTime : 1f;
                 sparkSpline.Evaluate(sparkCurve.Evaluate(timePassed),out var pos, out var forward, out _);
                 sparkFollower.transform.position = pos;
                 sparkFollower.transform.forward = forward;
