@@ -746,7 +746,7 @@ public class Zoomie : NetworkBehaviour, IZoomie, IDamagable, IInteractable, IBox
 
         eatingPlayer = null;
         flyingOnServer = true;
-        FlyRpc(hitFrom, dir, power);
+        FlyRpc(transform.position, dir, power);
         return true;
     }
 
