@@ -94,6 +94,7 @@ public class ZoomieBalloon : NetworkBehaviour, IDamagable {
             while ((transform.position - currentTarget).sqrMagnitude <= 0.0001f) {
                 going = !going;
                 currentTarget = going ? spawnPos : targetPosition;
+                yield return null;
             }
 
             transform.GetPositionAndRotation(out Vector3 currentPos, out Quaternion currentRot);
