@@ -608,12 +608,11 @@ public static class EntityUtils
        Func<PlayerController, bool> rule = null
    )
     {
-        var bounds = col.bounds;
         // colsCached sets the maximum number of overlaps; any beyond its length are silently
         // ignored.
         int size = Physics.OverlapBoxNonAlloc(
-            bounds.center,
-            bounds.extents,
+            col.transform.TransformPoint(col.center),
+            Vector3.Scale(col.size, col.transform.lossyScale) * 0.5f,
             colsCached,
             col.transform.rotation,
             LayerManager.PlayerLayer
@@ -640,10 +639,9 @@ public static class EntityUtils
         Func<PlayerController, bool> rule = null
     )
     {
-        var bounds = col.bounds;
         int size = Physics.OverlapBoxNonAlloc(
-            bounds.center,
-            bounds.extents,
+            col.transform.TransformPoint(col.center),
+            Vector3.Scale(col.size, col.transform.lossyScale) * 0.5f,
             colsCached,
             col.transform.rotation,
             LayerManager.PlayerLayer
