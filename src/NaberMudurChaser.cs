@@ -47,7 +47,7 @@ public class NaberMudurChaser : NetworkBehaviour
         currentSpline = splineContainer.Spline;
         totalLength = currentSpline.GetLength();
 
-        SplineUtility.Evaluate(currentSpline, splinePosition, out var posF, out var direction, out _);
+        splineContainer.Evaluate(splinePosition, out var posF, out var direction, out _);
         lastPos = posF;
         lastRot = Quaternion.LookRotation(direction);
 
@@ -107,9 +107,9 @@ public class NaberMudurChaser : NetworkBehaviour
             }
         }
 
-        SplineUtility.Evaluate(currentSpline, splinePosition, out var posF, out var direction, out _);
+        splineContainer.Evaluate(splinePosition, out var posF, out var direction, out _);
         // A second sample turnAhead units ahead gives the heading the front wheels steer toward.
-        SplineUtility.Evaluate(currentSpline, splinePosition + turnAhead / totalLength, out var posF_1, out var directionF, out _);
+        splineContainer.Evaluate(splinePosition + turnAhead / totalLength, out var posF_1, out var directionF, out _);
         
         var flatVec = posF_1 - posF;
         Vector3 v = MathUtils.WithoutYAxis(flatVec).normalized;
