@@ -112,6 +112,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AnInviteToALobbyClosedToJoinsDoesNotStartTheGame()
+        {
+            AtMainMenu("Ayla");
+            CSteamID lobby = OthersLobby(4);
+            // The owner's game closed its lobby to joins (as a map change does) before the invite is accepted.
+            SteamStandIn.SetRunning(2, "Bora");
+            SteamMatchmaking.SetLobbyJoinable(lobby, false);
+            SteamStandIn.SetRunning(Me, "Ayla");
+            SteamStandIn.Post(new LobbyInvite_t { m_ulSteamIDLobby = lobby.m_SteamID });
+            Driver.Step();
+
+            Driver.Press("Enter");
+            Driver.Step(2);
+            Assert.Null(SteamManager.CurrentLobby);
+            Assert.False(NetworkClient.active);
+            Assert.Equal(0, InitUI.PopupManager.GetPopupCount);
+            Assert.True(Loaded(App.SCENE_MAIN_MENU) && !Loaded("InGame"));
+        }
+
+        [Fact]
         public void ADirectJoinWithABlankAddressGoesToLocalhostOverTcp()
         {
             var menu = AtMainMenu("Ayla");

@@ -24,6 +24,9 @@ namespace Tests
             SteamAPI.Init();
             HostedGame game = TestWorld.Host();
             game.Join(2, "Guest");
+            // A listener added once the game is running hears the line too.
+            string heard = null;
+            ChatSystem.OnChatMessageReceived += m => heard = m.username + ": " + m.message;
 
             Driver.Press("Enter");
             Driver.Step(2);
@@ -34,6 +37,7 @@ namespace Tests
             Assert.Equal("Hosty : hello", ChatLines.GetChild(ChatLines.childCount - 1).GetComponent<TMP_Text>().text);
             ChatMessageToClient received = Assert.Single(game.Remotes[0].Received<ChatMessageToClient>());
             Assert.Equal(("Hosty", "hello", false), (received.username, received.message, received.isSenderDead));
+            Assert.Equal("Hosty: hello", heard);
         }
 
         [Fact]

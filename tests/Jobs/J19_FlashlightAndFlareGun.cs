@@ -90,5 +90,19 @@ namespace Tests
             float burnt = flare.Rigidbody.velocity.y + 1f;
             Assert.Equal(-7.81f / -9.81f, burning / burnt, 2);
         }
+
+        [Fact]
+        public void FlareGun_AJoinedPlayersReloadUsesUpOneOfTheirShellsOnTheServer()
+        {
+            PlayerController guest = game.Join(2, "Guest");
+            var gun = ItemWorld.Hand<FlareGunItem>(guest, AllItems.FlareGun);
+            guest.Inventory.AddItem(0, (byte)AllItems.FlareGun);
+            guest.Inventory.AddItem(1, (byte)AllItems.FlareShell);
+            guest.Inventory.AddItem(2, (byte)AllItems.FlareShell);
+
+            // The guest's reload reaches the server as its command.
+            gun.Call("UseShellPleaseCmd");
+            Assert.Equal(1, guest.Inventory.Count(AllItems.FlareShell));
+        }
     }
 }

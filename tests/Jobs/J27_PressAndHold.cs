@@ -143,5 +143,22 @@ namespace Tests
             Assert.Equal(1, activated);
             Assert.False(all.IsActivated);
         }
+
+        [Fact]
+        public void J27_InteractEverybody_ActivatesWhenTheOnlyPlayerNotJoinedDies()
+        {
+            PlayerController bob = game.Join(2, "Bob");
+            PlayerController carol = game.Join(3, "Carol");
+            TestWorld.OnMap();
+            int activated = 0;
+            var all = Spawn<InteractEverybody>();
+            all.OnActivate += () => activated++;
+            all.Interact(me);
+            all.Call("IInteractedCmd", bob.connectionToClient);
+            Assert.Equal(0, activated);
+            Assert.True(carol.TakeDamageOnServer(new DamageContext { damage = 500, backroomsDeMultiplier = 1 }));
+            Assert.True(carol.IsDead);
+            Assert.Equal(1, activated);
+        }
     }
 }

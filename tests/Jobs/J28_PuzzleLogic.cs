@@ -166,14 +166,18 @@ namespace Tests
             go.SetActive(false);
             var path = new GameObject("Path").AddComponent<UnityEngine.Splines.SplineContainer>();
             path.Spline = new UnityEngine.Splines.Spline(new[] { new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 0f)), new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 10f)) });
+            path.transform.position = new Vector3(10f, 0f, 0f); // the path is laid out away from the origin
             var crate = go.AddComponent<PushPuzzle>().Set("splineContainer", path).Set("moveSpeed", 0.5f);
             int activations = 0;
             crate.OnActivate += () => activations++;
             go.SetActive(true);
             Mirror.NetworkServer.Spawn(go);
+            Assert.Equal(10f, go.transform.position.x, 3);
+            Assert.Equal(0f, go.transform.position.z, 3);
 
             ((IInteractable)crate).LookUpdate(default, true, true, default);
             Driver.RunFor(1f);
+            Assert.Equal(10f, go.transform.position.x, 3);
             Assert.Equal(2.5f, go.transform.position.z, 0); // one of two players: 0.25 of the path per second
             Assert.False(crate.IsActivated);
             Driver.RunFor(3.5f);
@@ -193,6 +197,8 @@ namespace Tests
             {
                 PlayerInputListener.PlayerActions.WalkLeft, PlayerInputListener.PlayerActions.WalkRight, PlayerInputListener.PlayerActions.WalkForward,
             });
+            int activations = 0;
+            listener.OnActivate += () => activations++;
             go.SetActive(true);
             Mirror.NetworkServer.Spawn(go);
             void Axis(string axis, float value)
@@ -213,6 +219,13 @@ namespace Tests
             Assert.False(listener.IsActivated); // forward, left, right
             Axis("VerticalMovement", 1f);
             Assert.True(listener.IsActivated); // left, right, forward
+
+            // a guest moving on inside keeps sending actions: it stays activated and fires once
+            listener.Call("AppendActionCmd", PlayerInputListener.PlayerActions.WalkLeft);
+            Assert.True(listener.IsActivated);
+            listener.Call("AppendActionCmd", PlayerInputListener.PlayerActions.WalkRight);
+            listener.Call("AppendActionCmd", PlayerInputListener.PlayerActions.WalkForward);
+            Assert.Equal(1, activations);
         }
 
         [Fact]

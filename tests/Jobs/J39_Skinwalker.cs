@@ -82,6 +82,15 @@ namespace Tests
             Assert.True(sk == null);
         }
 
+        [Fact]
+        public void J39_OccupyingASeatHoldsItAtTheSeatView()
+        {
+            ForceLook seat = J30_SeatsLadderRideTests.Seat(new Vector3(3f, 0f, 2f));
+            Assert.True(seat.SetOccuppier(sk));
+            Driver.RunFor(0.5f);
+            Assert.Equal(seat.ConstraintTransform.position, sk.transform.position);
+        }
+
         [Theory]
         [InlineData(true, false, true)]
         [InlineData(false, false, false)]

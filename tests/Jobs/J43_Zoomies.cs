@@ -72,6 +72,21 @@ namespace Tests
         }
 
         [Fact]
+        public void J43_AZoomieBlownFromAFewUnitsAwayFliesOffFromWhereItStood()
+        {
+            Driver.RunFor(0.6f);
+            zoomies.DisableZoomies = true;
+            var zoomie = Alive[0];
+            Vector3 stood = zoomie.transform.position;
+            Assert.True(((IExplodable)zoomie).ExplotanoOnServer(stood + new Vector3(3f, 0f, 0f), 10f));
+            Assert.True(zoomie.IsDead);
+            Assert.InRange(zoomie.transform.position.x, stood.x - 0.5f, stood.x);
+            Assert.Equal(stood.z, zoomie.transform.position.z, 3);
+            Driver.RunFor(0.5f);
+            Assert.InRange(zoomie.transform.position.x, stood.x - 8f, stood.x - 7f); // half a second at 15 u/s, away from the blast
+        }
+
+        [Fact]
         public void J43_NoTargetsFor15sKillsThemAll()
         {
             Driver.RunFor(3.6f);

@@ -94,6 +94,13 @@ namespace Tests
             Assert.False(game.Local.InCutscene);
             Driver.RunFor(0.2f);
             Assert.Equal(!netDropped, game.Local.InCutscene);
+            if (!netDropped)
+            {
+                // Pulled past the net time, the lever's spark goes straight to the wire's end and stops.
+                towers[2].OnLeverActivated();
+                Driver.RunFor(0.1f);
+                Assert.False(((ParticleSystem)TestWorld.Get(towers[2], "sparkFollower")).isPlaying);
+            }
         }
 
         [Theory]
@@ -133,6 +140,43 @@ namespace Tests
             Grounded(p, 0.1f);
             Assert.False((bool)TestWorld.Get(ritual, "ritualInProgress"));
             Assert.Equal(health, p.Health);
+        }
+
+        /// One player on one of two points: a skinwalker fills the other with the required emote, and the ritual starts.
+        [Fact]
+        public void J61_SkinwalkerFillsEmptyPointSoRitualStarts()
+        {
+            var game = TestWorld.Host();
+            game.Local.data.noclip = true;
+            YozgatRitualHouse ritual = null;
+            Driver.RegisterScene("Map", () =>
+            {
+                var go = new GameObject("Ritual");
+                go.SetActive(false);
+                go.AddComponent<Mirror.NetworkIdentity>();
+                ritual = TestWorld.Fill(go.AddComponent<YozgatRitualHouse>(), 1);
+                var points = new[] { MapScene.Plain<YozgatRitualPoint>("Point0"), MapScene.Plain<YozgatRitualPoint>("Point1") };
+                points[1].transform.position = new Vector3(6, 0, 0);
+                foreach (var point in points)
+                {
+                    point.Collider.size = new Vector3(4, 4, 4);
+                }
+                TestWorld.Set(ritual, "ritualPoints", points);
+                TestWorld.Set(ritual, "requiredEmoteIndex", 1);
+                go.SetActive(true);
+            });
+            MultiplayerNetworkManager.ChangeMap("Map");
+            Driver.RunFor(5f);
+            Foes.Pool(Foes.Character<SkinwalkerBrainless>("Brainless"));
+            game.Local.data.noclip = false;
+
+            Driver.Hold("Emote", true);
+            Driver.Hold("Alpha2", true);
+            Grounded(game.Local, 0.2f);
+            var sk = Assert.Single(Object.FindObjectsByType<SkinwalkerBrainless>(FindObjectsSortMode.None));
+            Foes.RunGrounded(sk, 4f);
+            Assert.True(sk.Anims.IsEmoting);
+            Assert.True((bool)TestWorld.Get(ritual, "ritualInProgress"));
         }
 
         [Fact]

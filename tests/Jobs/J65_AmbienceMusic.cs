@@ -62,6 +62,21 @@ namespace Tests
         }
 
         [Fact]
+        public void LoopingLayerPlaysAgainAfterItFadedOut()
+        {
+            music.ActivateLayer("calm");
+            Driver.RunFor(2.2f);
+            music.DeactivateLayer("calm");
+            Driver.RunFor(2.2f);
+            Assert.Null(source.clip);
+
+            music.ActivateLayer("calm");
+            Driver.RunFor(2.2f);
+            Assert.Same(calmClip, source.clip);
+            Assert.True(source.isPlaying);
+        }
+
+        [Fact]
         public void NonLoopingLayerInterruptsThenMarksItselfDone()
         {
             music.ActivateLayer("calm");

@@ -127,6 +127,19 @@ namespace Tests
         }
 
         [Fact]
+        public void BehindWallFilterKeepsItsCutoffWithoutACamera()
+        {
+            var filter = new GameObject("Filter").AddComponent<AudioLowPassFilter>();
+            filter.cutoffFrequency = 22000f;
+            TestWorld.Scene<AudioBehindWallModifier>("AudioBehindWallModifier", m => m.Set("filter", new[] { filter }));
+
+            Driver.RunFor(2f);
+
+            Assert.Null(CameraBasics.Current);
+            Assert.Equal(22000f, filter.cutoffFrequency);
+        }
+
+        [Fact]
         public void RadioPlaysWeightedTrackOrStopsAndNeedsTracks()
         {
             var on = new List<string>();

@@ -34,6 +34,8 @@ namespace Tests
             Assert.True(LocalizationSystem.SetLanguage("english"));
             TMP_Text text = LocalizedText(new LocalizedString("greet", "Ali"));
             Assert.Equal("Hello Ali", text.text);
+            // A text with a placeholder but no argument shows its raw text.
+            Assert.Equal("Hello {0}", new LocalizedString("greet").SimpleLocalize());
 
             Assert.True(LocalizationSystem.SetLanguage("turkish"));
 
