@@ -12,7 +12,7 @@ namespace Tests
         public J21_ThrowablesTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
+            game = UsedItemWorld.Play();
         }
 
         [Fact]
@@ -25,18 +25,18 @@ namespace Tests
             int hits = 0;
             WorldServer.OnProjectileHit += d => hits++;
 
-            T9c.Charge(45);
-            var bottle = T9c.Only<ProjectileInAir>();
+            UsedItemWorld.Charge(45);
+            var bottle = UsedItemWorld.Only<ProjectileInAir>();
             // Power after 45 frames: (sin(0.75 s x 2) + 1) / 2 = 0.9987, so Lerp(5, 50) = 49.94.
             Assert.Equal(49.94f, bottle.Rigidbody.velocity.magnitude, 1);
             Assert.Equal(ProjectileType.BOTTLE, bottle.ProjectileType);
             Vector3 point = bottle.transform.position + bottle.transform.forward;
-            Driver.Send(bottle.gameObject, "OnCollisionEnter", T9c.Contact(other.GetComponent<Collider>(), point, Vector3.back));
+            Driver.Send(bottle.gameObject, "OnCollisionEnter", UsedItemWorld.Contact(other.GetComponent<Collider>(), point, Vector3.back));
             Driver.Step();
 
             Assert.Equal(50, other.Health);
             Assert.Equal(1, hits);
-            Assert.Contains(AudioNetworkedClips.BottleBreakingFlesh, T9c.Sounds(game.Remotes[0]));
+            Assert.Contains(AudioNetworkedClips.BottleBreakingFlesh, UsedItemWorld.Sounds(game.Remotes[0]));
             Assert.False(bottle.GetComponentInChildren<MeshRenderer>().enabled);
             Assert.True(bottle.Rigidbody.isKinematic);
             Assert.Contains(UnityEngine.Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None), cracks => cracks.transform.position == point + Vector3.back * .02f);
@@ -58,11 +58,11 @@ namespace Tests
             Driver.RunFor(2f);
             var wall = new GameObject("Wall").AddComponent<BoxCollider>();
             var thrown = Throw(type, new Vector3(0f, 50f, 0f), Local);
-            Driver.Send(thrown.gameObject, "OnCollisionEnter", T9c.Contact(onPlayer ? other.GetComponent<Collider>() : wall, new Vector3(0f, 50f, 1f), Vector3.back));
+            Driver.Send(thrown.gameObject, "OnCollisionEnter", UsedItemWorld.Contact(onPlayer ? other.GetComponent<Collider>() : wall, new Vector3(0f, 50f, 1f), Vector3.back));
             Driver.Step();
 
             Assert.Equal(100, other.Health);
-            Assert.Equal(new[] { clip }, T9c.Sounds(game.Remotes[0]));
+            Assert.Equal(new[] { clip }, UsedItemWorld.Sounds(game.Remotes[0]));
             Assert.Equal(explosions, game.Remotes[0].Received<ExplosionMessage>().Count);
         }
 
@@ -73,12 +73,12 @@ namespace Tests
             var wall = new GameObject("Wall").AddComponent<BoxCollider>();
             var thrown = Throw(ProjectileType.SNOWBALL, new Vector3(0f, 50f, 0f), Local);
             thrown.Rigidbody.isKinematic = true;
-            Collision behind = T9c.Contact(wall, new Vector3(0f, 50f, -2f), Vector3.forward);
+            Collision behind = UsedItemWorld.Contact(wall, new Vector3(0f, 50f, -2f), Vector3.forward);
             Assert.Equal(LayerMask.GetMask("Player"), (int)thrown.Rigidbody.excludeLayers);
 
             Driver.Send(thrown.gameObject, "OnCollisionEnter", behind);
             Driver.Step();
-            Assert.Empty(T9c.Sounds(game.Remotes[0]));
+            Assert.Empty(UsedItemWorld.Sounds(game.Remotes[0]));
             Driver.RunFor(.15f);
             Assert.Equal(0, (int)thrown.Rigidbody.excludeLayers);
             Driver.RunFor(.05f);
@@ -86,7 +86,7 @@ namespace Tests
             Driver.Send(thrown.gameObject, "OnCollisionEnter", behind);
             Driver.Send(thrown.gameObject, "OnCollisionEnter", behind);
             Driver.Step();
-            Assert.Single(T9c.Sounds(game.Remotes[0]));
+            Assert.Single(UsedItemWorld.Sounds(game.Remotes[0]));
 
             // One that falls out of the world is removed.
             var lost = Throw(ProjectileType.SNOWBALL, new Vector3(0f, -31f, 0f), Local);
@@ -101,7 +101,7 @@ namespace Tests
             prefab.AddComponent<NetworkIdentity>();
             prefab.AddComponent<Rigidbody>();
             prefab.AddComponent<FakeParent>();
-            T9c.Pool.thrownProjectiles[(int)ProjectileType.CHEESE] = prefab.AddComponent<ReturnableInAir>();
+            UsedItemWorld.Pool.thrownProjectiles[(int)ProjectileType.CHEESE] = prefab.AddComponent<ReturnableInAir>();
             prefab.AddComponent<DroppedItem>();
             var wall = new GameObject("Wall").AddComponent<BoxCollider>();
             var cheese = (ReturnableInAir)Throw(ProjectileType.CHEESE, new Vector3(0f, 50f, 0f), Local);
@@ -109,12 +109,12 @@ namespace Tests
             Assert.True(item.Is(AllItems.ThrowableCheese));
 
             // The default hook: no bounce.
-            Driver.Send(cheese.gameObject, "OnCollisionEnter", T9c.Contact(wall, new Vector3(0f, 50f, 1f), Vector3.back));
+            Driver.Send(cheese.gameObject, "OnCollisionEnter", UsedItemWorld.Contact(wall, new Vector3(0f, 50f, 1f), Vector3.back));
             Assert.Equal(Vector3.forward * 10f, cheese.Rigidbody.velocity);
             ReturnableInAir.ShouldReturnableBounce = (thrower, r, c, p) => thrower == Local ? Vector3.back * 4f : null;
             try
             {
-                Driver.Send(cheese.gameObject, "OnCollisionEnter", T9c.Contact(wall, new Vector3(0f, 50f, 1f), Vector3.back));
+                Driver.Send(cheese.gameObject, "OnCollisionEnter", UsedItemWorld.Contact(wall, new Vector3(0f, 50f, 1f), Vector3.back));
             }
             finally
             {

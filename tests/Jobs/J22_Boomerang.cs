@@ -11,7 +11,7 @@ namespace Tests
         public J22_BoomerangTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
+            game = UsedItemWorld.Play();
             ItemWorld.Hand<BoomerangItem>(Local, AllItems.Boomerang);
             Local.Inventory.AddItem(0, (byte)AllItems.Boomerang);
         }
@@ -19,12 +19,12 @@ namespace Tests
         [Fact]
         public void J22_TheBoomerangFliesOutByItsFoldedPowerAndComesBackToPhysics()
         {
-            T9c.Charge(80);
+            UsedItemWorld.Charge(80);
 
             // Power after 80 frames, (sin(1.333 s x 2) + 1) / 2 = 0.7286, folds back past 0.5 to 0.2714: Lerp(15, 20) = 16.357 units out.
             float distance = 16.357f;
             float outTime = .2f + .15f * distance;
-            var boomerang = T9c.Only<Boomerang>();
+            var boomerang = UsedItemWorld.Only<Boomerang>();
             Vector3 start = boomerang.transform.position;
             Assert.Equal(Local.CameraForward, boomerang.transform.forward);
             Assert.False(Local.Inventory.Contains(AllItems.Boomerang));
@@ -47,8 +47,8 @@ namespace Tests
         [Fact]
         public void CarriedItemsAreLetGoWhenTheBoomerangIsGone()
         {
-            T9c.Charge(80);
-            var boomerang = T9c.Only<Boomerang>();
+            UsedItemWorld.Charge(80);
+            var boomerang = UsedItemWorld.Only<Boomerang>();
             DroppedItem carried = SpawnManager.SpawnDroppedItem(Vector3.zero, Quaternion.identity, new ItemData((byte)AllItems.Flashlight, 0));
             // What the boomerang's sweep would do on meeting it.
             Assert.True(carried.OnBoomeranged(boomerang, Vector3.zero, boomerang.transform.GetChild(0)));

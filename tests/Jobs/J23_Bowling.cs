@@ -16,7 +16,7 @@ namespace Tests
         public J23_BowlingTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
+            game = UsedItemWorld.Play();
             // The lane as the map holds it; the lane's floor holds the pins up.
             var go = new GameObject("Lane");
             go.SetActive(false);
@@ -45,7 +45,7 @@ namespace Tests
             Local.data.velocityXZ = new Vector3(3f, 0f, 1f);
             Driver.Hold("Fire1", false);
             Driver.Step();
-            var ball = T9c.Only<BowlingBall>();
+            var ball = UsedItemWorld.Only<BowlingBall>();
             var body = ball.GetComponent<Rigidbody>();
             // Power after 80 frames, (sin(1.333 s x 2) + 1) / 2 = 0.7286, folds to 0.2714: (0.2714 + 0.5) x 15 = 11.57 along the
             // facing, plus only the sideways part of the player's velocity.

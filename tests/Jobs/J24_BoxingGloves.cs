@@ -15,7 +15,7 @@ namespace Tests
         public J24_BoxingGlovesTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
+            game = UsedItemWorld.Play();
             other = game.Join(2, "other");
             gloves = ItemWorld.Hand<BoxingGlovesItem>(Local, AllItems.BoxingGloves);
             TestWorld.Set(gloves, "punchClips", new AudioClipMultiple { clips = new[] { TestWorld.Clip("clip") } });
@@ -26,7 +26,7 @@ namespace Tests
 
         void Punch(Collider target) => Driver.Send(trigger.gameObject, "OnTriggerEnter", target);
 
-        int BoxHits => Array.FindAll(T9c.Sounds(game.Remotes[0]), c => c == AudioNetworkedClips.BoxHit).Length;
+        int BoxHits => Array.FindAll(UsedItemWorld.Sounds(game.Remotes[0]), c => c == AudioNetworkedClips.BoxHit).Length;
 
         [Fact]
         public void J24_AChargedPunchLungesAndLaunchesThePlayerItLands()

@@ -11,8 +11,8 @@ namespace Tests
         public J25_ConsumablesTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
-            TestWorld.Fill(T9c.Pool.plushieTelvivanPrefab, 0);
+            game = UsedItemWorld.Play();
+            TestWorld.Fill(UsedItemWorld.Pool.plushieTelvivanPrefab, 0);
             TestWorld.Language("ingame_sane");
         }
 
@@ -41,7 +41,7 @@ namespace Tests
             Hold<PlushieZortiItem>(AllItems.PlushieZorti);
             Use();
             Assert.False(Local.Inventory.Contains(AllItems.PlushieZorti));
-            var plushie = T9c.Only<PlushieTelvivan>();
+            var plushie = UsedItemWorld.Only<PlushieTelvivan>();
             Vector3 at = plushie.transform.position;
             float used = Time.time;
 
@@ -71,7 +71,7 @@ namespace Tests
             Driver.RunFor(2f);
             Hold<PlushieZortiItem>(AllItems.PlushieZorti);
             Use();
-            var plushie = T9c.Only<PlushieTelvivan>();
+            var plushie = UsedItemWorld.Only<PlushieTelvivan>();
             if (endReached)
             {
                 Kill(other);

@@ -13,7 +13,7 @@ namespace Tests
         public J26_GrapplingHookTests()
         {
             TestWorld.Fresh();
-            game = T9c.Play();
+            game = UsedItemWorld.Play();
             hook = ItemWorld.Hand<GrapplingHookItem>(Local, AllItems.GrapplingHook);
             Local.Inventory.AddItem(0, (byte)AllItems.GrapplingHook);
             hooks = TestWorld.Scene<GrapplingHookManager>("GrapplingHookManager");

@@ -18,7 +18,7 @@ namespace Tests
 
         static T Spawn<T>(System.Action<T> setup = null) where T : Component
         {
-            var go = T10.Net(typeof(T).Name);
+            var go = InteractableWorld.Net(typeof(T).Name);
             go.SetActive(false);
             T c = go.AddComponent<T>();
             setup?.Invoke(c);

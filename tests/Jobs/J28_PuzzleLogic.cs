@@ -33,7 +33,7 @@ namespace Tests
 
         static (PuzzleDoor door, Animator anim) Door(bool opensOnce)
         {
-            var go = T10.Net("Door");
+            var go = InteractableWorld.Net("Door");
             go.SetActive(false);
             var door = go.AddComponent<PuzzleDoor>();
             var anim = go.AddComponent<Animator>();
@@ -45,8 +45,8 @@ namespace Tests
         {
             var go = new GameObject("Connector");
             go.SetActive(false);
-            go.AddComponent<TConnector>().Set("activators", pads.Select(T10.Ref<IActivator>).ToArray())
-                .Set("activatables", new[] { T10.Ref<IActivatable>(door) });
+            go.AddComponent<TConnector>().Set("activators", pads.Select(InteractableWorld.Ref<IActivator>).ToArray())
+                .Set("activatables", new[] { InteractableWorld.Ref<IActivatable>(door) });
             go.SetActive(true);
         }
 
@@ -59,7 +59,7 @@ namespace Tests
             Keypad digits = Pad<Keypad>("1234");
             Keypad colours = Pad<ColoredKeypad>("rgby");
             Connect<PuzzleConnector>(door, digits, colours);
-            T10.StartServer();
+            InteractableWorld.StartServer();
 
             Type(digits, "1234");
             Assert.Equal("Granted", Display(digits));
@@ -104,7 +104,7 @@ namespace Tests
             var (door, anim) = Door(opensOnce);
             Keypad a = Pad<Keypad>("1"), b = Pad<Keypad>("2");
             Connect<PuzzleConnectorAny>(door, a, b);
-            T10.StartServer();
+            InteractableWorld.StartServer();
             Type(b, "2");
             Assert.True(Opened(anim));
             door.Activate();
@@ -114,13 +114,13 @@ namespace Tests
         [Fact]
         public void J28_ActivateByHit_AcceptsOnlyItsDamageTypes_IgnoresHitsWhileActive_ThenRearms()
         {
-            var go = T10.Net("Target");
+            var go = InteractableWorld.Net("Target");
             var target = go.AddComponent<ActivateByHit>();
             target.Set("acceptedDamageTypes", new[] { DamageType.Boxing });
             target.deactivateIn = new Optional<float>(1f);
             int activations = 0;
             target.OnActivate += () => activations++;
-            T10.StartServer();
+            InteractableWorld.StartServer();
 
             Assert.False(target.ExplotanoOnServer(Vector3.zero, 1f));
             target.OnBoxedOnServer(Vector3.zero, Vector3.forward, 1f);
@@ -134,7 +134,7 @@ namespace Tests
         [Fact]
         public void J28_Tourniquet_OpensOnCard_ReclosesTurningTheRotor()
         {
-            var go = T10.Net("Turnstile");
+            var go = InteractableWorld.Net("Turnstile");
             go.SetActive(false);
             var gate = go.AddComponent<Tourniquet>();
             var card = go.Child<InteractWithCorrectItem>("Card");
@@ -144,8 +144,8 @@ namespace Tests
             gate.Set("cardInsert", card).Set("barrier", barrier).Set("trigger", trigger).Set("rotator", rotor)
                 .Set("lcdScreen", go.AddComponent<MeshRenderer>()).Set("startActive", true)
                 .Set("rotationCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-            T10.Sounds();
-            T10.StartServer();
+            InteractableWorld.Sounds();
+            InteractableWorld.StartServer();
 
             gate.Activate();
             Assert.False(barrier.activeSelf);
@@ -162,7 +162,7 @@ namespace Tests
         {
             HostedGame game = TestWorld.Host();
             game.Join(7, "Second");
-            var go = T10.Net("Crate");
+            var go = InteractableWorld.Net("Crate");
             go.SetActive(false);
             var path = new GameObject("Path").AddComponent<UnityEngine.Splines.SplineContainer>();
             path.Spline = new UnityEngine.Splines.Spline(new[] { new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 0f)), new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 10f)) });
@@ -191,7 +191,7 @@ namespace Tests
         public void J28_InputListener_ActivatesWhenTheLastActionsOfThePlayerInsideMatch()
         {
             PlayerController me = TestWorld.Host().Local;
-            var go = T10.Net("Listener");
+            var go = InteractableWorld.Net("Listener");
             go.SetActive(false);
             var listener = go.AddComponent<PlayerInputListener>().Set("requiredActions", new[]
             {
@@ -231,7 +231,7 @@ namespace Tests
         [Fact]
         public void J28_AnimationPlayer_RunsItsAnimatorsOneByOneWithTheDelay_OnTheServersWord()
         {
-            var go = T10.Net("Animations");
+            var go = InteractableWorld.Net("Animations");
             go.SetActive(false);
             var anims = new[] { go.Child<Animator>("A"), go.Child<Animator>("B") };
             anims[0].enabled = anims[1].enabled = false;
@@ -244,7 +244,7 @@ namespace Tests
             go.SetActive(true);
             player.Activate();
             Assert.False(anims[0].enabled); // not a server yet
-            T10.StartServer();
+            InteractableWorld.StartServer();
 
             player.Activate();
             Driver.Step();

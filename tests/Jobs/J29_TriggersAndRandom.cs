@@ -16,7 +16,7 @@ namespace Tests
         {
             HostedGame game = TestWorld.Host();
             PlayerController me = game.Local;
-            var go = T10.Net("Trigger");
+            var go = InteractableWorld.Net("Trigger");
             go.SetActive(false);
             var trigger = go.AddComponent<Trigger>();
             trigger.Set("activateWhenEverybodyAliveIsInside", everybody);
@@ -34,7 +34,7 @@ namespace Tests
             Assert.Equal(1, activations);
             // A second player inside dies: the trigger stays active and is not activated again.
             PlayerController guest = game.Join(2, "Guest");
-            T11b.OnMap();
+            EnemyScene.OnMap();
             Driver.RunFor(2.1f);
             Driver.Send(go, "OnTriggerEnter", guest.GetComponent<CharacterController>());
             guest.TakeDamageOnServer(new DamageContext { damage = 500, backroomsDeMultiplier = 1 });
@@ -51,7 +51,7 @@ namespace Tests
         {
             RandomTransform Make(out System.Collections.Generic.List<int> picks)
             {
-                var go = T10.Net("Random");
+                var go = InteractableWorld.Net("Random");
                 go.SetActive(false);
                 var random = go.AddComponent<RandomTransform>();
                 var list = new System.Collections.Generic.List<int>();
@@ -67,7 +67,7 @@ namespace Tests
                 picks = list;
                 return random;
             }
-            T10.StartServer();
+            InteractableWorld.StartServer();
             RandomTransform server = Make(out var serverPicks);
             NetworkServer.Spawn(server.gameObject);
             server.Activate();

@@ -16,7 +16,7 @@ namespace Tests
 
         public static ForceLook Seat(Vector3 at)
         {
-            var go = T10.Net("Seat");
+            var go = InteractableWorld.Net("Seat");
             go.SetActive(false);
             var seat = go.AddComponent<ForceLook>();
             seat.Set("constraintTransform", go.Child("View").transform).Set("OnOccupiedStateChange", new UnityEvent<bool>());
@@ -119,7 +119,7 @@ namespace Tests
         public void J30_Spooktrain_RidesALapFiveSecondsAfterBoarding_LockedIn_OnlyIfTheRiderStillPlays(bool inCutscene)
         {
             ForceLook wagon = Seat(Vector3.zero);
-            var go = T10.Net("Train");
+            var go = InteractableWorld.Net("Train");
             go.SetActive(false);
             var track = go.Child<UnityEngine.Splines.SplineContainer>("Track");
             track.Spline = new UnityEngine.Splines.Spline(new[] { new UnityEngine.Splines.BezierKnot(Vector3.zero), new UnityEngine.Splines.BezierKnot(new Vector3(0f, 0f, 20f)) });
@@ -150,7 +150,7 @@ namespace Tests
 
         static Cabinet Door(string name)
         {
-            var go = T10.Net(name);
+            var go = InteractableWorld.Net(name);
             go.SetActive(false);
             var door = go.AddComponent<Cabinet>().Set("cabinetJoint", go.Child("Joint").transform).Set("openAngle", 90f)
                 .Set("openCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
@@ -166,7 +166,7 @@ namespace Tests
         public void J30_ShrinkBooth_ClosesFadesShrinksTheOneInside_ThenOpensTheExit_SkippingWhoLeftPlay(bool inCutscene)
         {
             Cabinet door = Door("Door"), tinyDoor = Door("TinyDoor");
-            var go = T10.Net("Booth");
+            var go = InteractableWorld.Net("Booth");
             go.SetActive(false);
             var booth = go.AddComponent<Smallifier>().Set("door", door).Set("tinyDoor", tinyDoor)
                 .Set("col", go.AddComponent<BoxCollider>()).Set("smokeParticle", go.Child<ParticleSystem>("Smoke"));

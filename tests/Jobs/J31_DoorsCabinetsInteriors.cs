@@ -17,7 +17,7 @@ namespace Tests
 
         static (Cabinet cabinet, Transform joint) Build(CabinetOpenType type)
         {
-            var go = T10.Net("Cabinet");
+            var go = InteractableWorld.Net("Cabinet");
             go.SetActive(false);
             var cabinet = go.AddComponent<Cabinet>();
             var joint = go.Child("Door").transform;
@@ -34,8 +34,8 @@ namespace Tests
         public void J31_Cabinet_OpensWithNoise_AnimatesTheJoint_AndToggles(CabinetOpenType type)
         {
             var (cabinet, joint) = Build(type);
-            T10.Sounds();
-            T10.StartServer();
+            InteractableWorld.Sounds();
+            InteractableWorld.StartServer();
             var toggled = new List<bool>();
             cabinet.OnToggled.AddListener(toggled.Add);
 
@@ -71,7 +71,7 @@ namespace Tests
         [Fact]
         public void J31_InteriorDoor_TakesThePlayerInside_RenderersLeaveTheInteriorLayer_SpawnsAdoptIt()
         {
-            var house = T10.Net("House");
+            var house = InteractableWorld.Net("House");
             house.SetActive(false);
             var interior = house.AddComponent<Interior>();
             var observer = house.AddComponent<ObjectSpawnObserver>();

@@ -65,7 +65,7 @@ namespace Tests
         public void J32_LaserTripped_HidesTheLasers22sTheFirstTime_3sAfter()
         {
             TestWorld.Host();
-            var go = T10.Net("Lasers");
+            var go = InteractableWorld.Net("Lasers");
             go.SetActive(false);
             var pairs = go.Child("Pairs");
             for (int i = 0; i < 4; i++)
@@ -92,7 +92,7 @@ namespace Tests
         /// A field of four spawn points 20 units apart high above the players; returns its mine positions.
         static (MineField, System.Collections.Generic.List<Vector3>) Mines(int amount, float chaosRequired)
         {
-            var go = T10.Net("Mines");
+            var go = InteractableWorld.Net("Mines");
             go.SetActive(false);
             var spawns = go.Child("Spawns");
             for (int i = 0; i < 4; i++)
@@ -178,7 +178,7 @@ namespace Tests
         public void J32_AlarmRobot_MeterFollowsTheLoudestNearSound_VoiceBoosted_AlarmPulses_ThenRearms()
         {
             TestWorld.Host();
-            var go = T10.Net("Alarm");
+            var go = InteractableWorld.Net("Alarm");
             go.SetActive(false);
             GameObject light = go.Child("Light");
             var alarm = go.AddComponent<AlarmRobot>().Set("lightTurnAnim", go.AddComponent<Animator>()).Set("lightObject", light)

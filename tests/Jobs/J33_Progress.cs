@@ -16,7 +16,7 @@ namespace Tests
             SaveSocket.Load();
             me = TestWorld.Host().Local;
             TestWorld.OnMap();
-            var go = T10.Net("Finish");
+            var go = InteractableWorld.Net("Finish");
             finisher = go.AddComponent<GameFinisher>();
             Mirror.NetworkServer.Spawn(go);
             GameFinisher.OnMapComplete += Completed;
@@ -49,7 +49,7 @@ namespace Tests
         public void J33_ClueBoard_LocksUnfinishedRequirements_SaysWhyNot_AndTheHostStartsAnUnlockedMap()
         {
             TestWorld.Language("map_tba", "map_locked", "ingame_cantwithchaosmode");
-            var go = T10.Net("Board");
+            var go = InteractableWorld.Net("Board");
             go.SetActive(false);
             var board = go.AddComponent<ClueBoard>();
             GameObject shown = go.Child("ForestPhoto");
@@ -91,7 +91,7 @@ namespace Tests
         public void J33_EnemyLogNote_SavesANewEnemyWithInfo_AndTheLogShowsTheSeen()
         {
             TestWorld.Language("interact_enemylogupdated");
-            var go = T10.Net("Note");
+            var go = InteractableWorld.Net("Note");
             var note = go.AddComponent<EnemyLogNote>().Set("targetEnemy", Enemies.Dexter);
             Mirror.NetworkServer.Spawn(go);
             note.Activate();
@@ -100,7 +100,7 @@ namespace Tests
             SaveSocket.Load();
             Assert.Equal(new[] { Enemies.Dexter }, SaveSocket.CurrentSave.enemiesSeen);
 
-            var logGo = T10.Net("Log");
+            var logGo = InteractableWorld.Net("Log");
             logGo.SetActive(false);
             var pages = System.Array.ConvertAll(System.Enum.GetNames(typeof(Enemies)), logGo.Child);
             logGo.AddComponent<EnemyLog>().Set("enemyLogs", pages);
@@ -160,7 +160,7 @@ namespace Tests
             Mirror.NetworkClient.RegisterHandler<ExplosionMessage>(m => blast = m);
             ChristmasGift Gift()
             {
-                var go = T10.Net("Gift");
+                var go = InteractableWorld.Net("Gift");
                 go.AddComponent<InteractHoldOnce>().Set("holdFor", 0.1f);
                 var gift = go.AddComponent<ChristmasGift>();
                 Mirror.NetworkServer.Spawn(go);

@@ -14,7 +14,7 @@ namespace Tests
         public J34_ArcadeCabinetsTests()
         {
             TestWorld.Fresh();
-            var go = T10.Net("Cabinet");
+            var go = InteractableWorld.Net("Cabinet");
             pong = J36_PongTests.Build(go);
             machine = go.AddComponent<ArcadeMachine>();
             seat = go.Child("Seat0").transform;

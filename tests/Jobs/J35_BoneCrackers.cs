@@ -13,8 +13,8 @@ namespace Tests
         public J35_BoneCrackersTests()
         {
             TestWorld.Fresh();
-            var go = T10.Net("BoneCrackers");
-            game = T10.Arcade<BoneCrackers>(go, false);
+            var go = InteractableWorld.Net("BoneCrackers");
+            game = InteractableWorld.Arcade<BoneCrackers>(go, false);
             var background = go.Child<RectTransform>("Background");
             background.sizeDelta = new Vector2(100f, 10f);
             rider = go.Child<RectTransform>("Rider");

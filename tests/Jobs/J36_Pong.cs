@@ -13,8 +13,8 @@ namespace Tests
         public J36_PongTests()
         {
             TestWorld.Fresh();
-            pong = Build(T10.Net("Pong"));
-            T10.StartServer();
+            pong = Build(InteractableWorld.Net("Pong"));
+            InteractableWorld.StartServer();
             pong.StartMenu(new PlayerController[2], 2);
             p1 = (RectTransform)pong.Get("player1");
             p2 = (RectTransform)pong.Get("player2");
@@ -24,7 +24,7 @@ namespace Tests
         /// A Pong screen as the cabinet prefab holds it (inactive until the host spawns it).
         public static Pong Build(GameObject go)
         {
-            var pong = T10.Arcade<Pong>(go, true);
+            var pong = InteractableWorld.Arcade<Pong>(go, true);
             var p1 = go.Child<RectTransform>("P1");
             var p2 = go.Child<RectTransform>("P2");
             p1.anchoredPosition = new Vector2(-250f, 0f);

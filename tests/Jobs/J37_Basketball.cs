@@ -28,7 +28,7 @@ namespace Tests
             TestWorld.OnMap();
             me.data.noclip = true; // (no ground under the player)
             Vector3 at = me.Position;
-            var go = T10.Net("Court");
+            var go = InteractableWorld.Net("Court");
             go.SetActive(false);
             go.transform.position = at;
             court = go.AddComponent<Basketball>();

@@ -24,7 +24,7 @@ namespace Tests
             {
                 seat.Set("dontCareAboutDotProduct", true);
             }
-            var go = T10.Net("Roulette");
+            var go = InteractableWorld.Net("Roulette");
             go.SetActive(false);
             table = go.AddComponent<RussianRoulette>();
             table.Set("constraints", seats).Set("gunFakeParent", go.Child<FakeParent>("Gun"))

@@ -22,7 +22,7 @@ namespace Tests
             walker.AddComponent<Animator>();
             walker.AddComponent<NavMeshAgent>().speed = 5f;
             walker.AddComponent<Aminaku>();
-            return T11b.Spawn<ZortageneAminakuManager>("Aminakus", m =>
+            return EnemyScene.Spawn<ZortageneAminakuManager>("Aminakus", m =>
             {
                 TestWorld.Set(m, "aminakuPrefab", walker.GetComponent<Aminaku>());
                 m.transform.position = rest;
@@ -36,7 +36,7 @@ namespace Tests
         {
             Vector3 rest = new Vector3(0f, 0f, 0f);
             TestWorld.Vents(new Vector3(30f, 0f, 0f));
-            T11b.Pool(T11b.DroppedItemPrefab());
+            EnemyScene.Pool(EnemyScene.DroppedItemPrefab());
             var swarm = Swarm(rest);
             DroppedItem king = SpawnManager.SpawnDroppedItem(rest, Quaternion.identity, new ItemData((byte)AllItems.Aminaking, 0), 3);
 
@@ -91,8 +91,8 @@ namespace Tests
         [Fact]
         public void BossLimpsOnOneLegFallsOnBothGetsUpAndLosesOnTheThirdJewel()
         {
-            var story = T11b.Make<SeagateThink>("Seagate", s => TestWorld.Set(s, "dontReadSaveFile", true)).Story;
-            var boss = T11b.Spawn<AminakuBoss>("Boss", b =>
+            var story = EnemyScene.Make<SeagateThink>("Seagate", s => TestWorld.Set(s, "dontReadSaveFile", true)).Story;
+            var boss = EnemyScene.Spawn<AminakuBoss>("Boss", b =>
             {
                 TestWorld.Set(b, "getupTime", 2f);
                 var fallen = (MassActivation)TestWorld.Get(b, "activateWhenFallen");

@@ -11,12 +11,12 @@ namespace Tests
         {
             TestWorld.Fresh();
             game = TestWorld.Host();
-            T11b.PlayerBoat(new Vector3(0f, 0f, 10f));
+            EnemyScene.PlayerBoat(new Vector3(0f, 0f, 10f));
         }
 
         static Bubbie Spawn(params Vector3[] airway)
         {
-            return T11b.Spawn<Bubbie>("Bubbie", b =>
+            return EnemyScene.Spawn<Bubbie>("Bubbie", b =>
             {
                 TestWorld.Set(b, "bubbieState", BubbieState.Unset);
                 TestWorld.Set(b, "actionTimerMin", 0f);

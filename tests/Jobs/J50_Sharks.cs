@@ -13,13 +13,13 @@ namespace Tests
             game = TestWorld.Host();
         }
 
-        static Shark Shark(string name) => T11b.Spawn<Shark>(name, s => TestWorld.Set(s, "decideToEatTime", 6f));
+        static Shark Shark(string name) => EnemyScene.Spawn<Shark>(name, s => TestWorld.Set(s, "decideToEatTime", 6f));
 
         [Fact]
         public void J50_SharkCirclesItsCharacterOnTheWaterThenPushesItUpAndLunges()
         {
             Shark shark = Shark("Shark0"), spare = Shark("Shark1");
-            T11b.Seagate(shark, spare);
+            EnemyScene.Seagate(shark, spare);
             PlayerController p = game.Local;
             p.Teleport(new Vector3(5f, 0f, 5f));
             Driver.RunFor(2f);
@@ -39,7 +39,7 @@ namespace Tests
         public void OneSharkPerCharacter_WithoutNewCommandsTheyKeepTheirTargetsFor10s()
         {
             Shark first = Shark("Shark0"), second = Shark("Shark1");
-            T11b.Seagate(first, second);
+            EnemyScene.Seagate(first, second);
             PlayerController other = game.Join(76561198000000002, "Other");
             Driver.RunFor(1f);
             Assert.NotNull(TestWorld.Get(first, "target"));

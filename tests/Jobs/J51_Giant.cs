@@ -17,7 +17,7 @@ namespace Tests
 
         static YozgatGiant Giant(params Vector3[] route)
         {
-            var giant = T11b.Spawn<YozgatGiant>("Giant", g => TestWorld.Set(g, "stepTime", 1f));
+            var giant = EnemyScene.Spawn<YozgatGiant>("Giant", g => TestWorld.Set(g, "stepTime", 1f));
             var parent = new GameObject("Route");
             foreach (Vector3 p in route)
             {

@@ -28,7 +28,7 @@ namespace Tests
             prefab.AddComponent<AudioSource>();
             var spider = TestWorld.Fill(prefab.AddComponent<SpiderMimic>(), 2);
             TestWorld.Set(spider, "canBeKickedCollider", prefab.AddComponent<BoxCollider>());
-            T11b.Pool(spider);
+            EnemyScene.Pool(spider);
             mimic = SpawnManager.SpawnSpiderMimic(new Vector3(0f, 0f, 3f), Quaternion.identity, new ItemData((byte)AllItems.Flashlight, 0));
         }
 

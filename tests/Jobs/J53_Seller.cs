@@ -28,11 +28,11 @@ namespace Tests
             var hit = TestWorld.Child(car, "Hit");
             hit.AddComponent<BoxCollider>().isTrigger = true;
             hit.AddComponent<HitTrigger>();
-            T11b.Pool(TestWorld.Fill(car.AddComponent<YozgatSeller>(), 1));
+            EnemyScene.Pool(TestWorld.Fill(car.AddComponent<YozgatSeller>(), 1));
             var linear = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-            var manager = T11b.Spawn<YozgatSellerManager>("Sellers", m => { m.comeCurve = linear; m.goCurve = linear; });
-            T11b.Make<YozgatThink>("YozgatThink", t => TestWorld.Set(t, "sellerManager", manager), false);
-            point = T11b.Make<YozgatSellerPoint>("SellerPoint");
+            var manager = EnemyScene.Spawn<YozgatSellerManager>("Sellers", m => { m.comeCurve = linear; m.goCurve = linear; });
+            EnemyScene.Make<YozgatThink>("YozgatThink", t => TestWorld.Set(t, "sellerManager", manager), false);
+            point = EnemyScene.Make<YozgatSellerPoint>("SellerPoint");
             ((Transform)TestWorld.Get(point, "point1")).position = new Vector3(0f, 0f, 40f);
             ((Transform)TestWorld.Get(point, "point2")).position = new Vector3(0f, 0f, 20f);
         }
@@ -90,7 +90,7 @@ namespace Tests
         [Fact]
         public void BoxingSpinsItAwayAndExplodesIt_HitsPushCharacters()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             point.Activate();
             Driver.RunFor(4f);
             YozgatSeller seller = Seller;

@@ -16,7 +16,7 @@ namespace Tests
             game = Foes.Host();
             game.Join(76561198000000002, "Watcher").InCutscene = true; // (only watches)
             watcher = game.Remotes[0];
-            T11b.PlayerBoat(Vector3.zero);
+            EnemyScene.PlayerBoat(Vector3.zero);
 
             GameObject raid = Driver.Prefab("Badboat");
             raid.AddComponent<NetworkIdentity>();
@@ -28,7 +28,7 @@ namespace Tests
             potato.AddComponent<NetworkIdentity>();
             var hot = TestWorld.Fill(potato.AddComponent<HotPotato>(), 1);
             TestWorld.Set(hot, "fakeParent", potato.AddComponent<FakeParent>());
-            T11b.Pool(badboat, hot, Foes.Character<BlindJohnny>("BlindJohnny"));
+            EnemyScene.Pool(badboat, hot, Foes.Character<BlindJohnny>("BlindJohnny"));
         }
 
         static BlindJohnny Johnny => Object.FindFirstObjectByType<BlindJohnny>();
@@ -104,7 +104,7 @@ namespace Tests
         /// A seat (cannon, wheel) spawned on the host with the ForceLook it runs from.
         static T Seat<T>(string name) where T : ForceLookInteractable
         {
-            var look = T11b.Make<ForceLook>(name);
+            var look = EnemyScene.Make<ForceLook>(name);
             look.gameObject.SetActive(false);
             var seat = TestWorld.Fill(look.gameObject.AddComponent<T>().Set("forceLooker", look), 1);
             look.gameObject.SetActive(true);
@@ -118,7 +118,7 @@ namespace Tests
             new GameObject("Grappling").AddComponent<GrapplingHookManager>();
             Cannon cannon = Seat<Cannon>("Cannon");
             ShipWheel wheel = Seat<ShipWheel>("Wheel");
-            return T11b.Make<PirateShip>("PirateShip", s => TestWorld.Fill(s.Set("crew", new[] { crew }).Set("captain", captain)
+            return EnemyScene.Make<PirateShip>("PirateShip", s => TestWorld.Fill(s.Set("crew", new[] { crew }).Set("captain", captain)
                 .Set("cannons", new[] { cannon }).Set("wheel", wheel), 1), false);
         }
 
@@ -170,7 +170,7 @@ namespace Tests
         public void APirateTargetsAPlayerAboardANearbyBoatAndComesBackOnHisFirstBoat()
         {
             var pirate = Foes.Character<CaptainPirateSkinwalker>("Captain");
-            PlayerBoat near = T11b.PlayerBoat(new Vector3(5f, 0f, 0f));
+            PlayerBoat near = EnemyScene.PlayerBoat(new Vector3(5f, 0f, 0f));
             global::SeagateThink.Boats.Add(near);
             near.AddOnBoard(game.Local);
             PirateShip ship = Ship(pirate, Foes.Character<CrewSkinwalker>("Crew"));

@@ -12,7 +12,7 @@ namespace Tests
         {
             GameObject prefab = Driver.Prefab("Cockroach");
             prefab.AddComponent<Cockroach>();
-            return T11b.Make<CockroachManager>("Cockroaches", m =>
+            return EnemyScene.Make<CockroachManager>("Cockroaches", m =>
             {
                 TestWorld.Set(m, "cockroachPrefab", prefab.GetComponent<Cockroach>());
                 TestWorld.Set(m, "amountOfCockroachesToSpawn", count);
@@ -76,9 +76,9 @@ namespace Tests
         {
             GameObject prefab = Driver.Prefab("Rat");
             prefab.AddComponent<AudioSource>();
-            T11b.Pool(prefab.transform);
+            EnemyScene.Pool(prefab.transform);
             bool finished = false;
-            var runner = T11b.Make<Rat>("RatRun", r =>
+            var runner = EnemyScene.Make<Rat>("RatRun", r =>
             {
                 TestWorld.Set(r, "ratTransform", null);
                 TestWorld.Set(r, "ratSpeed", 5f);
@@ -105,7 +105,7 @@ namespace Tests
             game.Local.data.noclip = true;
             Transform view = game.Local.Cam.transform;
             view.SetPositionAndRotation(Vector3.zero, Quaternion.Euler(0f, 180f, 0f));
-            var cat = T11b.Spawn<HintCat>("Cat", c =>
+            var cat = EnemyScene.Spawn<HintCat>("Cat", c =>
             {
                 c.transform.position = new Vector3(0f, 0f, 10f);
                 TestWorld.Set(c, "meowClips", new AudioClipMultiple { clips = new[] { new AudioClip() } });
@@ -128,8 +128,8 @@ namespace Tests
         public void AFloorMonsterGoesWhenItsFloorIsLeftUnlessKept(bool kept)
         {
             TestWorld.Host();
-            var floors = T11b.Spawn<FloorManager>("Floors");
-            var monster = T11b.Spawn<LochNessMonster>("Monster", m => TestWorld.Set(m, "cantBeDestroyedByFloorChange", kept));
+            var floors = EnemyScene.Spawn<FloorManager>("Floors");
+            var monster = EnemyScene.Spawn<LochNessMonster>("Monster", m => TestWorld.Set(m, "cantBeDestroyedByFloorChange", kept));
             Driver.Step();
             floors.ChangeFloor(1);
             Driver.Step();
@@ -142,12 +142,12 @@ namespace Tests
             HostedGame game = TestWorld.Host();
             PlayerController watcher = game.Join(76561198000000002, "Watcher");
             watcher.InCutscene = true;
-            PlayerBoat boat = T11b.PlayerBoat(Vector3.zero), other = T11b.PlayerBoat(new Vector3(20f, 0f, 0f));
+            PlayerBoat boat = EnemyScene.PlayerBoat(Vector3.zero), other = EnemyScene.PlayerBoat(new Vector3(20f, 0f, 0f));
             // (aboard: what riding a deck sets; the boats are asset-like, so their decks are not found from a ground)
             game.Local.Set("<MyBoat>k__BackingField", boat);
             watcher.Set("<MyBoat>k__BackingField", other);
-            T11b.Spawn<FloorManager>("Floors");
-            var monster = T11b.Spawn<LochNessMonster>("Monster");
+            EnemyScene.Spawn<FloorManager>("Floors");
+            var monster = EnemyScene.Spawn<LochNessMonster>("Monster");
             Driver.Step();
             var tracked = (System.Collections.Generic.HashSet<Boat>)TestWorld.Get(monster, "playerBoats");
             Assert.Equal(new Boat[] { boat }, tracked);

@@ -19,7 +19,7 @@ namespace Tests
         static SanityInteractions Effects(float interval = 1f)
         {
             var none = new AnimationCurve(new Keyframe(0f, 0f));
-            return T11b.Make<SanityInteractions>("SanityInteractions", s =>
+            return EnemyScene.Make<SanityInteractions>("SanityInteractions", s =>
             {
                 TestWorld.Set(s, "ragdoll", Driver.Prefab("Ragdoll"));
                 foreach (string effect in new[] { "ragdoll", "randomUI" })
@@ -40,7 +40,7 @@ namespace Tests
         [Fact]
         public void J56_TicksShowTheInsanityShaderAFakeRagdollBesideThePlayerAndAHudScare()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             var effects = Effects();
             Driver.RunFor(1.1f);
             Assert.Equal(0.12f, Shader.GetGlobalFloat(Shader.PropertyToID("_Insanity")), 4);
@@ -61,7 +61,7 @@ namespace Tests
         [InlineData("small", false)]
         public void LeavingPlayClearsEverythingAndResetsTimers_SmallClearsButKeepsThem(string state, bool reset)
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             var effects = Effects(2f);
             Driver.RunFor(1.1f);
             Assert.Null(Ragdoll(effects));
@@ -97,7 +97,7 @@ namespace Tests
         [InlineData(false)]
         public void ManSlenderLookedAtCostsParanoiaThenStaredAtCostsSanity(bool stare)
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             game.Local.Syncer.Sanity = 60f;
             Transform view = game.Local.Cam.transform;
             view.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
@@ -120,9 +120,9 @@ namespace Tests
         [Fact]
         public void FirstSightCostsSanityOncePerPlayer()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             game.Local.Syncer.Sanity = 60f;
-            var sight = T11b.Make<GetInsaneOnFirstSeenServerSided>("Sight");
+            var sight = EnemyScene.Make<GetInsaneOnFirstSeenServerSided>("Sight");
             ((Transform)TestWorld.Get(sight, "track")).position = new Vector3(0f, 0f, 10f);
             game.Local.Cam.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
             Driver.RunFor(0.4f);
@@ -136,11 +136,11 @@ namespace Tests
         [Fact]
         public void VanishingPropHidesWhenLookedAwayAndScaresOnTheSecondLook()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             game.Local.Syncer.Sanity = 60f;
             Transform view = game.Local.Cam.transform;
             view.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
-            var prop = T11b.Make<DestroyWhenNotLooking>("Prop", d =>
+            var prop = EnemyScene.Make<DestroyWhenNotLooking>("Prop", d =>
             {
                 TestWorld.Set(d, "sanityLossWhenFirstSeen", 5f);
                 TestWorld.Set(d, "sanityLossWhenItsNotThereAnymore", 10f);
@@ -162,7 +162,7 @@ namespace Tests
         [Fact]
         public void RandomNoisePlaysFiveToFifteenUnitsAroundThePlayer()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             AudioClip noise = TestWorld.Clip("noise");
             var effects = Effects();
             TestWorld.Set(effects, "randomNoises", new AudioClipMultiple { clips = new[] { noise } });
@@ -178,7 +178,7 @@ namespace Tests
         [Fact]
         public void SilhouettePeeksFromAValidPeekPointAndLeavesWhenThePlayerComesClose()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             Vector3 at = game.Local.Position;
             var parent = new GameObject("Peeks").transform;
             Transform Point(int side, float z)
@@ -195,7 +195,7 @@ namespace Tests
             Point(0, 20f); // (peeks away from the player)
             Point(1, 5f); // (too close)
             Transform good = Point(1, 20f);
-            T11b.Make<PeekManager>("PeekManager").SetPeekParent(parent);
+            EnemyScene.Make<PeekManager>("PeekManager").SetPeekParent(parent);
             var effects = Effects();
             TestWorld.Set(effects, "silhouetteFrequencyOverSanity", new AnimationCurve(new Keyframe(0f, 1f)));
             TestWorld.Set(effects, "nextSilhouetteTime", 1f);
@@ -214,7 +214,7 @@ namespace Tests
         [Fact]
         public void EyeWatchesTheCameraBlinksAndClosesWithinThirtySeconds()
         {
-            var eye = T11b.Make<Eye>("Eye", e => TestWorld.Set(e, "blinkMinTime", 1f).Set("blinkMaxTime", 1f));
+            var eye = EnemyScene.Make<Eye>("Eye", e => TestWorld.Set(e, "blinkMinTime", 1f).Set("blinkMaxTime", 1f));
             SanityInteractions.activeEyes.Add(eye);
             eye.transform.position = CameraBasics.Current.transform.position + new Vector3(3f, 4f, 5f);
             Driver.RunFor(1.1f);
@@ -235,7 +235,7 @@ namespace Tests
         [InlineData(false)]
         public void ManSlenderOnBoatSeenAddsParanoiaAndAStareCostsSanityElseItLeaves(bool stare)
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             Transform view = game.Local.Cam.transform;
             view.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
             GameObject prefab = Driver.Prefab("BoatMan");
@@ -263,8 +263,8 @@ namespace Tests
         [Fact]
         public void SeagateHeadsTimerRunsOnlyAboardAndWhileTheCurveIsAboveZero()
         {
-            T11b.OnMap();
-            var heads = T11b.Make<SeagateInsanityManager>("SeagateInsanity");
+            EnemyScene.OnMap();
+            var heads = EnemyScene.Make<SeagateInsanityManager>("SeagateInsanity");
             TestWorld.Set(heads, "randomHeadsTimer", 0f).Set("nextRandomHeadsTime", 100f);
             Driver.RunFor(1.1f);
             Assert.Equal(0f, TestWorld.Get(heads, "randomHeadsTimer"));
@@ -283,7 +283,7 @@ namespace Tests
         [Fact]
         public void ClientSightCostsSanityAfterTheDelayOnceItIsInView()
         {
-            T11b.OnMap();
+            EnemyScene.OnMap();
             Transform view = game.Local.Cam.transform;
             view.SetPositionAndRotation(Vector3.zero, Quaternion.Euler(0f, 180f, 0f));
             var track = new GameObject("Track").transform;
@@ -306,9 +306,9 @@ namespace Tests
         [Fact]
         public void JumpscareShowsTheSceneKillsAfterKillTimeAndRestoresAfterItsDuration()
         {
-            T11b.OnMap();
-            T11b.Make<AmbienceManager>("Ambience");
-            var killer = T11b.Spawn<JumpscareKiller>("Jumpscare");
+            EnemyScene.OnMap();
+            EnemyScene.Make<AmbienceManager>("Ambience");
+            var killer = EnemyScene.Spawn<JumpscareKiller>("Jumpscare");
             var scare = (GameObject)TestWorld.Get(killer, "jumpscareObject");
             var hidden = (GameObject)TestWorld.Get(killer, "disableWhen");
             scare.SetActive(false);

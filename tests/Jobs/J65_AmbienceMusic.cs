@@ -102,7 +102,7 @@ namespace Tests
             music.ActivateLayer("calm");
             Driver.RunFor(2.2f);
 
-            T13.KillLocal(game);
+            MapDeath.KillLocal(game);
             Driver.RunFor(0.1f);
             Assert.Equal(0f, source.volume);
 

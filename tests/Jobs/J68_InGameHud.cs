@@ -171,7 +171,7 @@ namespace Tests
             Assert.False(row.gameObject.activeSelf);
             Assert.Equal(game.Local.PlayerData.username, ((TMP_Text)row.Get("usernameText")).text);
 
-            T13.KillLocal(game);
+            MapDeath.KillLocal(game);
 
             Assert.True(row.gameObject.activeSelf);
         }

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Tests
 {
     /// Scene and prefab parts the enemy jobs J48–J56 share.
-    static class T11b
+    static class EnemyScene
     {
         /// A scene object carrying T (inactive while its fields are set, so Awake sees them), its references filled.
         public static T Make<T>(string name, Action<T> setup = null, bool fill = true) where T : Component

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 namespace Tests
 {
     /// Helpers for J65–J72: a death on a map.
-    static class T13
+    static class MapDeath
     {
         /// Kills the host's own player as a lethal hit on a map would (not in the lobby scene, after the spawn
         /// protection, without the backrooms chance).

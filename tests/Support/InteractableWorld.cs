@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Tests
 {
     /// Helpers for J27–J38: a host without players, arcade screens, sounds.
-    static class T10
+    static class InteractableWorld
     {
         /// A host with no player prefab (server and its own client), running.
         public static void StartServer()

@@ -6,7 +6,7 @@ namespace Tests
 {
     /// The world the thrown and used items (J21-J26) run in: a hosted game on a map with the item assets,
     /// the spawn pool, the sounds and the networked effects.
-    public static class T9c
+    public static class UsedItemWorld
     {
         public static SpawnPoolScriptable Pool;
 
