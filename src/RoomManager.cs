@@ -223,7 +223,8 @@ public class RoomManager : StaticInstanceNetworked<RoomManager>
 
     /// <summary>
     /// Picks a random room point whose horizontal distance to target is within [minDistance,
-    /// maxDistance], with no ground between, and within outerAngle of the facing direction.
+    /// maxDistance], with no ground between, and behind the target: the direction from the point
+    /// to the target is within outerAngle of the facing direction.
     /// </summary>
     public bool CalculateRoomPoint(Vector3 target, float targetYaw, float minDistance, float maxDistance,
         out Vector3 point, float outerAngle = 45)

@@ -47,7 +47,7 @@ public class Silhouette : MonoBehaviour
 		WaitForSeconds waiter = new WaitForSeconds(0.2f);
 		var ply = PlayerController.PlayerClient.Value;
 		
-		// wait while the player is far away and out of sight
+		// wait while the player is far away and the corner is in clear sight of their head
 		while (EntityUtils.IsTargettablePlayer(ply, null)
 		       && (headTransform.position - ply.Position).sqrMagnitude >= 64f
 		       && !Physics.Linecast(PeekPoint.Corner, ply.DefaultHeadHeight, LayerManager.GroundLayer, QueryTriggerInteraction.Ignore))
@@ -55,8 +55,8 @@ public class Silhouette : MonoBehaviour
 			yield return waiter;
 		}
 		
-		// Reached once the player is untargettable, within 8 units (64 is 8 squared), or has a
-		// clear line from the corner to their head.
+		// Reached once the player is untargettable, within 8 units (64 is 8 squared), or the line
+		// from the corner to their head is blocked.
 		AudioPooling.UseVfx().PlaySound(headTransform.position, escapeClip, 1f, Random.Range(0.5f, 1.5f), 24f, true);
 
 		// start moving the head to break the sight
