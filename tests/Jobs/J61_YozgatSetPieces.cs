@@ -103,12 +103,10 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData(1f, 100)]
-        [InlineData(3f, 0)]
-        public void J61_WrongEmoteCancelsRitualHurtingChosenPastNoReturn(float emoting, int health)
+        /// The ritual house on a map (emote 1 required) with a 4-unit point at each position; the host is on
+        /// the map once the respawn's no-damage time has run out.
+        static YozgatRitualHouse RitualOnMap(HostedGame game, params Vector3[] at)
         {
-            var game = TestWorld.Host();
             game.Local.data.noclip = true;
             YozgatRitualHouse ritual = null;
             Driver.RegisterScene("Map", () =>
@@ -117,18 +115,35 @@ namespace Tests
                 go.SetActive(false);
                 go.AddComponent<Mirror.NetworkIdentity>();
                 ritual = TestWorld.Fill(go.AddComponent<YozgatRitualHouse>(), 1);
-                var point = MapScene.Plain<YozgatRitualPoint>("Point");
-                point.Collider.size = new Vector3(4, 4, 4);
-                TestWorld.Set(ritual, "ritualPoints", new[] { point });
+                var points = new YozgatRitualPoint[at.Length];
+                var pointAts = new Transform[at.Length];
+                for (int i = 0; i < at.Length; i++)
+                {
+                    points[i] = MapScene.Plain<YozgatRitualPoint>("Point" + i);
+                    points[i].transform.position = at[i];
+                    points[i].Collider.size = new Vector3(4, 4, 4);
+                    pointAts[i] = TestWorld.Child(go, "pointAt").transform;
+                }
+                TestWorld.Set(ritual, "ritualPoints", points);
                 TestWorld.Set(ritual, "requiredEmoteIndex", 1);
                 TestWorld.Set(ritual, "ritualStartTime", 2f);
-                TestWorld.Set(ritual, "pointAts", new[] { TestWorld.Child(go, "pointAt").transform });
+                TestWorld.Set(ritual, "pointAts", pointAts);
                 go.SetActive(true);
             });
             MultiplayerNetworkManager.ChangeMap("Map");
-            Driver.RunFor(5f); // the map loads, then the respawn's no-damage time runs out
+            Driver.RunFor(5f);
+            game.Local.data.noclip = false;
+            return ritual;
+        }
+
+        [Theory]
+        [InlineData(1f, 100)]
+        [InlineData(3f, 0)]
+        public void J61_WrongEmoteCancelsRitualHurtingChosenPastNoReturn(float emoting, int health)
+        {
+            var game = TestWorld.Host();
+            YozgatRitualHouse ritual = RitualOnMap(game, Vector3.zero);
             PlayerController p = game.Local;
-            p.data.noclip = false;
 
             Driver.Hold("Emote", true);
             Driver.Hold("Alpha2", true);
@@ -147,28 +162,8 @@ namespace Tests
         public void J61_SkinwalkerFillsEmptyPointSoRitualStarts()
         {
             var game = TestWorld.Host();
-            game.Local.data.noclip = true;
-            YozgatRitualHouse ritual = null;
-            Driver.RegisterScene("Map", () =>
-            {
-                var go = new GameObject("Ritual");
-                go.SetActive(false);
-                go.AddComponent<Mirror.NetworkIdentity>();
-                ritual = TestWorld.Fill(go.AddComponent<YozgatRitualHouse>(), 1);
-                var points = new[] { MapScene.Plain<YozgatRitualPoint>("Point0"), MapScene.Plain<YozgatRitualPoint>("Point1") };
-                points[1].transform.position = new Vector3(6, 0, 0);
-                foreach (var point in points)
-                {
-                    point.Collider.size = new Vector3(4, 4, 4);
-                }
-                TestWorld.Set(ritual, "ritualPoints", points);
-                TestWorld.Set(ritual, "requiredEmoteIndex", 1);
-                go.SetActive(true);
-            });
-            MultiplayerNetworkManager.ChangeMap("Map");
-            Driver.RunFor(5f);
+            YozgatRitualHouse ritual = RitualOnMap(game, Vector3.zero, new Vector3(6, 0, 0));
             Foes.Pool(Foes.Character<SkinwalkerBrainless>("Brainless"));
-            game.Local.data.noclip = false;
 
             Driver.Hold("Emote", true);
             Driver.Hold("Alpha2", true);
