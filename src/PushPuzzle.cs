@@ -33,7 +33,7 @@ public class PushPuzzle : HoldInteraction, IActivator
 
         transform.SetPositionAndRotation(
             splineContainer.transform.TransformPoint(posLocal),
-            Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentLocal))
+            Quaternion.LookRotation(splineContainer.transform.TransformDirection(tangentLocal))
         );
     }
 
@@ -63,7 +63,7 @@ public class PushPuzzle : HoldInteraction, IActivator
 
             transform.SetPositionAndRotation(
                 Vector3.Lerp(splineContainer.transform.TransformPoint(positionFrom), splineContainer.transform.TransformPoint(positionTo), timePassed),
-                Quaternion.Slerp(Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentFrom)), Quaternion.LookRotation(splineContainer.transform.TransformVector(tangentTo)), timePassed)
+                Quaternion.Slerp(Quaternion.LookRotation(splineContainer.transform.TransformDirection(tangentFrom)), Quaternion.LookRotation(splineContainer.transform.TransformDirection(tangentTo)), timePassed)
             );
 
             yield return null;
