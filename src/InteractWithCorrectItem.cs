@@ -47,9 +47,14 @@ public class InteractWithCorrectItem : NetworkBehaviour, IActivator, IInteractab
     [Command(requiresAuthority = false)] // everyone can do this
     private void TryOpenCmd(int hotbarIndex, NetworkConnectionToClient conn = null)
     {
-        if (IsActivated) return;
         // A command called in place on the host gets no sender filled in; the sender is the host's own client.
         conn ??= NetworkServer.localConnection;
+        // A late request still gets its answer, so the sender's inventory lock is lifted.
+        if (IsActivated)
+        {
+            InteractResultRpc(conn.identity.netId, false);
+            return;
+        }
 
         var item = conn.identity.GetComponent<PlayerController>().Inventory.GetSlot(hotbarIndex);
 
@@ -69,6 +74,10 @@ public class InteractWithCorrectItem : NetworkBehaviour, IActivator, IInteractab
         }
 
         InteractResultRpc(conn.identity.netId, IsActivated);
+
+        // A dedicated server runs no client RPC, so it resets its own state here.
+        if (resetStateImmediately)
+            IsActivated = false;
     }
 
     [ClientRpc]
