@@ -1021,12 +1021,12 @@ public class Osmis : ZortageneMonster, IPowerCutoffable, IDamagable, IBoomeranga
 	private void LeaveGrabbedTarget()
 	{
 		// Releases the player only if they are alive and still marked as dragged, so a finished
-		// kill is not released a second time.
+		// kill is not released a second time. The grab ends either way, as its routine is stopped.
 		if (grabbedTarget && target != null && !target.IsDead && target.isBeingDragged.Enabled)
 		{
 			target.GrabEndRpc(true);
-			grabbedTarget = false;
 		}
+		grabbedTarget = false;
 	}
 
     private bool CantChase(float deltaTime)
