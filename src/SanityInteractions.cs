@@ -158,10 +158,10 @@ public class SanityInteractions : MonoBehaviour, IGameEnd
     {
         while (true)
         {
-            // Tick length scales with the chaos value, and the same deltaTime feeds every timer,
-            // so all effects speed up together in real time.
+            // Every half second the timers advance by half a second times the chaos value, so all
+            // effects speed up together in real time.
             float deltaTime = 0.5f * WorldServer.ChaosValue_1_5;
-            yield return new WaitForSeconds(deltaTime);
+            yield return new WaitForSeconds(0.5f);
             if (client == null) { yield break; }
 
             // Untargettable clients lose all effects and timers are reset.
