@@ -92,6 +92,9 @@ public class VolumeMultiple : MonoBehaviour
 		foreach(var value in volumeSetters.Values){
 			finalVolume *= value; 
 		}
+		// Only one fade runs at a time; a new target, even an instant or an unchanged one, replaces
+		// the old.
+		if(updateVolumeRoutine != null) StopCoroutine(updateVolumeRoutine);
 		// Exact equality skips work when nothing changed; any difference restarts the fade.
 		if(source.volume == finalVolume) return;
 		// An updateSpeed of 0 turns the fade off and sets the volume at once.
@@ -99,8 +102,6 @@ public class VolumeMultiple : MonoBehaviour
 			source.volume = finalVolume;
 			return;
 		}
-		// Only one fade runs at a time; a new target replaces the old.
-		if(updateVolumeRoutine != null) StopCoroutine(updateVolumeRoutine);
 		// Coroutines cannot start on an inactive object, so then the volume stays where it was.
 		if(gameObject.activeInHierarchy){
 			updateVolumeRoutine = UpdateVolumeRoutine(finalVolume);
