@@ -382,15 +382,13 @@ public class YozgatZoomieManager : NetworkBehaviour
 		}
 		if (flag)
 		{
-			// The air-wave RPC is sent only for the BloodEating and Poisoned sources; every other
-			// source returns here. Opera-frequency kills skip flag entirely, so they never reach
+			// The air-wave RPC is skipped for the BloodEating and Poisoned sources; every other
+			// source shows it. Opera-frequency kills skip flag entirely, so they never reach
 			// this point.
 			switch (data.source)
 			{
 			case NoiseSource.BloodEating:
 			case NoiseSource.Poisoned:
-				break;
-			default:
 				return;
 			}
 			if (!(data.frequency == 0.1f))
