@@ -71,10 +71,10 @@ public class Spooktrain : NetworkBehaviour
         playersInside.Add(ply);
 
         // Five seconds after boarding, the ride starts only if a targettable player is still
-        // inside, and the start is sent from the server so every client runs it.
+        // seated in a wagon, and the start is sent from the server so every client runs it.
         this.InvokeIn(5f, () =>
         {
-            playersInside.RemoveWhere(x => !x.IsTargettablePlayer());
+            playersInside.RemoveWhere(x => !IsRiding(x));
             if (playersInside.Count == 0)
                 return;
 
@@ -140,12 +140,15 @@ public class Spooktrain : NetworkBehaviour
         velocity = 0f;
     }
 
+    // A player who left the wagon before the start is no longer aboard.
+    private bool IsRiding(PlayerController ply) => ply.IsTargettablePlayer() && System.Array.Exists(wagons, w => w.ConstraintTransform == ply.ConstraintClient.Value);
+
     public void StartGoing()
     {
         if (isRunning)
             return;
 
-        playersInside.RemoveWhere(x => !x.IsTargettablePlayer());
+        playersInside.RemoveWhere(x => !IsRiding(x));
         foreach (var ply in playersInside)
         {
             ply.CantSetConstraintNull = true;
