@@ -114,5 +114,14 @@ public class Airways : MonoBehaviour, IActivatable
 
             yield return null;
         }
+
+        // Characters still travelling when the window ends are finished too.
+        foreach (var kvp in activeTargets)
+        {
+            if (kvp.Value < pL)
+            {
+                OnAirwaysFinished?.Invoke(kvp.Key);
+            }
+        }
     }
 }
