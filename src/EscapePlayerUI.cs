@@ -40,6 +40,8 @@ public class EscapePlayerUI : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         }
 
         player.OnPlaybackSpawnedOrDestroyed += Player_OnPlaybackSpawnedOrDestroyed;
+        // A playback that spawned before this row was made raises no event for it.
+        canSet = player.playback != null;
 
         // Names are cut to 13 characters to fit the row.
         nameText.text = MathUtils.Truncate(player.PlayerData.username, 13);
