@@ -25,7 +25,8 @@ public class Ladder : MonoBehaviour, IInteractable {
 	public void Interact(PlayerController player)
 	{
 		// Projects the player onto the ladder axis so climbing resumes from where they grabbed it,
-		// clamped to 0..1.
+		// clamped to 0..1. A climb already running is left alone.
+		if (usingLadder) return;
 		normalizedPosition = GetNormalizedPosition(start.position, end.position, player.Position);
 		StartCoroutine(LadderRoutine());
 	}
@@ -111,6 +112,7 @@ public class Ladder : MonoBehaviour, IInteractable {
 		}
 
 		PlayerController.OnPlayerClientSetConstraintNull -= PlayerController_OnPlayerClientSetConstraintNull;
+		usingLadder = false;
 	}
 	private static void ResetVelocity(PlayerController client) {
 		client.data.velocityY = 0f;
