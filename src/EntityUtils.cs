@@ -342,6 +342,8 @@ public static class EntityUtils
         {
             totalWeight += maxParanoia - player.Syncer.ParanoiaGainedTotal;
         }
+        // Equal totals give every player zero weight, so the pick is then even.
+        if (totalWeight <= 0f) return players[UnityEngine.Random.Range(0, players.Length)];
         // randomWeight lies in [0, totalWeight]; the <= test below means a zero-weight player can
         // still match when randomWeight is exactly 0.
         float randomWeight = UnityEngine.Random.value * totalWeight;
@@ -482,8 +484,9 @@ public static class EntityUtils
         {
             Vector3 distance = (pathCached[pathIndex] - sourcePosition).WithoutYAxis();
             // Within about 0.89 units (0.8 squared) in XZ the corner counts as reached and the
-            // index moves on. The direction returned this call still points at the old corner.
-            if (distance.sqrMagnitude < 0.8f)
+            // index moves on, but never past the last corner. The direction returned this call
+            // still points at the old corner.
+            if (distance.sqrMagnitude < 0.8f && pathIndex < corners - 1)
             {
                 pathIndex++;
             }
