@@ -40,8 +40,9 @@ public class ShipWheel : ForceLookInteractable
         float lastSentValue = 0f;
         while (true)
         {
-            // Input is added every server frame and clamped to the wheel's yaw range.
-            targetYawServer = Mathf.Clamp(targetYawServer + owner.LastInputOnServer.x * turnSpeed, minValue, maxValue);
+            // Input is added every server frame, as turnSpeed per 60th of a second, and clamped to
+            // the wheel's yaw range.
+            targetYawServer = Mathf.Clamp(targetYawServer + owner.LastInputOnServer.x * turnSpeed * 60f * Time.deltaTime, minValue, maxValue);
             
             syncTimer += Time.deltaTime;
             // Sends at most once per interval, and only when the value changes, over an unreliable
