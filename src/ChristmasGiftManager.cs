@@ -15,10 +15,11 @@ public class ChristmasGiftManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The gifts object is removed as soon as this instance acts as a server.
+    /// Outside the season the gifts object is removed as soon as this instance acts as a server.
     /// </summary>
     private void OnServerStart()
     {
+        if (ChristmasManager.IsChristmasTime) return;
         Destroy(gameObject);
     }
 }

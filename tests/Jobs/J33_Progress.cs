@@ -125,6 +125,8 @@ namespace Tests
             }
             Manager("forceBeInChristmas");
             Assert.True(decoration.activeSelf);
+            GameObject Gifts() => new GameObject("Gifts").AddComponent<ChristmasGiftManager>().gameObject;
+            GameObject gifts = Gifts();
             var plushie = new GameObject("Plushie");
             plushie.SetActive(false);
             GameObject normal = plushie.Child("Normal"), festive = plushie.Child("Festive");
@@ -141,6 +143,10 @@ namespace Tests
             Assert.False(ChristmasManager.IsChristmasTime);
             Assert.False(decoration.activeSelf);
             Assert.True(off == null);
+            GameObject giftsOff = Gifts();
+            Driver.Step();
+            Assert.True(gifts != null);
+            Assert.True(giftsOff == null);
         }
 
         [Theory]
