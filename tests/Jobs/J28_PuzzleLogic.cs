@@ -158,6 +158,25 @@ namespace Tests
         }
 
         [Fact]
+        public void J28_CardReader_ASwipeWhileAlreadyOpen_StillLiftsTheSwipersInventoryLock()
+        {
+            PlayerController me = TestWorld.Host().Local;
+            var go = InteractableWorld.Net("Reader");
+            go.SetActive(false);
+            var reader = go.AddComponent<InteractWithCorrectItem>().Set("requiredItem", AllItems.IDCard).Set("spendItem", false)
+                .Set("OnActivation", new UnityEngine.Events.UnityEvent()).Set("OnActivationOnOnlyActivator", new UnityEngine.Events.UnityEvent());
+            go.SetActive(true);
+            Mirror.NetworkServer.Spawn(go);
+            me.Inventory.SetItem(0, (byte)AllItems.IDCard, 0);
+            Driver.Step(2);
+
+            reader.Interact(me);
+            Assert.True(reader.IsActivated);
+            reader.Interact(me);
+            Assert.False(me.Interaction.IsInventoryLocked);
+        }
+
+        [Fact]
         public void J28_PushPuzzle_MovesAlongItsSplineAtSpeedTimesPushersPerPlayer_ActivatesAtTheEnd()
         {
             HostedGame game = TestWorld.Host();
