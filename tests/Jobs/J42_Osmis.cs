@@ -58,6 +58,11 @@ namespace Tests
             Vector3 grabbedAt = osmis.transform.position;
             Assert.True(Driver.RunUntil(() => me.IsDead, 1200));
             Assert.InRange((osmis.transform.position - grabbedAt).WithoutYAxis().magnitude, 27f, 31f);
+            // A bottle from behind in the 3 s after the kill knocks it down, and the grab ends.
+            osmis.TakeDamageOnServer(new DamageContext { damageType = DamageType.Bottle, position = osmis.transform.position - osmis.Forward * 3f });
+            Assert.Equal(Osmis.OsmisRoutine.Fall, osmis.data.routine);
+            Driver.RunFor(4.1f);
+            Assert.False((bool)TestWorld.Get(osmis, "grabbedTarget"));
         }
 
         /// A player 15 m ahead of its patrol is seen with the power on (22 m) but not with it off (7 m).
