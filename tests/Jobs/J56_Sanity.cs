@@ -84,6 +84,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FullChaosBringsA2sRagdollWithinTheFirstHalfSecond()
+        {
+            WorldServer.ChaosValueNormalized = 1f;
+            EnemyScene.OnMap();
+            var effects = Effects(2f);
+            Driver.RunFor(0.6f);
+            Assert.NotNull(Ragdoll(effects));
+        }
+
+        [Fact]
         public void NoEffectsInTheLobby()
         {
             var effects = Effects();
