@@ -85,6 +85,13 @@ namespace Tests
             Driver.RunFor(0.5f);
             Assert.Equal(0.125f, source.volume, 4);
             Assert.Equal(new[] { quarter }, volume.GetIndexes().ToArray());
+
+            // An instant setter during a fade ends the fade.
+            volume.SetVolume(quarter, 1f);
+            Driver.Step();
+            volume.RegisterVolumeSetterInstant(0.5f);
+            Driver.RunFor(0.1f);
+            Assert.Equal(0.25f, source.volume, 4);
         }
 
         [Fact]
