@@ -119,6 +119,24 @@ namespace Tests
             Assert.True(balloons[0] == null);
         }
 
+        [Fact]
+        public void J43_AnAirhornBlastNextToAZoomieHurtsItAndShowsAnAirWave()
+        {
+            ItemWorld.RegisterItems();
+            ItemWorld.Sounds();
+            ItemWorld.Hand<AirhornItem>(me, AllItems.Airhorn);
+            me.Inventory.AddItem(0, (byte)AllItems.Airhorn);
+            Driver.RunFor(0.6f);
+            zoomies.DisableZoomies = true;
+            var zoomie = Alive[0];
+            Assert.True(Driver.RunUntil(() => Vector3.Distance(zoomie.HeadTransform.position, me.itemSource.transform.position) < 4f, 1800));
+            Driver.Hold("Fire1", true);
+            Driver.RunFor(0.3f);
+            Driver.Hold("Fire1", false);
+            Assert.True(zoomie.IsDead);
+            Assert.NotEqual(0, (int)zoomies.Get("lastAirWaveIndex"));
+        }
+
         FlyingZoomie Flyer(Vector3 from, params Vector3[] spots)
         {
             zoomies.DisableZoomies = true;
