@@ -86,6 +86,16 @@ namespace Tests
             ladder.Interact(me);
             Driver.RunFor(1f);
             Assert.InRange(me.Position.y, 2f, 4f);
+            Assert.True(Driver.RunUntil(() => Vector3.Distance(me.Position, new Vector3(0f, 4f, 1f)) < 0.01f, 90));
+
+            // A second interact while climbing keeps the climb at one speed.
+            Driver.Step();
+            me.transform.position = Vector3.zero;
+            ladder.Interact(me);
+            Driver.RunFor(0.25f);
+            ladder.Interact(me);
+            Driver.RunFor(0.25f);
+            Assert.InRange(me.Position.y, 1.5f, 2f); // 0.5 s at 4 m/s, not twice that
         }
 
         [Theory]
@@ -146,6 +156,16 @@ namespace Tests
             Assert.InRange(stop, 0f, 1f); // back at the start
             Driver.RunFor(1f);
             Assert.Equal(stop, wagon.transform.position.z);
+
+            // Boarding again and leaving before the start runs no ride and locks no one.
+            wagon.Interact(me);
+            Driver.RunFor(0.6f);
+            wagon.Interact(me);
+            Driver.RunFor(0.6f);
+            wagon.Interact(me);
+            Driver.RunFor(4.5f);
+            Assert.Equal(stop, wagon.transform.position.z);
+            Assert.False(me.CantSetConstraintNull);
         }
 
         static Cabinet Door(string name)
