@@ -62,6 +62,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ACharacterStillTravellingWhenTheWindowEndsIsFinishedAndThrown()
+        {
+            Bubbie bubbie = Spawn(new Vector3(0f, 5f, 10f), new Vector3(0f, 5f, 200f));
+            var anim = (Animator)TestWorld.Get(bubbie, "bubbieAnimator");
+            var airways = (Airways)TestWorld.Get(bubbie, "repulse");
+            TestWorld.Set(airways, "stayActiveFor", 2f);
+            PlayerController p = game.Local;
+            int started = 0, finished = 0;
+            airways.OnAirwaysStarted += c => started++;
+            airways.OnAirwaysFinished += c => finished++;
+            Driver.RunUntil(() => anim.GetCurrentAnimatorStateInfo(0).IsName("EatMidair"), 60 * 12);
+
+            p.data.noclip = true;
+            p.data.velocityY = 0f;
+            p.Teleport(new Vector3(0f, 5f, 3f));
+            Driver.RunUntil(() => started > 0, 60 * 4);
+            Driver.RunFor(2.5f);
+            Assert.Equal(1, started);
+            Assert.Equal(1, finished);
+            Assert.True(p.Position.z < 100f);
+            Driver.RunUntil(() => p.data.forcedAcceleration == null, 60 * 10);
+            Assert.Null(p.data.forcedAcceleration);
+        }
+
+        [Fact]
         public void WithNoTargettablePlayerItHopsButFlingsAndEatsNobody()
         {
             Bubbie bubbie = Spawn(new Vector3(0f, 0f, 0f));
