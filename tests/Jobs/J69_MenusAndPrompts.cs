@@ -61,6 +61,26 @@ namespace Tests
         }
 
         [Fact]
+        public void PauseRowMadeAfterTheVoiceSpawnedSetsItsVolume()
+        {
+            HostedGame game = Host();
+            PlayerController bob = game.Join(76561198000000002, "Bob");
+            var voice = new GameObject("Voice");
+            voice.AddComponent<AudioSource>();
+            voice.AddComponent<AudioReverbFilter>();
+            voice.AddComponent<AudioHighPassFilter>();
+            voice.AddComponent<AudioOcclusion>();
+            voice.AddComponent<AudioDistortionFilter>();
+            bob.OnVoiceComponentArrived(null, voice.AddComponent<Dissonance.Audio.Playback.VoicePlayback>());
+            Driver.Step();
+
+            InGameUI.Instance.Call("SpawnEscapePlayer", bob);
+            var rows = (Dictionary<PlayerController, EscapePlayerUI>)InGameUI.Instance.Get("escapePlayers");
+            rows[bob].OnChangeVolume(0.5f);
+            Assert.Equal(0.5f, bob.VoicechatVolume);
+        }
+
+        [Fact]
         public void ConfirmPopupsActOnlyOnYes()
         {
             Host();
