@@ -38,6 +38,9 @@ namespace Tests
             bob.transform.position = new Vector3(0f, 0f, 4f);
             int bobPicked = Enumerable.Range(0, 1000).Count(_ => EntityUtils.CalculateTargetWeightedTowardsClosest(Vector3.zero, 1f / 100f) == bob);
             Assert.InRange(bobPicked, 600, 900);
+            // Equal paranoia totals give an even pick.
+            bobPicked = Enumerable.Range(0, 1000).Count(_ => EntityUtils.CalculateTargetWeightedTowardsLeastParanoid() == bob);
+            Assert.InRange(bobPicked, 400, 600);
         }
 
         [Theory]

@@ -111,9 +111,12 @@ namespace Tests
             return (ship, side, dock);
         }
 
-        [Fact]
-        public void J64_WheelSeatSteersTheShipWhileOccupied()
+        [Theory]
+        [InlineData(1f / 60f)]
+        [InlineData(1f / 30f)]
+        public void J64_WheelSeatSteersTheShipWhileOccupied(float frameTime)
         {
+            Driver.FrameTime = frameTime;
             var (_, ship) = MapScene.Seagate(100f, false, Vector3.zero);
             var wheel = Seat<ShipWheel>(new GameObject("Wheel"), w => TestWorld.Set(w, "ship", ship));
             var game = TestWorld.Host();
