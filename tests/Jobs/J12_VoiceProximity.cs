@@ -13,13 +13,14 @@ namespace Tests
         }
 
         /// Bob's voice playback arrives, as Dissonance spawns it: an audio source with the filters the prefab has.
-        static AudioSource Voice(PlayerController bob)
+        internal static AudioSource Voice(PlayerController bob)
         {
             var go = new GameObject("Voice");
             go.AddComponent<AudioSource>();
             go.AddComponent<AudioReverbFilter>();
             go.AddComponent<AudioHighPassFilter>();
             go.AddComponent<AudioOcclusion>();
+            go.AddComponent<AudioDistortionFilter>();
             bob.OnVoiceComponentArrived(null, go.AddComponent<VoicePlayback>());
             Driver.Step();
             return go.GetComponent<AudioSource>();

@@ -65,14 +65,7 @@ namespace Tests
         {
             HostedGame game = Host();
             PlayerController bob = game.Join(76561198000000002, "Bob");
-            var voice = new GameObject("Voice");
-            voice.AddComponent<AudioSource>();
-            voice.AddComponent<AudioReverbFilter>();
-            voice.AddComponent<AudioHighPassFilter>();
-            voice.AddComponent<AudioOcclusion>();
-            voice.AddComponent<AudioDistortionFilter>();
-            bob.OnVoiceComponentArrived(null, voice.AddComponent<Dissonance.Audio.Playback.VoicePlayback>());
-            Driver.Step();
+            J12_VoiceProximityTests.Voice(bob);
 
             InGameUI.Instance.Call("SpawnEscapePlayer", bob);
             var rows = (Dictionary<PlayerController, EscapePlayerUI>)InGameUI.Instance.Get("escapePlayers");
